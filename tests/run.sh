@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
-# Builds the tests with everything they reference and runs them under Mono, with Xvfb for the WinForms dialogs.
+# Builds the whole solution and runs the tests under Mono, with Xvfb for the WinForms dialogs.
 set -euo pipefail
 cd "$(dirname "$0")/.."
-dotnet build tests/PitISRevitInterface.Tests.csproj -nologo -v q
+dotnet build PitISRevitInterface.slnx -nologo -v q
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: *//')
 MONO_IOMAP=all xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
     tests/bin/Debug/net48/PitISRevitInterface.Tests.dll -parallel none "$@"

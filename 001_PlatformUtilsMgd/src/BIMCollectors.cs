@@ -10,7 +10,7 @@ using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
 using Autodesk.Windows;
 using PlatformUtilsMgd;
-using ScheduleCreationUtility;
+using static PlatformUtilsMgd.ScheduleCreationUtility;
 using Document = Autodesk.Revit.DB.Document;
 using Parameter = Autodesk.Revit.DB.Parameter;
 using View = Autodesk.Revit.DB.View;
@@ -636,7 +636,7 @@ public class BIMCollectors
         foreach (Room room in rooms)
         {
             SpatialElementBoundaryOptions spatialElementBoundaryOptions = new SpatialElementBoundaryOptions();
-            spatialElementBoundaryOptions.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Centerline;
+            spatialElementBoundaryOptions.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Center;
             IList<IList<BoundarySegment>> boundarySegments = room.GetBoundarySegments(spatialElementBoundaryOptions);
 
             foreach (IList<BoundarySegment> boundarySegment in boundarySegments)
@@ -738,7 +738,7 @@ public class BIMCollectors
         foreach (Room room in rooms)
         {
             SpatialElementBoundaryOptions spatialElementBoundaryOptions = new SpatialElementBoundaryOptions();
-            spatialElementBoundaryOptions.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Centerline;
+            spatialElementBoundaryOptions.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Center;
             IList<IList<BoundarySegment>> boundarySegments = room.GetBoundarySegments(spatialElementBoundaryOptions);
 
             foreach (IList<BoundarySegment> boundarySegment in boundarySegments)
@@ -820,7 +820,7 @@ public class BIMCollectors
         foreach (Room room in rooms)
         {
             SpatialElementBoundaryOptions spatialElementBoundaryOptions = new SpatialElementBoundaryOptions();
-            spatialElementBoundaryOptions.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Centerline;
+            spatialElementBoundaryOptions.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Center;
             IList<IList<BoundarySegment>> boundarySegments = room.GetBoundarySegments(spatialElementBoundaryOptions);
 
             foreach (IList<BoundarySegment> boundarySegment in boundarySegments)
@@ -1396,7 +1396,7 @@ public class BIMCollectors
                 new SpatialElementBoundaryOptions();
 
             spatialElementBoundaryOptions.SpatialElementBoundaryLocation =
-                SpatialElementBoundaryLocation.Centerline;
+                SpatialElementBoundaryLocation.Center;
 
             foreach (ElementId area in areas)
             {
@@ -1452,7 +1452,7 @@ public class BIMCollectors
                 new SpatialElementBoundaryOptions();
 
             spatialElementBoundaryOptions.SpatialElementBoundaryLocation =
-                SpatialElementBoundaryLocation.Centerline;
+                SpatialElementBoundaryLocation.Center;
 
             foreach (ElementId area in areas)
             {
@@ -1725,7 +1725,7 @@ public class BIMCollectors
             if (getElementLocationCube(ele, ele.Document.Application.ShortCurveTolerance, out solid))
             {
                 SpatialElementBoundaryOptions spatialElementBoundaryOptions = new SpatialElementBoundaryOptions();
-                spatialElementBoundaryOptions.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Centerline;
+                spatialElementBoundaryOptions.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Center;
                 List<Document> linkedDocs = new List<Document>();
                 if (getLinkedDocuments(ele.Document, out linkedDocs))
                 {
@@ -2402,7 +2402,7 @@ public class BIMCollectors
         {
             Room room = rvtDoc.GetElement(roomId) as Room;
             SpatialElementBoundaryOptions boundaryLines = new SpatialElementBoundaryOptions();
-            boundaryLines.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Centerline;
+            boundaryLines.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Center;
             SpatialElementGeometryCalculator calculator = new SpatialElementGeometryCalculator(rvtDoc, boundaryLines);
 
             SpatialElementGeometryResults results = calculator.CalculateSpatialElementGeometry(room);

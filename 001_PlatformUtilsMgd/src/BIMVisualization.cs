@@ -11,7 +11,7 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI.Selection;
 
-using BIMCollectors = PlatformUtilsMgd.BIMCollector;
+using BIMCollectors = PlatformUtilsMgd.BIMCollectors;
 using Autodesk.Revit.DB.Analysis;
 
 namespace PlatformUtilsMgd
@@ -988,7 +988,7 @@ namespace PlatformUtilsMgd
             bool visibilityIsControllable = element.Category.get_AllowsVisibilityControl(activeView);
             bool isAreaSchedule = element.Category.Id.Equals(new ElementId(BuiltInCategory.OST_Rooms));
             
-            var elementIds = BIMCollector.FilterElements(element, parameterkey, filtervalue, ruleType, advancedSettings).Select(element => element.Id);
+            var elementIds = BIMCollectors.FilterElements(element, parameterkey, filtervalue, ruleType, advancedSettings).Select(element => element.Id);
             List<ElementId> elementIdList = elementIds.ToList();
             if (elementIdList != null && elementIdList.Count() > 0)
             {

@@ -1,6 +1,7 @@
 using Autodesk.Revit.DB;
 using System;
 using System.IO;
+using SybeTra;
 
 namespace PlatformUtilsMgd
 {

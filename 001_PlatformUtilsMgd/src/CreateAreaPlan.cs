@@ -198,7 +198,7 @@ namespace PlatformUtilsMgd
                 _dictAreaSchemes.Add(_areaScheme.Id.Value, _areaScheme.Name);
             }
 
-            var _dictAreaSchemesSorted = _dictAreaSchemes.OrderBy(entry => entry.Value);
+            var _dictAreaSchemesSorted = _dictAreaSchemes.OrderBy(entry => entry.Value).ToList();
 
             // Assigning DataSource raises cobAreaSchema_SelectedIndexChanged.
             cobAreaSchema.DataSource = new BindingSource(_dictAreaSchemesSorted, null);
@@ -250,7 +250,7 @@ namespace PlatformUtilsMgd
             }
 
             var sorteddictlevels = dictlevels
-                                        .OrderBy(entry => entry.Value);
+                                        .OrderBy(entry => entry.Value).ToList();
 
             cobLevels.DataSource = new BindingSource(sorteddictlevels, null);
             cobLevels.ValueMember = "Key";
@@ -372,7 +372,7 @@ namespace PlatformUtilsMgd
             }
             
             var sorteddictparameters = dictparameters
-                                          .OrderBy(entry => entry.Value);
+                                          .OrderBy(entry => entry.Value).ToList();
 
             // Rebinding selects the blank entry, and its handler disables chkIsolate again until a
             // parameter is chosen.

@@ -111,7 +111,7 @@ namespace PlatformUtilsMgd
                     categories.Add(ct.Id.Value, ct.Name);
                 }
             }
-            var sortedCategories = categories.OrderBy(entry => entry.Value);
+            var sortedCategories = categories.OrderBy(entry => entry.Value).ToList();
             // The selection handler casts SelectedItem to KeyValuePair<long, string>, so the data
             // source must keep that element type.
             cobCategories.DataSource = new BindingSource(sortedCategories, null);
@@ -197,7 +197,7 @@ namespace PlatformUtilsMgd
                     cobParameterLabel.Enabled = true;
                 }
             }
-            var sortedParameters = parameters.OrderBy(entry => entry.Value);
+            var sortedParameters = parameters.OrderBy(entry => entry.Value).ToList();
             cobParameter.DataSource = new BindingSource(sortedParameters, null);
             cobParameter.ValueMember = "Key";
             cobParameter.DisplayMember = "Value";

@@ -688,34 +688,13 @@ namespace PlatformUtilsMgd
             UIDocument uiDoc = sm_uiApp.ActiveUIDocument;
             Autodesk.Revit.DB.Document doc = uiDoc.Document;
 
-            StartTransaction("PrepareModellForFMExchange");
-
-            if (TelroFen.PrepareModellForFMExchange(sm_uiApp))
-            {
-                CommitTransaction();
-                return true;
-            }
-            else
-            {
-                RollbackTransaction();
-                return false;
-            }
+            // PrepareModellForFMExchange runs its own transactions and saves the document.
+            return TelroFen.PrepareModellForFMExchange(sm_uiApp);
         }
 
         public bool ReprepareCurrentModel(string cmdCode)
         {
-            StartTransaction("ReprepareCurrentModel");
-
-            if (TelroFen.PrepareModellForFMExchange(sm_uiApp))
-            {
-                CommitTransaction();
-                return true;
-            }
-            else
-            {
-                RollbackTransaction();
-                return false;
-            }
+            return TelroFen.PrepareModellForFMExchange(sm_uiApp);
         }
 
         public bool InkCurrentModel(string cmdCode)
@@ -1899,12 +1878,10 @@ namespace PlatformUtilsMgd
                             List<string> alSymbols = new List<string>();
                             foreach (string cSymbol in pi_alSymbols)
                             {
-                                // Symbols are given as "Family::Symbol". Substring(0, indexOfN -
-                                // 1) also drops the character before "::", so "Door ::Single"
-                                // yields "Door". A name without "::" throws
-                                // ArgumentOutOfRangeException.
+                                // Symbols are given as "Family::Symbol". A name without "::"
+                                // throws ArgumentOutOfRangeException.
                                 int indexOfN = cSymbol.IndexOf("::");
-                                string cFamName = cSymbol.Substring(0, indexOfN - 1);
+                                string cFamName = cSymbol.Substring(0, indexOfN);
                                 string cSymbName = cSymbol.Substring(indexOfN + 2);
                                 alFamilies.Add(cFamName);
                                 alSymbols.Add(cSymbName);
@@ -1942,7 +1919,7 @@ namespace PlatformUtilsMgd
                             foreach (string cSymbol in pi_alSymbols)
                             {
                                 int indexOfN = cSymbol.IndexOf("::");
-                                string cFamName = cSymbol.Substring(0, indexOfN - 1);
+                                string cFamName = cSymbol.Substring(0, indexOfN);
                                 string cSymbName = cSymbol.Substring(indexOfN + 2);
                                 alFamilies.Add(cFamName);
                                 alSymbols.Add(cSymbName);
@@ -2164,7 +2141,7 @@ namespace PlatformUtilsMgd
                     foreach (string cSymbol in pi_alSymbols)
                     {
                         int indexOfN = cSymbol.IndexOf("::");
-                        string cFamName = cSymbol.Substring(0, indexOfN - 1);
+                        string cFamName = cSymbol.Substring(0, indexOfN);
                         string cSymbName = cSymbol.Substring(indexOfN + 2);
                         alFamilies.Add(cFamName);
                         alSymbols.Add(cSymbName);
@@ -2748,9 +2725,7 @@ namespace PlatformUtilsMgd
                     Autodesk.Revit.DB.ProjectInfo pInfo = sm_uiApp.ActiveUIDocument.Document.ProjectInformation;
                     try
                     {
-                        // Reads pit_BuildingGUID, so the real-estate value equals the building
-                        // value.
-                        Parameter prmRealEstateGuid = pInfo.GetParameters("pit_BuildingGUID").First();
+                        Parameter prmRealEstateGuid = pInfo.GetParameters("pit_RealEstateGUID").First();
                         return prmRealEstateGuid.AsString();
                     }
                     catch (Exception e)
@@ -3100,7 +3075,7 @@ namespace PlatformUtilsMgd
         /// </summary>
         public List<long> GetCurrentlyUiSelectedElements()
         {
-            IList<ElementId> retIds = sm_uiApp.ActiveUIDocument.Selection.GetElementIds();
+            ICollection<ElementId> retIds = sm_uiApp.ActiveUIDocument.Selection.GetElementIds();
             List<long> nativeIds = new List<long>();
             foreach (ElementId id in retIds)
             {

@@ -101,6 +101,8 @@ namespace PlatformUtilsMgd
                                 // Missing parameters are created as text shared parameters in the
                                 // group "pit" for the chosen category.
                                 TelroFen.SetSharedParameter(uiDocument.Application, category, "pit", header[i], SpecTypeId.String.Text, true, true);
+                                // SetSharedParameter names the parameter with the prefix; rows and fields are found by it.
+                                if (!header[i].StartsWith(TelroFen.prefix + "_")) header[i] = TelroFen.prefix + "_" + header[i];
                             }
                         }
                     }
@@ -466,7 +468,7 @@ namespace PlatformUtilsMgd
                             if (!ShouldSkip(name))
                             {
                                 ScheduleField _nfield = viewSchedule.Definition.AddField(field);
-                                if (System.Enum.IsDefined(typeof(BuiltInParameter), paramId.Value))
+                                if (System.Enum.IsDefined(typeof(BuiltInParameter), (int)paramId.Value))
                                 {
                                     BuiltInParameter _BuiltInParam = (BuiltInParameter)paramId.Value;
                                     if (doc.get_TypeOfStorage(_BuiltInParam).Equals(StorageType.ElementId) || doc.get_TypeOfStorage(_BuiltInParam).Equals(StorageType.String))
@@ -499,7 +501,7 @@ namespace PlatformUtilsMgd
                             if (!ShouldSkip(name))
                             {
                                 ScheduleField _nfield = viewSchedule.Definition.AddField(field);
-                                if (System.Enum.IsDefined(typeof(BuiltInParameter), paramId.Value))
+                                if (System.Enum.IsDefined(typeof(BuiltInParameter), (int)paramId.Value))
                                 {
                                     BuiltInParameter _BuiltInParam = (BuiltInParameter)paramId.Value;
                                     if (doc.get_TypeOfStorage(_BuiltInParam).Equals(StorageType.ElementId) || doc.get_TypeOfStorage(_BuiltInParam).Equals(StorageType.String))

@@ -858,9 +858,10 @@ namespace PlatformUtilsMgd
                 foreach (DataRow r in metaDictTable.Rows)
                 {
                     string name = r["name"].ToString();
+                    if (!name.StartsWith(TelroFen.prefix + "_")) name = TelroFen.prefix + "_" + name;
                     string val = r["value"].ToString();
-                    // Only an args entry named exactly pit_Mängelliste triggers this. Every such
-                    // row is processed, not only the newest one.
+                    // An entry written to pit_Mängelliste triggers this. Every such row is
+                    // processed, not only the newest one.
                     if (name.Equals("pit_Mängelliste"))
                     {
                         string fault = val.ToString();

@@ -8,13 +8,15 @@ using Autodesk.Revit.DB;
 using System.ComponentModel;
 using System.Drawing;
 using System.Reflection;
+using Form = System.Windows.Forms.Form;
+using View = Autodesk.Revit.DB.View;
 
 
 namespace SybeTra
 {
     /// <summary>
     /// Modal settings form. Each change to a control is written straight to its property, so the
-    /// caller reads PhaseId, BuildinglevelsOnly and ApplyViewPhaseFilter after any kind of close,
+    /// caller reads PhaseId and the four check box settings after any kind of close,
     /// including the window's close box.
     /// </summary>
     public class RevitConfigDialog : Form
@@ -23,10 +25,12 @@ namespace SybeTra
         private Autodesk.Revit.ApplicationServices.Application rvtApp;
         private Document rvtDoc;
         private View rvtView;
-        private int phaseId;
+        private long phaseId;
         private bool buildinglevelsOnly;
         private bool applyViewPhaseFilter;
-        public int PhaseId {
+        private bool ignoreDeleted;
+        private bool ignoreUnplacedRooms;
+        public long PhaseId {
             get { return phaseId; }
             set { phaseId = value; }
         }
@@ -38,6 +42,14 @@ namespace SybeTra
             get { return applyViewPhaseFilter; }
             set { applyViewPhaseFilter = value; }
         }
+        public bool IgnoreDeleted {
+            get { return ignoreDeleted; }
+            set { ignoreDeleted = value; }
+        }
+        public bool IgnoreUnplacedRooms {
+            get { return ignoreUnplacedRooms; }
+            set { ignoreUnplacedRooms = value; }
+        }
         private bool initialization;
         private IContainer components;
         private System.Windows.Forms.Button butOK;
@@ -47,12 +59,18 @@ namespace SybeTra
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.CheckBox chkApplyViewPhaseFilter;
+        private System.Windows.Forms.Label label3;
+        private System.Windows.Forms.CheckBox chkIgnoreDeleted;
+        private System.Windows.Forms.Label label5;
+        private System.Windows.Forms.CheckBox chkIgnoreUnplacedRooms;
 
         public RevitConfigDialog(
                             UIApplication _uiApp
-                            , int phaseId
+                            , long phaseId
                             , bool buildinglevelsOnly
                             , bool applyViewPhaseFilter
+                            , bool ignoreDeleted
+                            , bool ignoreUnplacedRooms
             ) // Constructor
         {
             // The handlers check this flag. Setting Checked and DataSource below raises
@@ -71,9 +89,13 @@ namespace SybeTra
 
             this.BuildinglevelsOnly = buildinglevelsOnly;
             this.ApplyViewPhaseFilter = applyViewPhaseFilter;
+            this.IgnoreDeleted = ignoreDeleted;
+            this.IgnoreUnplacedRooms = ignoreUnplacedRooms;
 
             this.chkBuildinglevelsOnly.Checked = this.BuildinglevelsOnly;
             this.chkApplyViewPhaseFilter.Checked = this.ApplyViewPhaseFilter;
+            this.chkIgnoreDeleted.Checked = this.IgnoreDeleted;
+            this.chkIgnoreUnplacedRooms.Checked = this.IgnoreUnplacedRooms;
 
             // Must be set before cobPhases_Initialize, which looks up the field phaseId to choose
             // the preselected entry.
@@ -87,24 +109,24 @@ namespace SybeTra
         {
             
             // ComboBox mit Projektphasen initialisieren
-            Dictionary<int, string> listPhases = new Dictionary<int, string>();
+            Dictionary<long, string> listPhases = new Dictionary<long, string>();
             // The "<all>" entry uses InvalidElementId as its key. A PhaseId with that value
             // therefore means no phase restriction.
             listPhases.Add(
-                ElementId.InvalidElementId.IntegerValue,
+                ElementId.InvalidElementId.Value,
                 "<all>"
             );
             foreach (Phase phase in this.rvtDoc.Phases)
             {
                 listPhases.Add(
-                   phase.Id.IntegerValue,
+                   phase.Id.Value,
                    phase.Name
                 );
             }
 
             // Sorting by id keeps the list order stable. Items stay KeyValuePair<int, string>,
             // which the casts below rely on.
-            var sortedListPhases = listPhases.OrderBy(entry => entry.Key);
+            var sortedListPhases = listPhases.OrderBy(entry => entry.Key).ToList();
 
             this.cobPhases.DataSource = new BindingSource(sortedListPhases, null);
             this.cobPhases.ValueMember = "Key";
@@ -118,7 +140,7 @@ namespace SybeTra
                 int i = 0;
                 for (i = 0; i < this.cobPhases.Items.Count; i++)
                 {
-                    if (((KeyValuePair<int, string>)this.cobPhases.Items[i]).Key.Equals(phaseId))
+                    if (((KeyValuePair<long, string>)this.cobPhases.Items[i]).Key.Equals(phaseId))
                     {
                         this.cobPhases.SelectedIndex = i;
                         break;
@@ -137,7 +159,7 @@ namespace SybeTra
         {
             if (!initialization)
             {
-                var item = (KeyValuePair<int, string>)this.cobPhases.SelectedItem;
+                var item = (KeyValuePair<long, string>)this.cobPhases.SelectedItem;
                 PhaseId = item.Key;  
             }
         }
@@ -175,6 +197,28 @@ namespace SybeTra
             }
         }
 
+        private void chkIgnoreDeleted_CheckedChanged(object sender, EventArgs e)
+        {
+            if (!initialization)
+            {
+                if (this.chkIgnoreDeleted.CheckState.Equals(CheckState.Checked))
+                    IgnoreDeleted = true;
+                else
+                    IgnoreDeleted = false;
+            }
+        }
+
+        private void chkIgnoreUnplacedRooms_CheckedChanged(object sender, EventArgs e)
+        {
+            if (!initialization)
+            {
+                if (this.chkIgnoreUnplacedRooms.CheckState.Equals(CheckState.Checked))
+                    IgnoreUnplacedRooms = true;
+                else
+                    IgnoreUnplacedRooms = false;
+            }
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -194,11 +238,15 @@ namespace SybeTra
             this.label1 = new System.Windows.Forms.Label();
             this.label2 = new System.Windows.Forms.Label();
             this.chkApplyViewPhaseFilter = new System.Windows.Forms.CheckBox();
+            this.label3 = new System.Windows.Forms.Label();
+            this.chkIgnoreDeleted = new System.Windows.Forms.CheckBox();
+            this.label5 = new System.Windows.Forms.Label();
+            this.chkIgnoreUnplacedRooms = new System.Windows.Forms.CheckBox();
             this.SuspendLayout();
             // 
             // butOK
             // 
-            this.butOK.Location = new System.Drawing.Point(9, 130);
+            this.butOK.Location = new System.Drawing.Point(9, 146);
             this.butOK.Margin = new System.Windows.Forms.Padding(2);
             this.butOK.Name = "butOK";
             this.butOK.Size = new System.Drawing.Size(353, 19);
@@ -268,11 +316,55 @@ namespace SybeTra
             this.chkApplyViewPhaseFilter.UseVisualStyleBackColor = true;
             this.chkApplyViewPhaseFilter.CheckedChanged += new System.EventHandler(this.chkApplyViewPhaseFilter_CheckedChanged);
             // 
+            // label3
+            // 
+            this.label3.AutoSize = true;
+            this.label3.Location = new System.Drawing.Point(11, 97);
+            this.label3.Name = "label3";
+            this.label3.Size = new System.Drawing.Size(150, 13);
+            this.label3.TabIndex = 15;
+            this.label3.Text = "Gelöschte Elemente ignorieren:";
+            // 
+            // chkIgnoreDeleted
+            // 
+            this.chkIgnoreDeleted.AutoSize = true;
+            this.chkIgnoreDeleted.Location = new System.Drawing.Point(179, 97);
+            this.chkIgnoreDeleted.Margin = new System.Windows.Forms.Padding(2);
+            this.chkIgnoreDeleted.Name = "chkIgnoreDeleted";
+            this.chkIgnoreDeleted.Size = new System.Drawing.Size(15, 14);
+            this.chkIgnoreDeleted.TabIndex = 16;
+            this.chkIgnoreDeleted.UseVisualStyleBackColor = true;
+            this.chkIgnoreDeleted.CheckedChanged += new System.EventHandler(this.chkIgnoreDeleted_CheckedChanged);
+            // 
+            // label5
+            // 
+            this.label5.AutoSize = true;
+            this.label5.Location = new System.Drawing.Point(11, 121);
+            this.label5.Name = "label5";
+            this.label5.Size = new System.Drawing.Size(163, 13);
+            this.label5.TabIndex = 17;
+            this.label5.Text = "Nicht platzierte Räume ignorieren:";
+            // 
+            // chkIgnoreUnplacedRooms
+            // 
+            this.chkIgnoreUnplacedRooms.AutoSize = true;
+            this.chkIgnoreUnplacedRooms.Location = new System.Drawing.Point(179, 121);
+            this.chkIgnoreUnplacedRooms.Margin = new System.Windows.Forms.Padding(2);
+            this.chkIgnoreUnplacedRooms.Name = "chkIgnoreUnplacedRooms";
+            this.chkIgnoreUnplacedRooms.Size = new System.Drawing.Size(15, 14);
+            this.chkIgnoreUnplacedRooms.TabIndex = 18;
+            this.chkIgnoreUnplacedRooms.UseVisualStyleBackColor = true;
+            this.chkIgnoreUnplacedRooms.CheckedChanged += new System.EventHandler(this.chkIgnoreUnplacedRooms_CheckedChanged);
+            // 
             // RevitConfigDialog
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(373, 160);
+            this.ClientSize = new System.Drawing.Size(373, 176);
+            this.Controls.Add(this.chkIgnoreUnplacedRooms);
+            this.Controls.Add(this.label5);
+            this.Controls.Add(this.chkIgnoreDeleted);
+            this.Controls.Add(this.label3);
             this.Controls.Add(this.chkApplyViewPhaseFilter);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.label1);
