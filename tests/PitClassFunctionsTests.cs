@@ -12,6 +12,12 @@ namespace PitISRevitInterface.Tests
         static readonly string s_dxf = s_res.GetString("TestDxf");
 
         [Fact]
+        public void TheProgramRunsOnItsEmbeddedSamples()
+        {
+            typeof(Test).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] });
+        }
+
+        [Fact]
         public void LocationPointIsReadFromTheSample()
         {
             PitStaticClassFunctions.getLOCATIONPOINT(s_cad, out double[] point);
