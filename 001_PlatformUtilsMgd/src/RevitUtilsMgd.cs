@@ -3467,7 +3467,7 @@ namespace PlatformUtilsMgd
             FormatOptions fo = null;
             try
             {
-                fo = sm_uiApp.ActiveUIDocument.Document.GetUnits().GetFormatOptions(fidPUT);
+                fo = sm_uiApp.ActiveUIDocument.Document.GetUnits().GetFormatOptions(pi_rParam.Definition.GetDataType());
             }
             catch(Exception e)
             {
@@ -3557,7 +3557,7 @@ namespace PlatformUtilsMgd
             FormatOptions fo = null;
             try
             {
-                fo = sm_uiApp.ActiveUIDocument.Document.GetUnits().GetFormatOptions(fidPUT);
+                fo = sm_uiApp.ActiveUIDocument.Document.GetUnits().GetFormatOptions(pi_rParam.Definition.GetDataType());
             }
             catch (Exception e)
             {
