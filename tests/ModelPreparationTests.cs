@@ -7,8 +7,10 @@ using Xunit;
 
 namespace PitISRevitInterface.Tests
 {
-    public class ModelPreparationTests
+    public class ModelPreparationTests : IDisposable
     {
+        // GlobalStrings.UserPath falls back to the user's data folder: each test gets its own.
+        readonly string m_dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         readonly TestHost m_host = new TestHost();
         readonly Level m_level;
         readonly Room m_office;
@@ -17,6 +19,7 @@ namespace PitISRevitInterface.Tests
 
         public ModelPreparationTests()
         {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_host.Dir);
             m_level = m_host.AddLevel("EG", 0);
             m_level.SetCategory(BuiltInCategory.OST_Levels);
             m_office = new Room(m_host.Doc, m_level, "Buero", "1", new[] { new XYZ(0, 0, 0), new XYZ(10, 0, 0), new XYZ(10, 10, 0), new XYZ(0, 10, 0) });
@@ -25,6 +28,11 @@ namespace PitISRevitInterface.Tests
             m_stair = m_host.Doc.Add(new Element());
             m_stair.SetCategory(BuiltInCategory.OST_Stairs);
             m_stair.HostBoundingBox = new BoundingBoxXYZ { Min = new XYZ(8, 4, 0), Max = new XYZ(12, 6, 9) };
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_dataHome);
         }
 
         static string Value(Element element, string name)
