@@ -21,7 +21,6 @@ namespace PitISRevitInterface.Tests
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_host.Dir);
             m_level = m_host.AddLevel("EG", 0);
-            m_level.SetCategory(BuiltInCategory.OST_Levels);
             m_office = new Room(m_host.Doc, m_level, "Buero", "1", new[] { new XYZ(0, 0, 0), new XYZ(10, 0, 0), new XYZ(10, 10, 0), new XYZ(0, 10, 0) });
             m_hall = new Room(m_host.Doc, m_level, "Flur", "2", new[] { new XYZ(10, 0, 0), new XYZ(20, 0, 0), new XYZ(20, 10, 0), new XYZ(10, 10, 0) });
             // A stair running across the border of both rooms.

@@ -174,6 +174,7 @@ namespace Autodesk.Revit.DB
         public double Elevation { get; set; }
         public double ProjectElevation => Elevation;
         public override ElementId LevelId => Id;
+        public override Category Category => base.Category ?? (Document == null ? null : Category.GetCategory(Document, BuiltInCategory.OST_Levels));
     }
 
     public partial class ProjectInfo : Element
