@@ -99,4 +99,25 @@ namespace PitISRevitInterface.Tests
             form.Find<Button>(name).PerformClick();
         }
     }
+
+    static class TestModel
+    {
+        /// <summary>Revit's part: a model element of the category on the level, a 2 x 1 x 1 ft box from x.</summary>
+        public static Element AddBoxElement(this TestHost host, BuiltInCategory category, Level level, double x)
+        {
+            Element element = host.Doc.Add(new Element());
+            element.SetCategory(category);
+            element.SetLevelId(level.Id);
+            element.HostBoundingBox = new BoundingBoxXYZ { Min = new XYZ(x, 0, 0), Max = new XYZ(x + 2, 1, 1) };
+            return element;
+        }
+
+        /// <summary>Revit's part: a floor plan of the level, the active view of the document.</summary>
+        public static ViewPlan ShowPlan(this TestHost host, Level level)
+        {
+            ViewPlan plan = new ViewPlan(host.Doc, level);
+            host.Doc.ActiveView = plan;
+            return plan;
+        }
+    }
 }
