@@ -43,14 +43,14 @@ namespace PitISRevitInterface.Tests
             t.SetFailureHandlingOptions(options);
             bool ok = Dialogs.Drive<CreateAreaPlan, bool>(() => BIMVisualization.CreateAreaPlan(m_host.UiApp, out p, out s, out newScheme), form =>
             {
-                Pick(form.Find<ComboBox>("cobAreaSchema"), "Gross");
-                Pick(form.Find<ComboBox>("cobLevels"), "EG");
+                form.Find<ComboBox>("cobAreaSchema").Pick("Gross");
+                form.Find<ComboBox>("cobLevels").Pick("EG");
                 form.Find<CheckBox>("chkPitOnly").Checked = false;
-                Pick(form.Find<ComboBox>("cobParameter"), "Name");
+                form.Find<ComboBox>("cobParameter").Pick("Name");
                 if (value != null)
                 {
                     form.Find<CheckBox>("chkIsolate").Checked = true;
-                    Pick(form.Find<ComboBox>("cobParameterLabel"), value);
+                    form.Find<ComboBox>("cobParameterLabel").Pick(value);
                 }
                 Dialogs.Click(form, "butOK");
             });
@@ -58,13 +58,6 @@ namespace PitISRevitInterface.Tests
             plan = p;
             schedule = s;
             return ok;
-        }
-
-        static void Pick(ComboBox combo, string text)
-        {
-            var texts = combo.Items.Cast<object>().Select(combo.GetItemText).ToList();
-            if (!texts.Contains(text)) throw new System.Exception(combo.Name + ": " + string.Join("|", texts));
-            combo.SelectedIndex = texts.IndexOf(text);
         }
 
         List<Area> Areas()

@@ -99,4 +99,15 @@ namespace PitISRevitInterface.Tests
             form.Find<Button>(name).PerformClick();
         }
     }
+
+    static class DialogInput
+    {
+        /// <summary>Selects the entry of a combo box by its shown text, as a user picks it.</summary>
+        public static void Pick(this ComboBox combo, string text)
+        {
+            var texts = combo.Items.Cast<object>().Select(combo.GetItemText).ToList();
+            if (!texts.Contains(text)) throw new ArgumentException(combo.Name + " has no entry '" + text + "': " + string.Join("|", texts));
+            combo.SelectedIndex = texts.IndexOf(text);
+        }
+    }
 }

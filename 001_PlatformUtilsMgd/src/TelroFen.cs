@@ -601,6 +601,7 @@ namespace PlatformUtilsMgd
                     {
                         return false;
                     }
+                    pitDefinitionFile = rvtApp.OpenSharedParameterFile();
                 }
 
                 CategorySet myCategories = new CategorySet();

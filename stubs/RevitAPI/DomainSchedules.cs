@@ -260,7 +260,9 @@ namespace Autodesk.Revit.DB
             foreach (var entry in doc.ParameterBindings.Entries)
             {
                 if (!(entry.Binding is ElementBinding eb) || !eb.Categories.Contains(cat)) continue;
-                Add(entry.Binding is TypeBinding ? ScheduleFieldType.ElementType : ScheduleFieldType.Instance, Parameter.ForDefinition(entry.Definition));
+                var bound = Parameter.ForDefinition(entry.Definition);
+                ((InternalDefinition)bound.Definition).m_id = entry.Key.m_id;   // the id that the elements' bound parameter has
+                Add(entry.Binding is TypeBinding ? ScheduleFieldType.ElementType : ScheduleFieldType.Instance, bound);
             }
             if (withElementParameters)
             {
