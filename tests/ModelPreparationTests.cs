@@ -7,10 +7,8 @@ using Xunit;
 
 namespace PitISRevitInterface.Tests
 {
-    public class ModelPreparationTests : IDisposable
+    public class ModelPreparationTests
     {
-        // GlobalStrings.UserPath falls back to the user's data folder: each test gets its own.
-        readonly string m_dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         readonly TestHost m_host = new TestHost();
         readonly Level m_level;
         readonly Room m_office;
@@ -19,7 +17,6 @@ namespace PitISRevitInterface.Tests
 
         public ModelPreparationTests()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_host.Dir);
             m_level = m_host.AddLevel("EG", 0);
             m_office = new Room(m_host.Doc, m_level, "Buero", "1", new[] { new XYZ(0, 0, 0), new XYZ(10, 0, 0), new XYZ(10, 10, 0), new XYZ(0, 10, 0) });
             m_hall = new Room(m_host.Doc, m_level, "Flur", "2", new[] { new XYZ(10, 0, 0), new XYZ(20, 0, 0), new XYZ(20, 10, 0), new XYZ(10, 10, 0) });
@@ -27,11 +24,6 @@ namespace PitISRevitInterface.Tests
             m_stair = m_host.Doc.Add(new Element());
             m_stair.SetCategory(BuiltInCategory.OST_Stairs);
             m_stair.HostBoundingBox = new BoundingBoxXYZ { Min = new XYZ(8, 4, 0), Max = new XYZ(12, 6, 9) };
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_dataHome);
         }
 
         static string Value(Element element, string name)

@@ -22,6 +22,8 @@ namespace PitISRevitInterface.Tests
         {
             Dir = Path.Combine(Path.GetTempPath(), "PitIS.Tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Dir);
+            // GlobalStrings.UserPath (the shared parameter file's folder) falls back to the user's data folder: one per test.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Dir);
             App = new RevitApplication();
             Doc = new Document(App, Path.Combine(Dir, "Model.rvt"));
             Doc.Save();
@@ -97,6 +99,14 @@ namespace PitISRevitInterface.Tests
         public static void Click(this Form form, string name)
         {
             form.Find<Button>(name).PerformClick();
+        }
+
+        /// <summary>Selects the entry of a combo box by its shown text, as a user picks it.</summary>
+        public static void Pick(this ComboBox combo, string text)
+        {
+            var texts = combo.Items.Cast<object>().Select(combo.GetItemText).ToList();
+            if (!texts.Contains(text)) throw new ArgumentException(combo.Name + " has no entry '" + text + "': " + string.Join("|", texts));
+            combo.SelectedIndex = texts.IndexOf(text);
         }
     }
 

@@ -51,6 +51,7 @@ namespace Autodesk.Revit.DB
         {
             document.Add(this);
             SetTypeId(symbol.Id);
+            SetName(symbol.Name);
             SetCategory(symbol.Category);
             SetLocation(new LocationPoint(point));
             if (level != null) SetLevelId(level.Id);
@@ -146,6 +147,7 @@ namespace Autodesk.Revit.DB
             document.Add(this);
             SetCategory(BuiltInCategory.OST_Walls);
             SetTypeId(wallType.Id);
+            SetName(wallType.Name);
             SetLevelId(level.Id);
             double z = level.Elevation;
             SetLocation(new LocationCurve(Line.CreateBound(new XYZ(start.X, start.Y, z), new XYZ(end.X, end.Y, z))));
