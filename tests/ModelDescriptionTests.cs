@@ -76,6 +76,8 @@ namespace PitISRevitInterface.Tests
             {
                 "Name:ELEMENT_PARAMETER:ROOM_NAME", "pit_CAD_Data:ELEMENT_PARAMETER:INVALID", "pit_NameNr:PIT:INVALID", "Area:CLASS_PROPERTY:INVALID"
             });
+            Parameter cadData = new FilteredElementCollector(m_host.Doc).OfCategory(BuiltInCategory.OST_Rooms).FirstElement().LookupParameter("pit_CAD_Data");
+            Assert.Equal(cadData.GUID.ToString(), room.Elements("Parameter").Single(p => p.Attribute("name").Value == "pit_CAD_Data").Attribute("guid").Value);
 
             XElement level = CategoryNode(model, BuiltInCategory.OST_Levels).Elements("Element").Single();
             Assert.Equal("EG", level.Attribute("name").Value);

@@ -313,7 +313,7 @@ namespace PlatformUtilsMgd
                     string builtinparameter = ((BuiltInParameter)(-1)).ToString();
                     // Shared parameters carry a GUID; every other definition is cast to
                     // InternalDefinition to read its built-in parameter.
-                    if (p.Definition.GetType().Equals(typeof(ExternalDefinition)))
+                    if (p.IsShared)
                     {
                         guid = p.GUID.ToString();
                     }
