@@ -261,37 +261,13 @@ namespace Autodesk.Revit.UI
             m_uiApp = uiApp;
         }
 
-        public AddInId ActiveAddInId
-        {
-            get { return m_uiApp.ActiveAddInId; }
-        }
-
-        public IntPtr MainWindowHandle
-        {
-            get { return m_uiApp.MainWindowHandle; }
-        }
-
         /// <summary>The same event as UIApplication.Idling: the sender is the UIApplication.</summary>
         public event EventHandler<IdlingEventArgs> Idling
         {
             add { m_uiApp.Idling += value; }
             remove { m_uiApp.Idling -= value; }
         }
-
-        public void CreateRibbonTab(string tabName)
-        {
-            RibbonHost.CreateTab(tabName);
-        }
-
-        public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
-        {
-            return RibbonHost.CreatePanel(tabName, panelName);
-        }
-
-        public List<RibbonPanel> GetRibbonPanels(string tabName)
-        {
-            return RibbonHost.GetPanels(tabName);
-        }
+    }
     }
 
     public interface IExternalEventHandler
