@@ -268,7 +268,6 @@ namespace Autodesk.Revit.UI
             remove { m_uiApp.Idling -= value; }
         }
     }
-    }
 
     public interface IExternalEventHandler
     {
