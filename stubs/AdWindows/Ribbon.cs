@@ -87,7 +87,6 @@ namespace Autodesk.Windows
         public string Name { get; set; }
         public string Title { get; set; }
         public string KeyTip { get; set; }
-        public bool IsVisible { get; set; } = true;
 
         public RibbonPanelCollection Panels
         {
@@ -97,11 +96,6 @@ namespace Autodesk.Windows
         public TabTheme ThemeInternal
         {
             get { return m_theme; }
-        }
-
-        public bool IsActive
-        {
-            get { return ReferenceEquals(ComponentManager.Ribbon.ActiveTab, this); }
         }
 
         public event EventHandler Activated;
@@ -170,7 +164,6 @@ namespace Autodesk.Windows
         public string KeyTip { get; set; }
         public object ToolTip { get; set; }
         public bool IsEnabled { get; set; } = true;
-        public bool IsVisible { get; set; } = true;
         public bool ShowText { get; set; } = true;
         public bool ShowImage { get; set; } = true;
         public RibbonItemSize Size { get; set; } = RibbonItemSize.Standard;

@@ -17,29 +17,18 @@ namespace Autodesk.Windows
     }
 
     /// <summary>
-    /// A task dialog. This host has no user: Show records the dialog in Shown and answers with the
+    /// A task dialog. This host has no user: Show answers with the
     /// default button (DefaultButton when set, else the first common button; OK without buttons).
     /// Answers are the Windows dialog result ids (OK 1, Cancel 2, Retry 4, Yes 6, No 7, Close 8).
     /// </summary>
     public class TaskDialog
     {
-        private static readonly List<TaskDialog> sm_shown = new List<TaskDialog>();
-
         public TaskDialogCommonButtons CommonButtons { get; set; }
-        public string WindowTitle { get; set; }
         public string MainInstruction { get; set; }
-        public string ContentText { get; set; }
         public int DefaultButton { get; set; }
-
-        /// <summary>Host record: every dialog shown, oldest first.</summary>
-        public static IList<TaskDialog> Shown
-        {
-            get { return sm_shown; }
-        }
 
         public int Show()
         {
-            sm_shown.Add(this);
             if (DefaultButton != 0) return DefaultButton;
             if ((CommonButtons & TaskDialogCommonButtons.Ok) != 0) return 1;
             if ((CommonButtons & TaskDialogCommonButtons.Yes) != 0) return 6;

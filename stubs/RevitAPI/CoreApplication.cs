@@ -13,8 +13,6 @@ namespace Autodesk.Revit.ApplicationServices
         Brazilian_Portuguese = 14, English_GB = 15,
     }
 
-    public enum ProductType { Unknown = 0, Revit = 1, MEP = 2, Structure = 3, Architecture = 4, LT = 5 }
-
     /// <summary>The host application (partial: other stand-in files add members such as Create).</summary>
     public partial class Application : IDisposable
     {
@@ -25,24 +23,13 @@ namespace Autodesk.Revit.ApplicationServices
         public Application() { }
 
         public string VersionNumber { get; set; } = "2024";
-        public string SubVersionNumber { get; set; } = "2024.0";
-        public string VersionName { get; set; } = "Host 2024";
-        public string VersionBuild { get; set; } = "24.0.0.0";
         public LanguageType Language { get; set; } = LanguageType.English_USA;
-        public ProductType Product { get; set; } = ProductType.Revit;
-        public string Username { get; set; } = Environment.UserName;
-        public bool IsValidObject => true;
         /// <summary>Internal units (feet).</summary>
         public double ShortCurveTolerance => 0.0026041666666666665;
         public static double MinimumThickness => 0.0026041666666666665;
-        public double VertexTolerance => 0.0005;
-        public double AngleTolerance => Math.PI / 180.0 / 100.0;
 
         /// <summary>Documents open in this session.</summary>
         public DocumentSet Documents { get { var s = new DocumentSet(); foreach (var d in m_documents) s.Insert(d); return s; } }
-
-        /// <summary>Host/test: creates a new empty project document in this session.</summary>
-        public Document NewProjectDocument(string pathName = "") => new Document(this, pathName);
 
         /// <summary>Path of the shared parameter file (empty when none is set).</summary>
         public string SharedParametersFilename
@@ -66,10 +53,7 @@ namespace Autodesk.Revit.ApplicationServices
     public class DocumentSet : IEnumerable<Document>
     {
         private readonly List<Document> m_list = new List<Document>();
-        public int Size => m_list.Count;
-        public bool IsEmpty => m_list.Count == 0;
         public bool Insert(Document d) { if (m_list.Contains(d)) return false; m_list.Add(d); return true; }
-        public bool Contains(Document d) => m_list.Contains(d);
         public IEnumerator<Document> GetEnumerator() => m_list.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -78,8 +62,6 @@ namespace Autodesk.Revit.ApplicationServices
 namespace Autodesk.Revit.Attributes
 {
     public enum TransactionMode { Manual = 1, ReadOnly = 2 }
-    public enum RegenerationOption { Manual = 1 }
-    public enum JournalingMode { UsingCommandData = 0, NoCommandData = 1 }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
     public class TransactionAttribute : Attribute
@@ -87,80 +69,38 @@ namespace Autodesk.Revit.Attributes
         public TransactionAttribute(TransactionMode mode) { Mode = mode; }
         public TransactionMode Mode { get; }
     }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
-    public class RegenerationAttribute : Attribute
-    {
-        public RegenerationAttribute(RegenerationOption option) { Option = option; }
-        public RegenerationOption Option { get; }
-    }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
-    public class JournalingAttribute : Attribute
-    {
-        public JournalingAttribute(JournalingMode mode) { Mode = mode; }
-        public JournalingMode Mode { get; }
-    }
 }
 
 namespace Autodesk.Revit.Exceptions
 {
     public class ApplicationException : System.ApplicationException
     {
-        public ApplicationException() { }
         public ApplicationException(string message) : base(message) { }
-        public ApplicationException(string message, Exception inner) : base(message, inner) { }
     }
     public class InvalidOperationException : ApplicationException
     {
-        public InvalidOperationException() { }
         public InvalidOperationException(string message) : base(message) { }
-        public InvalidOperationException(string message, Exception inner) : base(message, inner) { }
     }
     public class ModificationOutsideTransactionException : InvalidOperationException
     {
-        public ModificationOutsideTransactionException() : base("Attempt to modify the model outside of transaction.") { }
         public ModificationOutsideTransactionException(string message) : base(message) { }
-    }
-    public class ModificationForbiddenException : InvalidOperationException
-    {
-        public ModificationForbiddenException() { }
-        public ModificationForbiddenException(string message) : base(message) { }
     }
     public class ArgumentException : ApplicationException
     {
-        public ArgumentException() { }
         public ArgumentException(string message) : base(message) { }
-        public ArgumentException(string message, Exception inner) : base(message, inner) { }
         public ArgumentException(string message, string paramName) : base(message) { ParamName = paramName; }
         public string ParamName { get; }
     }
     public class ArgumentNullException : ArgumentException
     {
-        public ArgumentNullException() { }
         public ArgumentNullException(string paramName) : base("Value cannot be null.", paramName) { }
     }
     public class ArgumentOutOfRangeException : ArgumentException
     {
-        public ArgumentOutOfRangeException() { }
         public ArgumentOutOfRangeException(string paramName) : base("The value is out of range.", paramName) { }
     }
     public class ArgumentsInconsistentException : ArgumentException
     {
-        public ArgumentsInconsistentException() { }
         public ArgumentsInconsistentException(string message) : base(message) { }
-    }
-    public class InvalidObjectException : InvalidOperationException
-    {
-        public InvalidObjectException() { }
-        public InvalidObjectException(string message) : base(message) { }
-    }
-    public class FileArgumentAlreadyExistsException : ArgumentException
-    {
-        public FileArgumentAlreadyExistsException() { }
-        public FileArgumentAlreadyExistsException(string message) : base(message) { }
-    }
-    public class OperationCanceledException : InvalidOperationException
-    {
-        public OperationCanceledException() { }
-        public OperationCanceledException(string message) : base(message) { }
     }
 }

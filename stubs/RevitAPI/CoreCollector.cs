@@ -41,25 +41,15 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector OfCategoryId(ElementId categoryId) => WherePasses(new ElementCategoryFilter(categoryId));
         public FilteredElementCollector WhereElementIsNotElementType() => WherePasses(new ElementIsElementTypeFilter(true));
         public FilteredElementCollector WhereElementIsElementType() => WherePasses(new ElementIsElementTypeFilter(false));
-        public FilteredElementCollector WhereElementIsViewIndependent() => WherePasses(new PredicateFilter(e => e.OwnerViewId == ElementId.InvalidElementId));
         public FilteredElementCollector OwnedByView(ElementId viewId) => WherePasses(new PredicateFilter(e => e.OwnerViewId == viewId));
-        public FilteredElementCollector Excluding(ICollection<ElementId> idsToExclude)
-        {
-            if (idsToExclude == null || idsToExclude.Count == 0) throw new Autodesk.Revit.Exceptions.ArgumentException("The id set is empty.", "idsToExclude");
-            return WherePasses(new ExclusionFilter(idsToExclude));
-        }
 
         private IEnumerable<Element> Run() => m_source().Where(e => m_filters.All(f => f.PassesFilter(e))).ToList();
         public IList<Element> ToElements() => Run().ToList();
-        public ICollection<ElementId> ToElementIds() => Run().Select(e => e.Id).ToList();
         public Element FirstElement() => Run().FirstOrDefault();
         public ElementId FirstElementId() => Run().FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
-        public int GetElementCount() => Run().Count();
         public IEnumerator<Element> GetEnumerator() => Run().GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         public FilteredElementIterator GetElementIterator() => new FilteredElementIterator(Run().ToList());
-        public FilteredElementIdIterator GetElementIdIterator() => new FilteredElementIdIterator(Run().Select(e => e.Id).ToList());
-        public bool IsValidObject => true;
     }
 
     public class FilteredElementIterator : IEnumerator<Element>
@@ -72,16 +62,6 @@ namespace Autodesk.Revit.DB
         object System.Collections.IEnumerator.Current => Current;
         public void Dispose() { }
     }
-    public class FilteredElementIdIterator : IEnumerator<ElementId>
-    {
-        private readonly List<ElementId> m_items; private int m_pos = -1;
-        internal FilteredElementIdIterator(List<ElementId> items) { m_items = items; }
-        public bool MoveNext() => ++m_pos < m_items.Count;
-        public void Reset() { m_pos = -1; }
-        public ElementId Current => m_items[m_pos];
-        object System.Collections.IEnumerator.Current => Current;
-        public void Dispose() { }
-    }
 
     // ---- filters ----
     public abstract class ElementFilter
@@ -90,8 +70,6 @@ namespace Autodesk.Revit.DB
         public bool Inverted { get; }
         protected abstract bool Match(Element element);
         public bool PassesFilter(Element element) => Match(element) != Inverted;
-        public bool PassesFilter(Document document, ElementId elementId) { var e = document.GetElement(elementId); return e != null && PassesFilter(e); }
-        public bool IsValidObject => true;
     }
     public abstract class ElementQuickFilter : ElementFilter { protected ElementQuickFilter(bool inverted) : base(inverted) { } }
     public abstract class ElementSlowFilter : ElementFilter { protected ElementSlowFilter(bool inverted) : base(inverted) { } }
@@ -99,7 +77,6 @@ namespace Autodesk.Revit.DB
     {
         protected readonly List<ElementFilter> m_filters;
         protected ElementLogicalFilter(IEnumerable<ElementFilter> filters) : base(false) { m_filters = filters.ToList(); }
-        public IList<ElementFilter> GetFilters() => m_filters.ToList();
     }
 
     internal sealed class PredicateFilter : ElementQuickFilter
@@ -140,72 +117,21 @@ namespace Autodesk.Revit.DB
     public class ElementCategoryFilter : ElementQuickFilter
     {
         public ElementCategoryFilter(BuiltInCategory category) : this(new ElementId(category), false) { }
-        public ElementCategoryFilter(BuiltInCategory category, bool inverted) : this(new ElementId(category), inverted) { }
         public ElementCategoryFilter(ElementId categoryId) : this(categoryId, false) { }
         public ElementCategoryFilter(ElementId categoryId, bool inverted) : base(inverted) { CategoryId = categoryId; }
         public ElementId CategoryId { get; }
         protected override bool Match(Element e) => e.Category != null && e.Category.Id == CategoryId;
     }
-    public class ElementMulticategoryFilter : ElementQuickFilter
-    {
-        private readonly HashSet<long> m_ids;
-        public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories) : this(categories, false) { }
-        public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories, bool inverted) : base(inverted) { m_ids = new HashSet<long>(categories.Select(c => (long)c)); }
-        public ElementMulticategoryFilter(ICollection<ElementId> categoryIds) : this(categoryIds, false) { }
-        public ElementMulticategoryFilter(ICollection<ElementId> categoryIds, bool inverted) : base(inverted) { m_ids = new HashSet<long>(categoryIds.Select(c => c.Value)); }
-        protected override bool Match(Element e) => e.Category != null && m_ids.Contains(e.Category.Id.Value);
-    }
     public class ElementIsElementTypeFilter : ElementQuickFilter
     {
-        public ElementIsElementTypeFilter() : this(false) { }
         /// <summary>inverted = true passes elements that are not element types.</summary>
         public ElementIsElementTypeFilter(bool inverted) : base(inverted) { }
         protected override bool Match(Element e) => e is ElementType;
     }
-    public class ExclusionFilter : ElementQuickFilter
-    {
-        private readonly HashSet<long> m_ids;
-        public ExclusionFilter(ICollection<ElementId> ids) : base(false) { m_ids = new HashSet<long>(ids.Select(i => i.Value)); }
-        protected override bool Match(Element e) => !m_ids.Contains(e.Id.Value);
-    }
-    public class ElementIdSetFilter : ElementQuickFilter
-    {
-        private readonly HashSet<long> m_ids;
-        public ElementIdSetFilter(ICollection<ElementId> ids) : base(false) { m_ids = new HashSet<long>(ids.Select(i => i.Value)); }
-        protected override bool Match(Element e) => m_ids.Contains(e.Id.Value);
-    }
-    public class ElementLevelFilter : ElementQuickFilter
-    {
-        public ElementLevelFilter(ElementId levelId) : this(levelId, false) { }
-        public ElementLevelFilter(ElementId levelId, bool inverted) : base(inverted) { LevelId = levelId; }
-        public ElementId LevelId { get; }
-        protected override bool Match(Element e) => e.LevelId == LevelId;
-    }
-    public class ElementOwnerViewFilter : ElementQuickFilter
-    {
-        public ElementOwnerViewFilter(ElementId viewId) : this(viewId, false) { }
-        public ElementOwnerViewFilter(ElementId viewId, bool inverted) : base(inverted) { ViewId = viewId; }
-        public ElementId ViewId { get; }
-        protected override bool Match(Element e) => e.OwnerViewId == ViewId;
-    }
     public class LogicalAndFilter : ElementLogicalFilter
     {
         public LogicalAndFilter(IList<ElementFilter> filters) : base(filters) { if (filters.Count == 0) throw new Autodesk.Revit.Exceptions.ArgumentException("No filters.", "filters"); }
-        public LogicalAndFilter(ElementFilter filter1, ElementFilter filter2) : base(new[] { filter1, filter2 }) { }
         protected override bool Match(Element e) => m_filters.All(f => f.PassesFilter(e));
-    }
-    public class LogicalOrFilter : ElementLogicalFilter
-    {
-        public LogicalOrFilter(IList<ElementFilter> filters) : base(filters) { if (filters.Count == 0) throw new Autodesk.Revit.Exceptions.ArgumentException("No filters.", "filters"); }
-        public LogicalOrFilter(ElementFilter filter1, ElementFilter filter2) : base(new[] { filter1, filter2 }) { }
-        protected override bool Match(Element e) => m_filters.Any(f => f.PassesFilter(e));
-    }
-    public class BoundingBoxIntersectsFilter : ElementQuickFilter
-    {
-        private readonly Outline m_outline;
-        public BoundingBoxIntersectsFilter(Outline outline) : this(outline, false) { }
-        public BoundingBoxIntersectsFilter(Outline outline, bool inverted) : base(inverted) { m_outline = outline; }
-        protected override bool Match(Element e) { var bb = e.get_BoundingBox(null); return bb != null && m_outline.Intersects(new Outline(bb.Min, bb.Max), 0); }
     }
     /// <summary>Passes elements whose geometry (their bounding box) meets the solid.</summary>
     public class ElementIntersectsSolidFilter : ElementSlowFilter
@@ -213,7 +139,6 @@ namespace Autodesk.Revit.DB
         private readonly Solid m_solid;
         public ElementIntersectsSolidFilter(Solid solid) : this(solid, false) { }
         public ElementIntersectsSolidFilter(Solid solid, bool inverted) : base(inverted) { m_solid = solid ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("solid"); }
-        public Solid GetSolid() => SolidUtils.Clone(m_solid);
         protected override bool Match(Element e)
         {
             if (e is ElementType) return false;
@@ -245,7 +170,6 @@ namespace Autodesk.Revit.DB
             if (rules == null || rules.Count == 0) throw new Autodesk.Revit.Exceptions.ArgumentException("No rules.", "rules");
             m_rules = rules.ToList();
         }
-        public IList<FilterRule> GetRules() => m_rules.ToList();
         protected override bool Match(Element e) => m_rules.All(r => r.ElementPasses(e));
     }
 
@@ -254,15 +178,12 @@ namespace Autodesk.Revit.DB
     {
         /// <summary>Whether the element passes this rule.</summary>
         public abstract bool ElementPasses(Element element);
-        public bool IsValidObject => true;
-        public ElementId GetRuleParameter() => (this as FilterValueRule)?.Provider.Parameter ?? (this as FilterInverseRule)?.GetInnerRule().GetRuleParameter() ?? ElementId.InvalidElementId;
     }
 
     public class FilterInverseRule : FilterRule
     {
         private readonly FilterRule m_inner;
         public FilterInverseRule(FilterRule innerRule) { m_inner = innerRule; }
-        public FilterRule GetInnerRule() => m_inner;
         /// <summary>Elements without the rule's parameter do not pass either.</summary>
         public override bool ElementPasses(Element e) => (!(m_inner is FilterValueRule vr) || vr.Provider.Find(e) != null) && !m_inner.ElementPasses(e);
     }
@@ -271,7 +192,6 @@ namespace Autodesk.Revit.DB
     {
         internal ParameterValueProvider Provider;
         protected FilterValueRule(FieldValueProvider provider) { Provider = provider as ParameterValueProvider ?? throw new Autodesk.Revit.Exceptions.ArgumentException("Unsupported value provider."); }
-        public FieldValueProvider GetValueProvider() => Provider;
         public override bool ElementPasses(Element e)
         {
             var p = Provider.Find(e);
@@ -285,7 +205,6 @@ namespace Autodesk.Revit.DB
         private readonly FilterStringRuleEvaluator m_eval;
         public FilterStringRule(FieldValueProvider valueProvider, FilterStringRuleEvaluator evaluator, string ruleString) : base(valueProvider) { m_eval = evaluator; RuleString = ruleString ?? ""; }
         public string RuleString { get; }
-        public FilterStringRuleEvaluator GetEvaluator() => m_eval;
         internal override bool Test(Parameter p)
         {
             string v = p.StorageType == StorageType.String ? p.AsString() : p.AsValueString();
@@ -326,20 +245,11 @@ namespace Autodesk.Revit.DB
             if (Parameter.Value < 0 && Parameter.Value >= int.MinValue && Enum.IsDefined(typeof(BuiltInParameter), (int)Parameter.Value)) return e.get_Parameter((BuiltInParameter)Parameter.Value);
             return e.AllParameters().FirstOrDefault(p => p.Id == Parameter);
         }
-        public bool IsStringValueSupported(Element e) => Find(e)?.StorageType == StorageType.String;
-        public bool IsDoubleValueSupported(Element e) => Find(e)?.StorageType == StorageType.Double;
-        public bool IsIntegerValueSupported(Element e) => Find(e)?.StorageType == StorageType.Integer;
-        public bool IsElementIdValueSupported(Element e) => Find(e)?.StorageType == StorageType.ElementId;
-        public string GetStringValue(Element e) => Find(e)?.AsString();
-        public double GetDoubleValue(Element e) => Find(e)?.AsDouble() ?? 0;
-        public int GetIntegerValue(Element e) => Find(e)?.AsInteger() ?? 0;
-        public ElementId GetElementIdValue(Element e) => Find(e)?.AsElementId() ?? ElementId.InvalidElementId;
     }
 
     public abstract class FilterStringRuleEvaluator
     {
         internal abstract bool Evaluate(string value, string rule);
-        public bool IsValidObject => true;
     }
     public class FilterStringEquals : FilterStringRuleEvaluator { internal override bool Evaluate(string v, string r) => string.Equals(v, r, StringComparison.OrdinalIgnoreCase); }
     public class FilterStringBeginsWith : FilterStringRuleEvaluator { internal override bool Evaluate(string v, string r) => v.StartsWith(r, StringComparison.OrdinalIgnoreCase); }
@@ -353,7 +263,6 @@ namespace Autodesk.Revit.DB
     public abstract class FilterNumericRuleEvaluator
     {
         internal abstract bool Evaluate(double value, double rule, double eps);
-        public bool IsValidObject => true;
     }
     public class FilterNumericEquals : FilterNumericRuleEvaluator { internal override bool Evaluate(double v, double r, double e) => Math.Abs(v - r) <= e; }
     public class FilterNumericGreater : FilterNumericRuleEvaluator { internal override bool Evaluate(double v, double r, double e) => v > r + e; }
@@ -365,7 +274,6 @@ namespace Autodesk.Revit.DB
     {
         private static ParameterValueProvider P(ElementId id) => new ParameterValueProvider(id);
         public static FilterRule CreateEqualsRule(ElementId parameter, string value) => new FilterStringRule(P(parameter), new FilterStringEquals(), value);
-        public static FilterRule CreateEqualsRule(ElementId parameter, string value, bool caseSensitive) => new FilterStringRule(P(parameter), new FilterStringEquals(), value);
         public static FilterRule CreateEqualsRule(ElementId parameter, int value) => new FilterIntegerRule(P(parameter), new FilterNumericEquals(), value);
         public static FilterRule CreateEqualsRule(ElementId parameter, double value, double epsilon) => new FilterDoubleRule(P(parameter), new FilterNumericEquals(), value, epsilon);
         public static FilterRule CreateEqualsRule(ElementId parameter, ElementId value) => new FilterElementIdRule(P(parameter), new FilterNumericEquals(), value);
@@ -395,12 +303,6 @@ namespace Autodesk.Revit.DB
         public static FilterRule CreateNotBeginsWithRule(ElementId parameter, string value) => new FilterInverseRule(CreateBeginsWithRule(parameter, value));
         public static FilterRule CreateNotEndsWithRule(ElementId parameter, string value) => new FilterInverseRule(CreateEndsWithRule(parameter, value));
         public static FilterRule CreateNotContainsRule(ElementId parameter, string value) => new FilterInverseRule(CreateContainsRule(parameter, value));
-        public static FilterRule CreateHasValueParameterRule(ElementId parameter) => new HasValueRule(P(parameter));
-        private sealed class HasValueRule : FilterValueRule
-        {
-            public HasValueRule(ParameterValueProvider p) : base(p) { }
-            internal override bool Test(Parameter p) => p.HasValue;
-        }
     }
 
     /// <summary>A named view filter: categories plus an element filter.</summary>
@@ -417,16 +319,8 @@ namespace Autodesk.Revit.DB
             document.AddInTransaction(f);
             return f;
         }
-        public static ParameterFilterElement Create(Document document, string name, ICollection<ElementId> categories, ElementFilter elementFilter)
-        {
-            var f = Create(document, name, categories); f.m_filter = elementFilter; return f;
-        }
         public static bool IsNameUnique(Document document, string name) => !document.AllElements.OfType<ParameterFilterElement>().Any(x => x.Name == name);
-        public ICollection<ElementId> GetCategories() => m_categories.ToList();
-        public void SetCategories(ICollection<ElementId> categories) { var old = m_categories; Modify(() => m_categories = old); m_categories = categories.ToList(); }
-        public ElementFilter GetElementFilter() => m_filter;
         public bool SetElementFilter(ElementFilter elementFilter) { var old = m_filter; Modify(() => m_filter = old); m_filter = elementFilter; return true; }
-        public bool ClearRules() => SetElementFilter(null);
         /// <summary>Whether an element is selected by this filter (category in the list and the element filter passes).</summary>
         public bool Selects(Element e) => e.Category != null && m_categories.Contains(e.Category.Id) && (m_filter == null || m_filter.PassesFilter(e));
     }

@@ -20,7 +20,6 @@ namespace Autodesk.Revit.DB
         private readonly string m_episode = Guid.NewGuid().ToString();
         private Units m_units = new Units(UnitSystem.Metric);
         internal Transaction m_openTransaction;
-        internal TransactionGroup m_openGroup;
         internal readonly List<FailureMessage> m_postedFailures = new List<FailureMessage>();
 
         /// <summary>Creates an empty project document (host/test). pathName may be empty (never saved).</summary>
@@ -41,14 +40,10 @@ namespace Autodesk.Revit.DB
         public string PathName { get; private set; }
         private string m_title;
         public string Title => m_title ?? (PathName.Length > 0 ? Path.GetFileNameWithoutExtension(PathName) : "Project1");
-        public bool IsFamilyDocument { get; set; }
-        public bool IsWorkshared { get; set; }
         public bool IsReadOnly { get; set; }
-        public bool IsLinked { get; set; }
         public bool IsModified { get; private set; }
         /// <summary>True while a transaction is open.</summary>
         public bool IsModifiable => m_openTransaction != null;
-        public bool IsValidObject => true;
         public Settings Settings { get; }
         public BindingMap ParameterBindings { get; }
         public ProjectInfo ProjectInformation { get; }
@@ -62,7 +57,6 @@ namespace Autodesk.Revit.DB
 
         // ---- element store ----
         internal long NextId() => m_nextId++;
-        internal bool Contains(Element e) => e.Id != null && m_elements.TryGetValue(e.Id.Value, out var x) && ReferenceEquals(x, e);
 
         /// <summary>Host/test creation: adds an element (no transaction needed, not undoable). Returns it.</summary>
         public T Add<T>(T element) where T : Element
@@ -124,8 +118,6 @@ namespace Autodesk.Revit.DB
         public IEnumerable<Element> AllElements => m_elements.Values;
 
         public Element GetElement(ElementId id) => id != null && m_elements.TryGetValue(id.Value, out var e) ? e : null;
-        public Element GetElement(string uniqueId) => uniqueId != null && m_byUniqueId.TryGetValue(uniqueId, out var e) ? e : null;
-        public Element GetElement(Reference reference) => reference == null ? null : GetElement(reference.ElementId);
 
         /// <summary>Elements that go with an element when it is deleted (hosted and owned elements).</summary>
         protected virtual IEnumerable<ElementId> DependentsOf(Element e)
@@ -171,7 +163,6 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ModificationOutsideTransactionException("Regenerate needs an open transaction.");
             RegenerateCount++;
         }
-        public bool AutoJoinElements() => true;
 
         /// <summary>Storage type of a built-in parameter.</summary>
         public StorageType get_TypeOfStorage(BuiltInParameter parameterId)
@@ -181,7 +172,6 @@ namespace Autodesk.Revit.DB
         }
 
         public Units GetUnits() => m_units.Copy();
-        public void SetUnits(Units units) { var old = m_units; Modify(() => m_units = old); m_units = units.Copy(); }
 
         /// <summary>Saves to PathName: writes a small text file there so its write time is the save time.</summary>
         public void Save()
@@ -190,32 +180,13 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The document has never been saved; use SaveAs.");
             WriteFile(PathName);
         }
-        public void Save(SaveOptions options) => Save();
-        public void SaveAs(string filepath) => SaveAs(filepath, null);
-        public void SaveAs(string filepath, SaveAsOptions options)
-        {
-            if (string.IsNullOrEmpty(filepath)) throw new Autodesk.Revit.Exceptions.ArgumentException("filepath is empty.");
-            if (File.Exists(filepath) && (options == null || !options.OverwriteExistingFile))
-                throw new Autodesk.Revit.Exceptions.FileArgumentAlreadyExistsException("The file already exists: " + filepath);
-            WriteFile(filepath);
-            PathName = filepath;
-        }
         private void WriteFile(string path)
         {
-            if (m_openTransaction != null || m_openGroup != null)
+            if (m_openTransaction != null)
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The document cannot be saved while a transaction is open.");
             File.WriteAllText(path, "Stand-in model file\r\nTitle: " + Title + "\r\nElements: " + m_elements.Count + "\r\nSaved: " + DateTime.Now.ToString("o") + "\r\n");
             SaveCount++;
             IsModified = false;
-        }
-
-        public bool Close() => Close(false);
-        public bool Close(bool saveModified)
-        {
-            if (m_openTransaction != null) throw new Autodesk.Revit.Exceptions.InvalidOperationException("A transaction is open.");
-            if (saveModified && IsModified) Save();
-            Application.m_documents.Remove(this);
-            return true;
         }
 
         public void Dispose() { }
@@ -243,12 +214,5 @@ namespace Autodesk.Revit.DB
                 yield return p;
             }
         }
-    }
-
-    public class SaveOptions { }
-    public class SaveAsOptions
-    {
-        public bool OverwriteExistingFile { get; set; }
-        public bool Compact { get; set; }
     }
 }

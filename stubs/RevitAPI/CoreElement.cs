@@ -10,20 +10,16 @@ namespace Autodesk.Revit.DB
         public static readonly ElementId InvalidElementId = new ElementId(-1L);
         public long Value { get; }
         public ElementId(long id) { Value = id; }
-        public ElementId(int id) { Value = id; }
         public ElementId(BuiltInCategory id) { Value = (long)id; }
         public ElementId(BuiltInParameter id) { Value = (long)id; }
         [Obsolete] public int IntegerValue => (int)Value;
         public bool Equals(ElementId other) => !(other is null) && other.Value == Value;
         public override bool Equals(object obj) => Equals(obj as ElementId);
         public override int GetHashCode() => Value.GetHashCode();
-        public int Compare(ElementId other) => CompareTo(other);
         public int CompareTo(ElementId other) => other is null ? 1 : Value.CompareTo(other.Value);
         public override string ToString() => Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
         public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
-        public static bool operator <(ElementId a, ElementId b) => a.Value < b.Value;
-        public static bool operator >(ElementId a, ElementId b) => a.Value > b.Value;
     }
 
     /// <summary>Base of every element of the in-memory model. Partial: other stand-in files add members.</summary>
@@ -42,7 +38,6 @@ namespace Autodesk.Revit.DB
         public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
         /// <summary>Stable per element: assigned once when the element is added to a document.</summary>
         public string UniqueId { get; internal set; } = "";
-        public bool IsValidObject => Document != null && Document.Contains(this);
 
         public virtual string Name
         {
@@ -55,7 +50,6 @@ namespace Autodesk.Revit.DB
         public BoundingBoxXYZ HostBoundingBox { get; set; }
         public ElementId OwnerViewId { get; set; } = ElementId.InvalidElementId;
         public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
-        public bool Pinned { get; set; }
 
         /// <summary>Host/test setters (no transaction needed).</summary>
         public void SetName(string name) { m_name = name ?? ""; }
@@ -70,10 +64,6 @@ namespace Autodesk.Revit.DB
         public void SetLocation(Location location) { m_location = location; if (location != null) location.m_owner = this; }
 
         public virtual ElementId GetTypeId() => m_typeId;
-        public Element ChangeTypeId(ElementId typeId)
-        {
-            var old = m_typeId; Modify(() => m_typeId = old); m_typeId = typeId; return this;
-        }
 
         public virtual BoundingBoxXYZ get_BoundingBox(View view)
         {
@@ -88,19 +78,10 @@ namespace Autodesk.Revit.DB
             return null;
         }
 
-        public virtual GeometryElement get_Geometry(Options options)
-        {
-            var bb = get_BoundingBox(null);
-            var ge = new GeometryElement();
-            if (bb != null) ge.Add(Solid.CreateBox(bb.Min, bb.Max));
-            return ge;
-        }
-
         // ---- parameters ----
         /// <summary>All parameters: the element's own ones plus those bound to its category through Document.ParameterBindings.</summary>
         public ParameterSet Parameters { get { var s = new ParameterSet(); foreach (var p in AllParameters()) s.Insert(p); return s; } }
         public ParameterMap ParametersMap { get { var m = new ParameterMap(); foreach (var p in AllParameters()) if (!m.Contains(p.Definition.Name)) m.Insert(p.Definition.Name, p); return m; } }
-        public IList<Parameter> GetOrderedParameters() => AllParameters().ToList();
         public Parameter LookupParameter(string name) => AllParameters().FirstOrDefault(p => p.Definition.Name == name);
         public IList<Parameter> GetParameters(string name) => AllParameters().Where(p => p.Definition.Name == name).ToList();
         public Parameter get_Parameter(BuiltInParameter bip) => AllParameters().FirstOrDefault(p => p.Definition is InternalDefinition d && d.BuiltInParameter == bip && bip != BuiltInParameter.INVALID);
@@ -108,7 +89,6 @@ namespace Autodesk.Revit.DB
         public Parameter get_Parameter(Definition def) => AllParameters().FirstOrDefault(p => p.Definition == def
             || (p.m_bindingEntry != null && (ReferenceEquals(p.m_bindingEntry.Key, def) || ReferenceEquals(p.m_bindingEntry.Definition, def)))
             || (def is ExternalDefinition ed && p.IsShared && p.GUID == ed.GUID));
-        public Parameter get_Parameter(ForgeTypeId parameterTypeId) => AllParameters().FirstOrDefault(p => p.Definition is InternalDefinition d && d.m_forgeId != null && d.m_forgeId == parameterTypeId);
 
         /// <summary>Host/test: add a parameter to this element (no transaction needed). Returns it.</summary>
         public Parameter AddParameter(Parameter p) { p.Element = this; m_params.Add(p); return p; }
@@ -165,7 +145,6 @@ namespace Autodesk.Revit.DB
     {
         public ElementType() { }
         public virtual string FamilyName { get; set; } = "";
-        public virtual bool CanBeDeleted => true;
     }
 
     public partial class Level : Element
@@ -196,12 +175,6 @@ namespace Autodesk.Revit.DB
     public class ElementSet : IEnumerable<Element>
     {
         private readonly List<Element> m_list = new List<Element>();
-        public int Size => m_list.Count;
-        public bool IsEmpty => m_list.Count == 0;
-        public bool Insert(Element e) { if (m_list.Contains(e)) return false; m_list.Add(e); return true; }
-        public bool Contains(Element e) => m_list.Contains(e);
-        public int Erase(Element e) => m_list.Remove(e) ? 1 : 0;
-        public void Clear() => m_list.Clear();
         public IEnumerator<Element> GetEnumerator() => m_list.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -211,15 +184,6 @@ namespace Autodesk.Revit.DB
         private Color m_color = new Color(127, 127, 127);
         private int m_transparency;
         public Material() { }
-        /// <summary>Creates a material (API: needs a transaction).</summary>
-        public static ElementId Create(Document document, string name)
-        {
-            if (!IsNameUnique(document, name)) throw new Autodesk.Revit.Exceptions.ArgumentException("The name is already in use.", "name");
-            var m = new Material(); m.SetName(name);
-            document.AddInTransaction(m);
-            m.SetCategory(BuiltInCategory.OST_Materials);
-            return m.Id;
-        }
         public static bool IsNameUnique(Document document, string name) => !document.AllElements.OfType<Material>().Any(x => x.Name == name);
         public Material Duplicate(string name)
         {
@@ -251,14 +215,6 @@ namespace Autodesk.Revit.DB
             document.AddInTransaction(sp);
             return sp;
         }
-        public static SketchPlane Create(Document document, ElementId levelId)
-        {
-            var lvl = document.GetElement(levelId) as Level ?? throw new Autodesk.Revit.Exceptions.ArgumentException("Not a level.", "levelId");
-            var sp = Create(document, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, lvl.Elevation)));
-            sp.SetLevelId(levelId); sp.SetName(lvl.Name);
-            return sp;
-        }
-        public Plane GetPlane() => m_plane;
     }
 
     public enum CategoryType { Invalid = 0, Model = 1, Annotation = 2, Internal = 3, AnalyticalModel = 4 }
@@ -272,12 +228,7 @@ namespace Autodesk.Revit.DB
         public CategoryType CategoryType { get; }
         public BuiltInCategory BuiltInCategory => Id.Value >= int.MinValue && Id.Value <= int.MaxValue && Enum.IsDefined(typeof(BuiltInCategory), (int)Id.Value) ? (BuiltInCategory)Id.Value : BuiltInCategory.INVALID;
         public bool AllowsBoundParameters { get; set; } = true;
-        public bool IsTagCategory { get; set; }
-        public bool CanAddSubcategory => Parent == null;
-        public Category Parent { get; internal set; }
         public CategoryNameMap SubCategories { get; } = new CategoryNameMap();
-        public Color LineColor { get; set; } = new Color(0, 0, 0);
-        public bool HasMaterialQuantities => CategoryType == CategoryType.Model;
         /// <summary>Whether the category's visibility can be switched in a view (model and annotation categories).</summary>
         public bool get_AllowsVisibilityControl(View view) => CategoryType == CategoryType.Model || CategoryType == CategoryType.Annotation;
         public static Category GetCategory(Document document, BuiltInCategory categoryId) => document.Settings.Categories.get_Item(categoryId);
@@ -290,23 +241,10 @@ namespace Autodesk.Revit.DB
     public class CategoryNameMap : IEnumerable<Category>
     {
         internal readonly SortedDictionary<string, Category> m_map = new SortedDictionary<string, Category>(StringComparer.Ordinal);
-        public int Size => m_map.Count;
-        public bool IsEmpty => m_map.Count == 0;
-        public bool Contains(string name) => m_map.ContainsKey(name);
         public Category get_Item(string name) => m_map.TryGetValue(name, out var c) ? c : null;
         public bool Insert(string name, Category c) { if (m_map.ContainsKey(name)) return false; m_map[name] = c; return true; }
         public IEnumerator<Category> GetEnumerator() => m_map.Values.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-        public CategoryNameMapIterator ForwardIterator() => new CategoryNameMapIterator(m_map.Values.ToList());
-    }
-
-    public class CategoryNameMapIterator
-    {
-        private readonly List<Category> m_items; private int m_pos = -1;
-        internal CategoryNameMapIterator(List<Category> items) { m_items = items; }
-        public bool MoveNext() => ++m_pos < m_items.Count;
-        public void Reset() { m_pos = -1; }
-        public Category Current => m_items[m_pos];
     }
 
     /// <summary>Categories of a document: every BuiltInCategory of the stand-in, created on first use.</summary>
@@ -328,9 +266,9 @@ namespace Autodesk.Revit.DB
         private static CategoryType CategoryTypeOf(BuiltInCategory bic)
         {
             string n = bic.ToString();
-            if (n.EndsWith("Tags") || n == "OST_TitleBlocks" || n == "OST_TextNotes" || n == "OST_Dimensions" || n == "OST_ColorFillLegends") return CategoryType.Annotation;
-            if (n == "OST_AreaSchemes" || n == "OST_Phases" || n == "OST_Views" || n == "OST_Schedules" || n == "OST_ProjectInformation" || n == "OST_Materials"
-                || n == "OST_RvtLinks" || n == "OST_Sheets" || n == "OST_AnalysisDisplayStyle" || n == "OST_DuctSystem" || n == "OST_PipingSystem") return CategoryType.Internal;
+            if (n.EndsWith("Tags") || n == "OST_TitleBlocks") return CategoryType.Annotation;
+            if (n == "OST_AreaSchemes" || n == "OST_Phases" || n == "OST_Views" || n == "OST_ProjectInformation"
+                || n == "OST_RvtLinks" || n == "OST_AnalysisDisplayStyle" || n == "OST_DuctSystem" || n == "OST_PipingSystem") return CategoryType.Internal;
             return CategoryType.Model;
         }
         public Category get_Item(BuiltInCategory bic) => m_byId.TryGetValue((long)bic, out var c) ? c : null;
@@ -340,12 +278,6 @@ namespace Autodesk.Revit.DB
         [System.Runtime.CompilerServices.IndexerName("Indexer")]
         public Category this[string name] => get_Item(name);
         internal Category Find(ElementId id) => id != null && m_byId.TryGetValue(id.Value, out var c) ? c : this.FirstOrDefault(x => x.Id == id);
-        public Category NewSubcategory(Category parent, string name)
-        {
-            m_doc.Modify(() => parent.SubCategories.m_map.Remove(name));
-            var c = new Category(m_doc, new ElementId(m_doc.NextId()), name, parent.CategoryType) { Parent = parent };
-            parent.SubCategories.Insert(name, c); return c;
-        }
     }
 
     public class Settings
@@ -358,7 +290,6 @@ namespace Autodesk.Revit.DB
     {
         public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; IsValid = true; }
         private Color() { }
-        public static Color InvalidColorValue => new Color();
         public byte Red { get; set; }
         public byte Green { get; set; }
         public byte Blue { get; set; }

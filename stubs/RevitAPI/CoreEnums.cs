@@ -31,12 +31,8 @@ namespace Autodesk.Revit.DB
         ROOM_NAME = -1000120,
         ROOM_NUMBER = -1000121,
         ROOM_AREA = -1000122,
-        ROOM_LEVEL_ID = -1000123,
-        ROOM_HEIGHT = -1000124,
         WALL_ATTR_WIDTH_PARAM = -1000125,
         VIEW_NAME = -1000126,
-        SYMBOL_NAME_PARAM = -1000127,
-        ALL_MODEL_FAMILY_NAME = -1000128,
     }
 
     /// <summary>Built-in categories named by the code and the model (values chosen by the stand-in; ElementId value == enum value).</summary>
@@ -61,19 +57,14 @@ namespace Autodesk.Revit.DB
         OST_Levels = -3000116,
         OST_ProjectInformation = -3000117,
         OST_Views = -3000118,
-        OST_Schedules = -3000119,
         OST_Phases = -3000120,
         OST_AreaSchemeLines = -3000121,
         OST_AreaTags = -3000122,
-        OST_RoomTags = -3000123,
         OST_MEPSpaces = -3000124,
         OST_MEPSpaceTags = -3000125,
-        OST_Sheets = -3000126,
-        OST_Lines = -3000127,
         OST_DuctSystem = -3000128,
         OST_PipingSystem = -3000129,
         OST_AnalysisDisplayStyle = -3000130,
-        OST_Materials = -3000131,
     }
 
     /// <summary>Parameter groups (ForgeTypeIds).</summary>
@@ -81,10 +72,6 @@ namespace Autodesk.Revit.DB
     {
         public static ForgeTypeId IdentityData { get; } = new ForgeTypeId("autodesk.parameter.group:identityData");
         public static ForgeTypeId Data { get; } = new ForgeTypeId("autodesk.parameter.group:data");
-        public static ForgeTypeId Text { get; } = new ForgeTypeId("autodesk.parameter.group:text");
-        public static ForgeTypeId Constraints { get; } = new ForgeTypeId("autodesk.parameter.group:constraints");
-        public static ForgeTypeId Geometry { get; } = new ForgeTypeId("autodesk.parameter.group:geometry");
-        public static ForgeTypeId Phasing { get; } = new ForgeTypeId("autodesk.parameter.group:phasing");
     }
 
     /// <summary>Readable names of enum members and type ids.</summary>
@@ -115,12 +102,8 @@ namespace Autodesk.Revit.DB
             { BuiltInParameter.ROOM_NAME, Tuple.Create("Name", StorageType.String, SpecTypeId.String.Text) },
             { BuiltInParameter.ROOM_NUMBER, Tuple.Create("Number", StorageType.String, SpecTypeId.String.Text) },
             { BuiltInParameter.ROOM_AREA, Tuple.Create("Area", StorageType.Double, SpecTypeId.Area) },
-            { BuiltInParameter.ROOM_LEVEL_ID, Tuple.Create("Level", StorageType.ElementId, SpecTypeId.Reference.Material) },
-            { BuiltInParameter.ROOM_HEIGHT, Tuple.Create("Unbounded Height", StorageType.Double, SpecTypeId.Length) },
             { BuiltInParameter.WALL_ATTR_WIDTH_PARAM, Tuple.Create("Width", StorageType.Double, SpecTypeId.Length) },
             { BuiltInParameter.VIEW_NAME, Tuple.Create("View Name", StorageType.String, SpecTypeId.String.Text) },
-            { BuiltInParameter.SYMBOL_NAME_PARAM, Tuple.Create("Type Name", StorageType.String, SpecTypeId.String.Text) },
-            { BuiltInParameter.ALL_MODEL_FAMILY_NAME, Tuple.Create("Family Name", StorageType.String, SpecTypeId.String.Text) },
         };
 
         public static string GetLabelFor(BuiltInParameter p)
@@ -148,23 +131,6 @@ namespace Autodesk.Revit.DB
                 case BuiltInCategory.OST_PipingSystem: return "Piping Systems";
             }
             return SplitCamel(n);
-        }
-        public static string GetLabelFor(Autodesk.Revit.ApplicationServices.LanguageType language) => SplitCamel(language.ToString().Replace("_", " "));
-        public static string GetLabelForUnit(ForgeTypeId unitTypeId) => UnitUtils.Info(unitTypeId)?.Label ?? throw new Autodesk.Revit.Exceptions.ArgumentException("Not a unit.");
-        public static string GetLabelForSpec(ForgeTypeId specTypeId) => SpecTypeId.Label(specTypeId) ?? throw new Autodesk.Revit.Exceptions.ArgumentException("Not a spec.");
-        public static string GetLabelForSymbol(ForgeTypeId symbolTypeId) => symbolTypeId?.TypeId ?? "";
-        public static string GetLabelForGroup(ForgeTypeId groupTypeId)
-        {
-            var id = groupTypeId?.TypeId ?? "";
-            int i = id.LastIndexOf(':');
-            return i < 0 ? id : SplitCamel(char.ToUpperInvariant(id[i + 1]) + id.Substring(i + 2));
-        }
-        public static string GetLabelForBuiltInParameter(ForgeTypeId parameterTypeId)
-        {
-            var id = parameterTypeId?.TypeId ?? "";
-            int i = id.LastIndexOf(':');
-            var n = i < 0 ? id : id.Substring(i + 1);
-            return Enum.TryParse(n, out BuiltInParameter p) ? GetLabelFor(p) : n;
         }
 
         private static string Readable(string n)

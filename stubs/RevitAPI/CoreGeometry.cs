@@ -16,7 +16,6 @@ namespace Autodesk.Revit.DB
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
-        public double this[int i] => i == 0 ? X : i == 1 ? Y : Z;
         public bool IsZeroLength() => GetLength() < 1e-9;
         public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
         public XYZ Normalize() { double l = GetLength(); return l < 1e-12 ? Zero : new XYZ(X / l, Y / l, Z / l); }
@@ -27,17 +26,13 @@ namespace Autodesk.Revit.DB
         public XYZ Negate() => new XYZ(-X, -Y, -Z);
         public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
         public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
-        public double TripleProduct(XYZ a, XYZ b) => DotProduct(a.CrossProduct(b));
         public double DistanceTo(XYZ o) => Subtract(o).GetLength();
-        public double AngleTo(XYZ o) { double d = GetLength() * o.GetLength(); return d < 1e-12 ? 0 : Math.Acos(Math.Max(-1, Math.Min(1, DotProduct(o) / d))); }
         public bool IsAlmostEqualTo(XYZ o) => IsAlmostEqualTo(o, 1e-9);
         public bool IsAlmostEqualTo(XYZ o, double tolerance) => o != null && DistanceTo(o) <= tolerance * Math.Max(1.0, Math.Max(GetLength(), o.GetLength()));
-        public bool IsUnitLength() => Math.Abs(GetLength() - 1) < 1e-9;
         public static XYZ operator +(XYZ a, XYZ b) => a.Add(b);
         public static XYZ operator -(XYZ a, XYZ b) => a.Subtract(b);
         public static XYZ operator -(XYZ a) => a.Negate();
         public static XYZ operator *(XYZ a, double f) => a.Multiply(f);
-        public static XYZ operator *(double f, XYZ a) => a.Multiply(f);
         public static XYZ operator /(XYZ a, double f) => a.Divide(f);
         public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.000000000}, {1:0.000000000}, {2:0.000000000})", X, Y, Z);
     }
@@ -45,13 +40,9 @@ namespace Autodesk.Revit.DB
     public class UV
     {
         public static readonly UV Zero = new UV(0, 0);
-        public UV() { }
         public UV(double u, double v) { U = u; V = v; }
         public double U { get; }
         public double V { get; }
-        public bool IsAlmostEqualTo(UV o) => Math.Abs(U - o.U) < 1e-9 && Math.Abs(V - o.V) < 1e-9;
-        public static UV operator +(UV a, UV b) => new UV(a.U + b.U, a.V + b.V);
-        public static UV operator -(UV a, UV b) => new UV(a.U - b.U, a.V - b.V);
         public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.000000000}, {1:0.000000000})", U, V);
     }
 
@@ -60,37 +51,12 @@ namespace Autodesk.Revit.DB
         public Transform(Transform source) { Origin = source.Origin; BasisX = source.BasisX; BasisY = source.BasisY; BasisZ = source.BasisZ; }
         private Transform() { }
         public static Transform Identity => new Transform { Origin = XYZ.Zero, BasisX = XYZ.BasisX, BasisY = XYZ.BasisY, BasisZ = XYZ.BasisZ };
-        public static Transform CreateTranslation(XYZ v) { var t = Identity; t.Origin = v; return t; }
-        public static Transform CreateRotation(XYZ axis, double angle) => CreateRotationAtPoint(axis, angle, XYZ.Zero);
-        public static Transform CreateRotationAtPoint(XYZ axis, double angle, XYZ point)
-        {
-            axis = axis.Normalize();
-            XYZ R(XYZ v) => v * Math.Cos(angle) + axis.CrossProduct(v) * Math.Sin(angle) + axis * (axis.DotProduct(v) * (1 - Math.Cos(angle)));
-            var t = new Transform { BasisX = R(XYZ.BasisX), BasisY = R(XYZ.BasisY), BasisZ = R(XYZ.BasisZ) };
-            t.Origin = point - t.OfVector(point);
-            return t;
-        }
         public XYZ Origin { get; set; }
         public XYZ BasisX { get; set; }
         public XYZ BasisY { get; set; }
         public XYZ BasisZ { get; set; }
-        public bool IsIdentity => Origin.IsZeroLength() && BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
-        public bool IsTranslation => BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
         public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
         public XYZ OfPoint(XYZ p) => Origin + OfVector(p);
-        public Transform Multiply(Transform right) => new Transform { Origin = OfPoint(right.Origin), BasisX = OfVector(right.BasisX), BasisY = OfVector(right.BasisY), BasisZ = OfVector(right.BasisZ) };
-        public static Transform operator *(Transform a, Transform b) => a.Multiply(b);
-        /// <summary>Inverse (bases are taken as orthonormal).</summary>
-        public Transform Inverse
-        {
-            get
-            {
-                var bx = new XYZ(BasisX.X, BasisY.X, BasisZ.X); var by = new XYZ(BasisX.Y, BasisY.Y, BasisZ.Y); var bz = new XYZ(BasisX.Z, BasisY.Z, BasisZ.Z);
-                var t = new Transform { BasisX = bx, BasisY = by, BasisZ = bz };
-                t.Origin = -t.OfVector(Origin);
-                return t;
-            }
-        }
     }
 
     public class BoundingBoxXYZ
@@ -105,20 +71,9 @@ namespace Autodesk.Revit.DB
 
     public class BoundingBoxUV
     {
-        public BoundingBoxUV() { }
         public BoundingBoxUV(double minU, double minV, double maxU, double maxV) { Min = new UV(minU, minV); Max = new UV(maxU, maxV); }
         public UV Min { get; set; } = UV.Zero;
         public UV Max { get; set; } = UV.Zero;
-    }
-
-    public class Outline
-    {
-        public Outline(XYZ minimumPoint, XYZ maximumPoint) { MinimumPoint = minimumPoint; MaximumPoint = maximumPoint; }
-        public XYZ MinimumPoint { get; set; }
-        public XYZ MaximumPoint { get; set; }
-        public bool IsEmpty => MinimumPoint.X > MaximumPoint.X || MinimumPoint.Y > MaximumPoint.Y || MinimumPoint.Z > MaximumPoint.Z;
-        public bool Contains(XYZ p, double tol) => p.X >= MinimumPoint.X - tol && p.Y >= MinimumPoint.Y - tol && p.Z >= MinimumPoint.Z - tol && p.X <= MaximumPoint.X + tol && p.Y <= MaximumPoint.Y + tol && p.Z <= MaximumPoint.Z + tol;
-        public bool Intersects(Outline o, double tol) => !(o.MinimumPoint.X > MaximumPoint.X + tol || o.MaximumPoint.X < MinimumPoint.X - tol || o.MinimumPoint.Y > MaximumPoint.Y + tol || o.MaximumPoint.Y < MinimumPoint.Y - tol || o.MinimumPoint.Z > MaximumPoint.Z + tol || o.MaximumPoint.Z < MinimumPoint.Z - tol);
     }
 
     public class Plane : GeometryObject
@@ -132,54 +87,26 @@ namespace Autodesk.Revit.DB
             if (Math.Abs(n.Z) >= 0.9) x = n.Z > 0 ? XYZ.BasisX : -XYZ.BasisX;
             return new Plane { Normal = n, Origin = origin, XVec = x, YVec = n.CrossProduct(x) };
         }
-        public static Plane CreateByOriginAndBasis(XYZ origin, XYZ basisX, XYZ basisY) => new Plane { Origin = origin, XVec = basisX.Normalize(), YVec = basisY.Normalize(), Normal = basisX.CrossProduct(basisY).Normalize() };
         public XYZ Normal { get; private set; }
         public XYZ Origin { get; private set; }
         public XYZ XVec { get; private set; }
         public XYZ YVec { get; private set; }
     }
 
-    public class Reference
-    {
-        public Reference(Element element) { ElementId = element.Id; }
-        internal Reference(ElementId id) { ElementId = id; }
-        public ElementId ElementId { get; }
-        public ElementId LinkedElementId { get; set; } = ElementId.InvalidElementId;
-        public XYZ GlobalPoint { get; set; }
-        public string ConvertToStableRepresentation(Document document) => document.GetElement(ElementId)?.UniqueId ?? ElementId.ToString();
-    }
-
     // ---- geometry objects ----
     public abstract class GeometryObject
     {
-        public ElementId GraphicsStyleId { get; set; } = ElementId.InvalidElementId;
-        public bool IsElementGeometry => true;
-        public Visibility Visibility => Visibility.Visible;
     }
-    public enum Visibility { Invisible = 0, Visible = 1 }
 
     public abstract class Curve : GeometryObject
     {
         public abstract XYZ GetEndPoint(int index);
         /// <summary>Point at a parameter (normalized: 0..1 between the ends).</summary>
         public abstract XYZ Evaluate(double parameter, bool normalized);
-        public abstract double Length { get; }
         public bool IsBound { get; protected set; } = true;
-        public virtual bool IsCyclic => false;
-        public double ApproximateLength => Length;
         public abstract IList<XYZ> Tessellate();
-        public abstract Curve CreateTransformed(Transform transform);
         public abstract Curve CreateReversed();
         public abstract Curve CreateOffset(double offsetDist, XYZ referenceVector);
-        public double GetEndParameter(int index) => index == 0 ? 0 : Length;
-        public double Distance(XYZ point) => Tessellate().Zip(Tessellate().Skip(1), (a, b) => DistToSeg(point, a, b)).DefaultIfEmpty(double.MaxValue).Min();
-        internal static double DistToSeg(XYZ p, XYZ a, XYZ b)
-        {
-            var ab = b - a; double l2 = ab.DotProduct(ab);
-            double t = l2 < 1e-18 ? 0 : Math.Max(0, Math.Min(1, (p - a).DotProduct(ab) / l2));
-            return p.DistanceTo(a + ab * t);
-        }
-        public XYZ ComputeDerivatives(double parameter, bool normalized) => (Evaluate(Math.Min(1, parameter + 1e-6), true) - Evaluate(Math.Max(0, parameter - 1e-6), true)).Normalize();
     }
 
     public class Line : Curve
@@ -192,8 +119,6 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentsInconsistentException("The points are too close together.");
             return new Line { m_p0 = endpoint1, m_p1 = endpoint2 };
         }
-        public static Line CreateUnbound(XYZ origin, XYZ direction) => new Line { m_p0 = origin, m_p1 = origin + direction.Normalize(), IsBound = false };
-        public XYZ Origin => m_p0;
         public XYZ Direction => (m_p1 - m_p0).Normalize();
         public override XYZ GetEndPoint(int index)
         {
@@ -202,9 +127,7 @@ namespace Autodesk.Revit.DB
             return index == 0 ? m_p0 : m_p1;
         }
         public override XYZ Evaluate(double parameter, bool normalized) => normalized ? m_p0 + (m_p1 - m_p0) * parameter : m_p0 + Direction * parameter;
-        public override double Length => IsBound ? m_p0.DistanceTo(m_p1) : double.PositiveInfinity;
         public override IList<XYZ> Tessellate() => new List<XYZ> { m_p0, m_p1 };
-        public override Curve CreateTransformed(Transform t) => new Line { m_p0 = t.OfPoint(m_p0), m_p1 = t.OfPoint(m_p1), IsBound = IsBound };
         public override Curve CreateReversed() => new Line { m_p0 = m_p1, m_p1 = m_p0, IsBound = IsBound };
         /// <summary>Moves the line by offsetDist along Direction x referenceVector.</summary>
         public override Curve CreateOffset(double offsetDist, XYZ referenceVector)
@@ -234,20 +157,12 @@ namespace Autodesk.Revit.DB
             arc.m_a0 = 0; arc.m_a1 = arc.Angle(c); if (arc.m_a1 <= 0) arc.m_a1 += 2 * Math.PI;
             return arc;
         }
-        public static Arc Create(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis)
-            => new Arc { m_center = center, m_r = radius, m_a0 = startAngle, m_a1 = endAngle, m_x = xAxis.Normalize(), m_y = yAxis.Normalize() };
         private double Angle(XYZ p) { var v = p - m_center; return Math.Atan2(v.DotProduct(m_y), v.DotProduct(m_x)); }
         private XYZ At(double ang) => m_center + m_x * (m_r * Math.Cos(ang)) + m_y * (m_r * Math.Sin(ang));
-        public XYZ Center => m_center;
-        public double Radius => m_r;
         public XYZ Normal => m_x.CrossProduct(m_y);
-        public XYZ XDirection => m_x;
-        public XYZ YDirection => m_y;
         public override XYZ GetEndPoint(int index) => index == 0 ? At(m_a0) : At(m_a1);
         public override XYZ Evaluate(double parameter, bool normalized) => At(normalized ? m_a0 + (m_a1 - m_a0) * parameter : m_a0 + parameter / m_r);
-        public override double Length => m_r * (m_a1 - m_a0);
         public override IList<XYZ> Tessellate() { var l = new List<XYZ>(); for (int i = 0; i <= 16; i++) l.Add(Evaluate(i / 16.0, true)); return l; }
-        public override Curve CreateTransformed(Transform t) => new Arc { m_center = t.OfPoint(m_center), m_x = t.OfVector(m_x), m_y = t.OfVector(m_y), m_r = m_r, m_a0 = m_a0, m_a1 = m_a1 };
         public override Curve CreateReversed() => Create(GetEndPoint(1), GetEndPoint(0), Evaluate(0.5, true));
         public override Curve CreateOffset(double offsetDist, XYZ referenceVector)
         {
@@ -262,9 +177,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Curve> m_curves = new List<Curve>();
         public CurveLoop() { }
-        public static CurveLoop Create(IList<Curve> curves) { var l = new CurveLoop(); foreach (var c in curves) l.Append(c); return l; }
-        public static CurveLoop CreateViaCopy(CurveLoop original) => Create(original.m_curves);
-        public static CurveLoop CreateViaTransform(CurveLoop loop, Transform t) => Create(loop.m_curves.Select(c => c.CreateTransformed(t)).ToList());
         /// <summary>Appends a curve; it must start where the loop ends.</summary>
         public void Append(Curve curve)
         {
@@ -272,41 +184,16 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The curve is not contiguous with the loop.");
             m_curves.Add(curve);
         }
-        public int NumberOfCurves() => m_curves.Count;
         public bool IsOpen() => m_curves.Count == 0 || !m_curves.Last().GetEndPoint(1).IsAlmostEqualTo(m_curves[0].GetEndPoint(0), 1e-6);
-        public double GetExactLength() => m_curves.Sum(c => c.Length);
-        public bool HasPlane() => !IsOpen();
         public IEnumerator<Curve> GetEnumerator() => m_curves.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-        public CurveLoopIterator GetCurveLoopIterator() => new CurveLoopIterator(m_curves);
         internal List<XYZ> Polygon() { var pts = new List<XYZ>(); foreach (var c in m_curves) { var t = c.Tessellate(); pts.AddRange(t.Take(t.Count - 1)); } return pts; }
-    }
-    public class CurveLoopIterator
-    {
-        private readonly List<Curve> m_items; private int m_pos = -1;
-        internal CurveLoopIterator(List<Curve> items) { m_items = items; }
-        public bool MoveNext() => ++m_pos < m_items.Count;
-        public void Reset() { m_pos = -1; }
-        public Curve Current => m_items[m_pos];
-    }
-
-    public class CurveArray : IEnumerable<Curve>
-    {
-        private readonly List<Curve> m_list = new List<Curve>();
-        public int Size => m_list.Count;
-        public bool IsEmpty => m_list.Count == 0;
-        public void Append(Curve c) => m_list.Add(c);
-        public Curve get_Item(int i) => m_list[i];
-        public IEnumerator<Curve> GetEnumerator() => m_list.GetEnumerator();
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     // ---- locations ----
     public abstract class Location
     {
         internal Element m_owner;
-        public bool Move(XYZ translation) { var t = Transform.CreateTranslation(translation); Apply(t); return true; }
-        internal abstract void Apply(Transform t);
     }
     public class LocationPoint : Location
     {
@@ -317,8 +204,6 @@ namespace Autodesk.Revit.DB
             get => m_point;
             set { var old = m_point; m_owner?.Modify(() => m_point = old); m_point = value; }
         }
-        public double Rotation => m_rotation;
-        internal override void Apply(Transform t) => Point = t.OfPoint(m_point);
     }
     public class LocationCurve : Location
     {
@@ -329,33 +214,9 @@ namespace Autodesk.Revit.DB
             get => m_curve;
             set { var old = m_curve; m_owner?.Modify(() => m_curve = old); m_curve = value; }
         }
-        internal override void Apply(Transform t) => Curve = m_curve.CreateTransformed(t);
     }
 
     // ---- solids (straight prisms: a planar polygon loop swept along a direction) ----
-    public enum ViewDetailLevel { Undefined = 0, Coarse = 1, Medium = 2, Fine = 3 }
-
-    public class Options
-    {
-        public bool ComputeReferences { get; set; }
-        public bool IncludeNonVisibleObjects { get; set; }
-        public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
-        public View View { get; set; }
-    }
-
-    public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
-    {
-        private readonly List<GeometryObject> m_items = new List<GeometryObject>();
-        internal void Add(GeometryObject o) => m_items.Add(o);
-        public IEnumerator<GeometryObject> GetEnumerator() => m_items.GetEnumerator();
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-        public GeometryElement GetTransformed(Transform t)
-        {
-            var g = new GeometryElement();
-            foreach (var o in m_items) g.Add(o is Solid s ? SolidUtils.CreateTransformed(s, t) : o is Curve c ? c.CreateTransformed(t) : o);
-            return g;
-        }
-    }
 
     public class Solid : GeometryObject
     {
@@ -376,8 +237,6 @@ namespace Autodesk.Revit.DB
             return Math.Abs(sum.DotProduct(n)) / 2;
         }
         private double BaseArea => m_loops.Count == 0 ? 0 : Area2D(m_loops[0], m_dir) - m_loops.Skip(1).Sum(l => Area2D(l, m_dir));
-        public double Volume => BaseArea * m_height;
-        public double SurfaceArea => m_loops.Count == 0 ? 0 : 2 * BaseArea + m_loops.Sum(l => Perimeter(l)) * m_height;
         private static double Perimeter(List<XYZ> l) { double p = 0; for (int i = 0; i < l.Count; i++) p += l[i].DistanceTo(l[(i + 1) % l.Count]); return p; }
         private IEnumerable<XYZ> AllPoints => m_loops.SelectMany(l => l.Concat(l.Select(p => p + m_dir * m_height)));
         public BoundingBoxXYZ GetBoundingBox()
@@ -385,12 +244,6 @@ namespace Autodesk.Revit.DB
             var pts = AllPoints.ToList();
             if (pts.Count == 0) return new BoundingBoxXYZ();
             return new BoundingBoxXYZ { Min = new XYZ(pts.Min(p => p.X), pts.Min(p => p.Y), pts.Min(p => p.Z)), Max = new XYZ(pts.Max(p => p.X), pts.Max(p => p.Y), pts.Max(p => p.Z)) };
-        }
-        public XYZ ComputeCentroid()
-        {
-            if (m_loops.Count == 0) return XYZ.Zero;
-            var l = m_loops[0]; var c = XYZ.Zero; foreach (var p in l) c += p;
-            return c / l.Count + m_dir * (m_height / 2);
         }
         public EdgeArray Edges
         {
@@ -490,14 +343,11 @@ namespace Autodesk.Revit.DB
 
     public class SolidCurveIntersectionOptions
     {
-        public SolidCurveIntersectionMode ResultType { get; set; } = SolidCurveIntersectionMode.CurveSegmentsInside;
     }
-    public enum SolidCurveIntersectionMode { CurveSegmentsInside = 0, CurveSegmentsOutside = 1 }
     public class SolidCurveIntersection : IEnumerable<Curve>
     {
         internal readonly List<Curve> m_segments = new List<Curve>();
         public int SegmentCount => m_segments.Count;
-        public Curve GetCurveSegment(int index) => m_segments[index];
         public IEnumerator<Curve> GetEnumerator() => m_segments.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -507,29 +357,18 @@ namespace Autodesk.Revit.DB
         private readonly XYZ m_a, m_b;
         internal Edge(XYZ a, XYZ b) { m_a = a; m_b = b; }
         public Curve AsCurve() => Line.CreateBound(m_a, m_b);
-        public double ApproximateLength => m_a.DistanceTo(m_b);
-        public IList<XYZ> Tessellate() => new List<XYZ> { m_a, m_b };
     }
     public class EdgeArray : IEnumerable<Edge>
     {
         private readonly List<Edge> m_list = new List<Edge>();
-        public int Size => m_list.Count;
-        public bool IsEmpty => m_list.Count == 0;
         public void Append(Edge e) => m_list.Add(e);
-        public Edge get_Item(int i) => m_list[i];
         public IEnumerator<Edge> GetEnumerator() => m_list.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public abstract class Face : GeometryObject
     {
-        public abstract double Area { get; }
         public abstract BoundingBoxUV GetBoundingBox();
-        public abstract XYZ Evaluate(UV params_);
-        public abstract XYZ ComputeNormal(UV point);
-        public ElementId MaterialElementId { get; internal set; } = ElementId.InvalidElementId;
-        public Reference Reference => null;
-        public bool IsTwoSided => false;
     }
     public class PlanarFace : Face
     {
@@ -544,31 +383,16 @@ namespace Autodesk.Revit.DB
         public XYZ XVector { get; }
         public XYZ YVector { get; }
         private UV Param(XYZ p) => new UV((p - Origin).DotProduct(XVector), (p - Origin).DotProduct(YVector));
-        public override double Area
-        {
-            get { var s = XYZ.Zero; for (int i = 0; i < m_pts.Count; i++) s += m_pts[i].CrossProduct(m_pts[(i + 1) % m_pts.Count]); return Math.Abs(s.DotProduct(FaceNormal)) / 2; }
-        }
         public override BoundingBoxUV GetBoundingBox()
         {
             var uv = m_pts.Select(Param).ToList();
             return new BoundingBoxUV(uv.Min(x => x.U), uv.Min(x => x.V), uv.Max(x => x.U), uv.Max(x => x.V));
         }
-        public override XYZ Evaluate(UV p) => Origin + XVector * p.U + YVector * p.V;
-        public override XYZ ComputeNormal(UV point) => FaceNormal;
-        public IList<CurveLoop> GetEdgesAsCurveLoops()
-        {
-            var l = new CurveLoop();
-            for (int i = 0; i < m_pts.Count; i++) l.Append(Line.CreateBound(m_pts[i], m_pts[(i + 1) % m_pts.Count]));
-            return new List<CurveLoop> { l };
-        }
     }
     public class FaceArray : IEnumerable<Face>
     {
         private readonly List<Face> m_list = new List<Face>();
-        public int Size => m_list.Count;
-        public bool IsEmpty => m_list.Count == 0;
         public void Append(Face f) => m_list.Add(f);
-        public Face get_Item(int i) => m_list[i];
         public IEnumerator<Face> GetEnumerator() => m_list.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -600,6 +424,5 @@ namespace Autodesk.Revit.DB
             foreach (var l in solid.m_loops) s.m_loops.Add(l.Select(transform.OfPoint).ToList());
             return s;
         }
-        public static Solid Clone(Solid solid) => CreateTransformed(solid, Transform.Identity);
     }
 }

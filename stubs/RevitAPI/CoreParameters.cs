@@ -65,7 +65,6 @@ namespace Autodesk.Revit.DB
         }
         private Guid m_guid;
         public bool HasValue => m_value != null;
-        public bool IsValidObject => true;
         public ElementId Id
         {
             get
@@ -142,7 +141,6 @@ namespace Autodesk.Revit.DB
             var units = Element?.Document?.GetUnits() ?? new Units(UnitSystem.Metric);
             return units.GetFormatOptions(spec).GetUnitTypeId();
         }
-        public ForgeTypeId GetTypeId() => (Definition as InternalDefinition)?.m_forgeId ?? new ForgeTypeId("");
 
         private bool Write(object value)
         {
@@ -160,47 +158,21 @@ namespace Autodesk.Revit.DB
             if (value == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException("value");
             return StorageType == StorageType.ElementId && Write(value);
         }
-        /// <summary>Parses text in the document's display units.</summary>
-        public bool SetValueString(string text)
-        {
-            if (StorageType != StorageType.Double && StorageType != StorageType.Integer) return false;
-            var units = Element?.Document?.GetUnits() ?? new Units(UnitSystem.Metric);
-            if (!UnitFormatUtils.TryParse(units, Definition.GetDataType(), text, out double v)) return false;
-            return StorageType == StorageType.Double ? Set(v) : Set((int)Math.Round(v));
-        }
-        public bool ClearValue() => Write(null);
         public override string ToString() => Definition.Name;
     }
 
     public class ParameterSet : IEnumerable<Parameter>
     {
         private readonly List<Parameter> m_list = new List<Parameter>();
-        public int Size => m_list.Count;
-        public bool IsEmpty => m_list.Count == 0;
         public bool Insert(Parameter p) { if (m_list.Contains(p)) return false; m_list.Add(p); return true; }
-        public bool Contains(Parameter p) => m_list.Contains(p);
-        public bool Erase(Parameter p) => m_list.Remove(p);
-        public void Clear() => m_list.Clear();
         public IEnumerator<Parameter> GetEnumerator() => m_list.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-        public ParameterSetIterator ForwardIterator() => new ParameterSetIterator(m_list);
-    }
-
-    public class ParameterSetIterator
-    {
-        private readonly List<Parameter> m_items; private int m_pos = -1;
-        internal ParameterSetIterator(List<Parameter> items) { m_items = items; }
-        public bool MoveNext() => ++m_pos < m_items.Count;
-        public void Reset() { m_pos = -1; }
-        public object Current => m_items[m_pos];
     }
 
     /// <summary>Parameters by name (first of each name); enumerates the parameters.</summary>
     public class ParameterMap : IEnumerable<Parameter>
     {
         private readonly List<KeyValuePair<string, Parameter>> m_list = new List<KeyValuePair<string, Parameter>>();
-        public int Size => m_list.Count;
-        public bool IsEmpty => m_list.Count == 0;
         public bool Contains(string name) => m_list.Any(x => x.Key == name);
         public Parameter get_Item(string name) => m_list.FirstOrDefault(x => x.Key == name).Value;
         [System.Runtime.CompilerServices.IndexerName("Indexer")]
@@ -208,17 +180,6 @@ namespace Autodesk.Revit.DB
         public bool Insert(string name, Parameter p) { if (Contains(name)) return false; m_list.Add(new KeyValuePair<string, Parameter>(name, p)); return true; }
         public IEnumerator<Parameter> GetEnumerator() => m_list.Select(x => x.Value).GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-        public ParameterMapIterator ForwardIterator() => new ParameterMapIterator(m_list);
-    }
-
-    public class ParameterMapIterator
-    {
-        private readonly List<KeyValuePair<string, Parameter>> m_items; private int m_pos = -1;
-        internal ParameterMapIterator(List<KeyValuePair<string, Parameter>> items) { m_items = items; }
-        public bool MoveNext() => ++m_pos < m_items.Count;
-        public void Reset() { m_pos = -1; }
-        public object Current => m_items[m_pos].Value;
-        public string Key => m_items[m_pos].Key;
     }
 
     // ---- definitions ----
@@ -246,10 +207,6 @@ namespace Autodesk.Revit.DB
             if (bip != BuiltInParameter.INVALID) m_forgeId = new ForgeTypeId("autodesk.parameter.aec.revit.parameter:" + bip);
         }
         public BuiltInParameter BuiltInParameter { get; }
-        public bool Visible => m_visible;
-        public ElementId Id => m_id ?? (BuiltInParameter != BuiltInParameter.INVALID ? new ElementId(BuiltInParameter) : ElementId.InvalidElementId);
-        public ForgeTypeId GetParameterTypeId() => m_forgeId ?? new ForgeTypeId("");
-        public bool VariesAcrossGroups => false;
     }
 
     /// <summary>A definition from a shared parameter file.</summary>

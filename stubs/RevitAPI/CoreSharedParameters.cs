@@ -21,7 +21,6 @@ namespace Autodesk.Revit.DB
         }
         public string Filename { get; }
         public DefinitionGroups Groups { get; }
-        public bool IsValidObject => true;
 
         private static readonly Dictionary<string, ForgeTypeId> sm_oldNames = new Dictionary<string, ForgeTypeId>(StringComparer.OrdinalIgnoreCase)
         {
@@ -76,13 +75,10 @@ namespace Autodesk.Revit.DB
         internal readonly List<DefinitionGroup> m_groups = new List<DefinitionGroup>();
         private readonly DefinitionFile m_file;
         internal DefinitionGroups(DefinitionFile file) { m_file = file; }
-        public int Size => m_groups.Count;
-        public bool IsEmpty => m_groups.Count == 0;
         /// <summary>The group of that name, or null.</summary>
         public DefinitionGroup get_Item(string name) => m_groups.FirstOrDefault(g => g.Name == name);
         [System.Runtime.CompilerServices.IndexerName("Indexer")]
         public DefinitionGroup this[string name] => get_Item(name);
-        public bool Contains(DefinitionGroup g) => m_groups.Contains(g);
         public DefinitionGroup Create(string name)
         {
             if (string.IsNullOrEmpty(name) || name.Contains("\t")) throw new Autodesk.Revit.Exceptions.ArgumentException("Invalid group name.");
@@ -99,7 +95,6 @@ namespace Autodesk.Revit.DB
         public string Name { get; }
         public DefinitionFile OwnerFile { get; }
         public Definitions Definitions { get; }
-        public bool IsValidObject => true;
     }
 
     public class Definitions : IEnumerable<Definition>
@@ -107,13 +102,10 @@ namespace Autodesk.Revit.DB
         internal readonly List<Definition> m_defs = new List<Definition>();
         private readonly DefinitionGroup m_group;
         internal Definitions(DefinitionGroup group) { m_group = group; }
-        public int Size => m_defs.Count;
-        public bool IsEmpty => m_defs.Count == 0;
         /// <summary>The definition of that name, or null.</summary>
         public Definition get_Item(string name) => m_defs.FirstOrDefault(d => d.Name == name);
         [System.Runtime.CompilerServices.IndexerName("Indexer")]
         public Definition this[string name] => get_Item(name);
-        public bool Contains(Definition d) => m_defs.Contains(d);
         /// <summary>Creates a shared definition and appends it to the file (a new GUID unless one is given).</summary>
         public Definition Create(ExternalDefinitionCreationOptions options)
         {
@@ -152,13 +144,11 @@ namespace Autodesk.Revit.DB
     }
     public class InstanceBinding : ElementBinding
     {
-        public InstanceBinding() { }
         public InstanceBinding(CategorySet categorySet) : base(categorySet) { }
         internal override Binding Copy() => new InstanceBinding(Categories.Copy());
     }
     public class TypeBinding : ElementBinding
     {
-        public TypeBinding() { }
         public TypeBinding(CategorySet categorySet) : base(categorySet) { }
         internal override Binding Copy() => new TypeBinding(Categories.Copy());
     }
@@ -166,24 +156,11 @@ namespace Autodesk.Revit.DB
     public class CategorySet : IEnumerable<Category>
     {
         private readonly List<Category> m_list = new List<Category>();
-        public int Size => m_list.Count;
-        public bool IsEmpty => m_list.Count == 0;
         public bool Insert(Category c) { if (c == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException("category"); if (Contains(c)) return false; m_list.Add(c); return true; }
         public bool Contains(Category c) => c != null && m_list.Any(x => x.Id == c.Id);
-        public int Erase(Category c) => m_list.RemoveAll(x => c != null && x.Id == c.Id);
-        public void Clear() => m_list.Clear();
         internal CategorySet Copy() { var s = new CategorySet(); s.m_list.AddRange(m_list); return s; }
         public IEnumerator<Category> GetEnumerator() => m_list.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-        public CategorySetIterator ForwardIterator() => new CategorySetIterator(m_list);
-    }
-    public class CategorySetIterator
-    {
-        private readonly List<Category> m_items; private int m_pos = -1;
-        internal CategorySetIterator(List<Category> items) { m_items = items; }
-        public bool MoveNext() => ++m_pos < m_items.Count;
-        public void Reset() { m_pos = -1; }
-        public object Current => m_items[m_pos];
     }
 
     /// <summary>
@@ -213,8 +190,6 @@ namespace Autodesk.Revit.DB
         }
         private Entry Find(Definition def) => def == null ? null : m_entries.FirstOrDefault(e => Same(e.Definition, def) || ReferenceEquals(e.Key, def));
 
-        public int Size => m_entries.Count;
-        public bool IsEmpty => m_entries.Count == 0;
         public bool Contains(Definition key) => Find(key) != null;
         public Binding get_Item(Definition key) => Find(key)?.Binding.Copy();
         [System.Runtime.CompilerServices.IndexerName("Indexer")]
@@ -236,7 +211,6 @@ namespace Autodesk.Revit.DB
             m_doc.Modify(() => m_entries.Remove(entry));
             return true;
         }
-        public bool ReInsert(Definition key, Binding item) => ReInsert(key, item, null);
         public bool ReInsert(Definition key, Binding item, ForgeTypeId parameterGroup)
         {
             Check(key, item);
@@ -249,22 +223,6 @@ namespace Autodesk.Revit.DB
             m_doc.Modify(() => { e.Binding = oldB; e.Group = oldG; });
             return true;
         }
-        public bool Remove(Definition key)
-        {
-            var e = Find(key);
-            if (e == null) return false;
-            m_doc.Modify(null);
-            int i = m_entries.IndexOf(e);
-            m_entries.RemoveAt(i);
-            m_doc.Modify(() => m_entries.Insert(i, e));
-            return true;
-        }
-        public void Clear()
-        {
-            m_doc.Modify(null);
-            var old = m_entries.ToList(); m_entries.Clear();
-            m_doc.Modify(() => m_entries.AddRange(old));
-        }
         private void Check(Definition key, Binding item)
         {
             if (key == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException("key");
@@ -274,7 +232,6 @@ namespace Autodesk.Revit.DB
         }
 
         public DefinitionBindingMapIterator ForwardIterator() => new DefinitionBindingMapIterator(m_entries.ToList());
-        public DefinitionBindingMapIterator ReverseIterator() { var l = m_entries.ToList(); l.Reverse(); return new DefinitionBindingMapIterator(l); }
         public IEnumerator<Binding> GetEnumerator() => m_entries.Select(e => e.Binding.Copy()).GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -284,9 +241,7 @@ namespace Autodesk.Revit.DB
         private readonly List<BindingMap.Entry> m_items; private int m_pos = -1;
         internal DefinitionBindingMapIterator(List<BindingMap.Entry> items) { m_items = items; }
         public bool MoveNext() => ++m_pos < m_items.Count;
-        public void Reset() { m_pos = -1; }
         /// <summary>The bound definition as the document holds it (an InternalDefinition).</summary>
         public Definition Key => m_items[m_pos].Key;
-        public object Current => m_items[m_pos].Binding.Copy();
     }
 }

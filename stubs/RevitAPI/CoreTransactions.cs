@@ -21,12 +21,9 @@ namespace Autodesk.Revit.DB
             Name = name ?? "";
         }
         public string Name { get; private set; }
-        public bool IsValidObject => true;
         public TransactionStatus GetStatus() => m_status;
         public bool HasStarted() => m_status == TransactionStatus.Started || HasEnded();
         public bool HasEnded() => m_status == TransactionStatus.Committed || m_status == TransactionStatus.RolledBack;
-        public string GetName() => Name;
-        public void SetName(string name) { Name = name; }
 
         public TransactionStatus Start(string name) { Name = name ?? ""; return Start(); }
         public TransactionStatus Start()
@@ -68,7 +65,6 @@ namespace Autodesk.Revit.DB
             if (rollback) { Undo(); m_status = TransactionStatus.RolledBack; }
             else
             {
-                if (m_doc.m_openGroup != null) m_doc.m_openGroup.m_undo.AddRange(m_undo);
                 m_undo.Clear();
                 m_status = TransactionStatus.Committed;
             }
@@ -86,14 +82,12 @@ namespace Autodesk.Revit.DB
             m_status = TransactionStatus.RolledBack;
             return m_status;
         }
-        public TransactionStatus RollBack(FailureHandlingOptions options) => RollBack();
 
         private void Undo()
         {
             for (int i = m_undo.Count - 1; i >= 0; i--) m_undo[i]();
             m_undo.Clear();
         }
-        internal void RunUndo() => Undo();
 
         public FailureHandlingOptions GetFailureHandlingOptions() => m_failureOptions.Clone();
         public void SetFailureHandlingOptions(FailureHandlingOptions options) { m_failureOptions = options?.Clone() ?? new FailureHandlingOptions(); }
@@ -102,64 +96,6 @@ namespace Autodesk.Revit.DB
         {
             if (m_status == TransactionStatus.Started) RollBack();
         }
-    }
-
-    public class TransactionGroup : IDisposable
-    {
-        internal readonly List<Action> m_undo = new List<Action>();
-        private readonly Document m_doc;
-        private TransactionStatus m_status = TransactionStatus.Uninitialized;
-        public TransactionGroup(Document document) : this(document, "") { }
-        public TransactionGroup(Document document, string name) { m_doc = document; Name = name ?? ""; }
-        public string Name { get; set; }
-        public bool IsValidObject => true;
-        public TransactionStatus GetStatus() => m_status;
-        public bool HasStarted() => m_status != TransactionStatus.Uninitialized;
-        public bool HasEnded() => m_status == TransactionStatus.Committed || m_status == TransactionStatus.RolledBack;
-        public TransactionStatus Start(string name) { Name = name ?? ""; return Start(); }
-        public TransactionStatus Start()
-        {
-            if (m_status == TransactionStatus.Started || m_doc.m_openGroup != null || m_doc.m_openTransaction != null)
-                throw new Autodesk.Revit.Exceptions.InvalidOperationException("A transaction or group is already open in this document.");
-            m_doc.m_openGroup = this; m_status = TransactionStatus.Started; return m_status;
-        }
-        private void End(bool undo)
-        {
-            if (m_status != TransactionStatus.Started) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The group has not been started.");
-            if (m_doc.m_openTransaction != null) throw new Autodesk.Revit.Exceptions.InvalidOperationException("A transaction inside the group is still open.");
-            if (undo) for (int i = m_undo.Count - 1; i >= 0; i--) m_undo[i]();
-            m_undo.Clear();
-            m_doc.m_openGroup = null;
-            m_status = undo ? TransactionStatus.RolledBack : TransactionStatus.Committed;
-        }
-        public TransactionStatus Commit() { End(false); return m_status; }
-        public TransactionStatus Assimilate() { End(false); return m_status; }
-        public TransactionStatus RollBack() { End(true); return m_status; }
-        public void Dispose() { if (m_status == TransactionStatus.Started && m_doc.m_openTransaction == null) RollBack(); }
-    }
-
-    public class SubTransaction : IDisposable
-    {
-        private readonly Document m_doc;
-        private int m_mark = -1;
-        private TransactionStatus m_status = TransactionStatus.Uninitialized;
-        public SubTransaction(Document document) { m_doc = document; }
-        public TransactionStatus GetStatus() => m_status;
-        public TransactionStatus Start()
-        {
-            if (m_doc.m_openTransaction == null) throw new Autodesk.Revit.Exceptions.InvalidOperationException("A sub-transaction needs an open transaction.");
-            m_mark = m_doc.m_openTransaction.m_undo.Count; m_status = TransactionStatus.Started; return m_status;
-        }
-        public TransactionStatus Commit() { Check(); m_status = TransactionStatus.Committed; return m_status; }
-        public TransactionStatus RollBack()
-        {
-            Check();
-            var list = m_doc.m_openTransaction.m_undo;
-            for (int i = list.Count - 1; i >= m_mark; i--) { list[i](); list.RemoveAt(i); }
-            m_status = TransactionStatus.RolledBack; return m_status;
-        }
-        private void Check() { if (m_status != TransactionStatus.Started || m_doc.m_openTransaction == null) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The sub-transaction is not open."); }
-        public void Dispose() { if (m_status == TransactionStatus.Started && m_doc.m_openTransaction != null) RollBack(); }
     }
 
     // ---- failures ----
@@ -176,12 +112,6 @@ namespace Autodesk.Revit.DB
         private IFailuresPreprocessor m_pre;
         public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { m_pre = preprocessor; return this; }
         public IFailuresPreprocessor GetFailuresPreprocessor() => m_pre;
-        public bool GetClearAfterRollback() => ClearAfterRollback;
-        public FailureHandlingOptions SetClearAfterRollback(bool v) { ClearAfterRollback = v; return this; }
-        public bool ClearAfterRollback { get; private set; }
-        public FailureHandlingOptions SetForcedModalHandling(bool v) { ForcedModalHandling = v; return this; }
-        public bool ForcedModalHandling { get; private set; } = true;
-        public bool IsValidObject => true;
         internal FailureHandlingOptions Clone() => (FailureHandlingOptions)MemberwiseClone();
     }
 
@@ -214,7 +144,6 @@ namespace Autodesk.Revit.DB
         public FailureMessage(FailureDefinitionId id, FailureSeverity severity) { m_id = id; m_severity = severity; }
         public FailureDefinitionId GetFailureDefinitionId() => m_id;
         public FailureSeverity GetSeverity() => m_severity;
-        public string GetDescriptionText() => BuiltInFailures.DescriptionOf(m_id);
         public FailureMessage SetFailingElement(ElementId id) { m_failing.Clear(); m_failing.Add(id); return this; }
         public FailureMessage SetFailingElements(ICollection<ElementId> ids) { m_failing.Clear(); m_failing.AddRange(ids); return this; }
         public ICollection<ElementId> GetFailingElements() => m_failing.ToList();
@@ -226,9 +155,7 @@ namespace Autodesk.Revit.DB
         internal FailureMessageAccessor(FailureMessage msg) { m_msg = msg; }
         public FailureDefinitionId GetFailureDefinitionId() => m_msg.GetFailureDefinitionId();
         public FailureSeverity GetSeverity() => m_msg.GetSeverity();
-        public string GetDescriptionText() => m_msg.GetDescriptionText();
         public ICollection<ElementId> GetFailingElementIds() => m_msg.GetFailingElements();
-        public bool IsValidObject => true;
     }
 
     public class FailuresAccessor
@@ -239,10 +166,7 @@ namespace Autodesk.Revit.DB
         internal FailuresAccessor(Document doc, Transaction trans) { m_doc = doc; m_trans = trans; }
         private void Check() { if (!m_valid) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The failures accessor is no longer valid."); }
         public Document GetDocument() { Check(); return m_doc; }
-        public string GetTransactionName() => m_trans.GetName();
         public IList<FailureMessageAccessor> GetFailureMessages() { Check(); return m_doc.m_postedFailures.Select(f => new FailureMessageAccessor(f)).ToList(); }
-        public IList<FailureMessageAccessor> GetFailureMessages(FailureSeverity severity) => GetFailureMessages().Where(f => f.GetSeverity() == severity).ToList();
-        public FailureSeverity GetSeverity() => m_doc.m_postedFailures.Count == 0 ? FailureSeverity.None : m_doc.m_postedFailures.Max(f => f.GetSeverity());
         public void DeleteWarning(FailureMessageAccessor failure)
         {
             Check();
@@ -251,7 +175,6 @@ namespace Autodesk.Revit.DB
             m_doc.m_postedFailures.Remove(failure.m_msg);
         }
         public void DeleteAllWarnings() { Check(); m_doc.m_postedFailures.RemoveAll(f => f.GetSeverity() == FailureSeverity.Warning); }
-        public void ResolveFailure(FailureMessageAccessor failure) { Check(); m_doc.m_postedFailures.Remove(failure.m_msg); }
         public ICollection<ElementId> DeleteElements(IList<ElementId> idsToDelete) { Check(); return m_doc.Delete(idsToDelete.ToList()); }
     }
 
@@ -264,7 +187,6 @@ namespace Autodesk.Revit.DB
             var g = new Guid(guid); sm_defs[g] = Tuple.Create(sev, text); return new FailureDefinitionId(g);
         }
         internal static FailureSeverity SeverityOf(FailureDefinitionId id) => id != null && sm_defs.TryGetValue(id.Guid, out var d) ? d.Item1 : FailureSeverity.Warning;
-        internal static string DescriptionOf(FailureDefinitionId id) => id != null && sm_defs.TryGetValue(id.Guid, out var d) ? d.Item2 : "";
 
         public static class RoomFailures
         {

@@ -9,14 +9,9 @@ namespace Autodesk.Revit.DB
 {
     public class ForgeTypeId : IEquatable<ForgeTypeId>
     {
-        public ForgeTypeId() : this("") { }
         public ForgeTypeId(string typeId) { TypeId = typeId ?? ""; }
         public string TypeId { get; }
-        public bool Empty() => TypeId.Length == 0;
-        public bool IsValidObject => true;
         public bool Equals(ForgeTypeId o) => !(o is null) && o.TypeId == TypeId;
-        public bool StrictlyEquals(ForgeTypeId o) => Equals(o);
-        public bool SameTypeIdAs(ForgeTypeId o) => Equals(o);
         public override bool Equals(object obj) => Equals(obj as ForgeTypeId);
         public override int GetHashCode() => TypeId.GetHashCode();
         public override string ToString() => TypeId;
@@ -35,7 +30,6 @@ namespace Autodesk.Revit.DB
         }
         /// <summary>The dimension of a measurable spec, else null.</summary>
         internal static string DimensionOf(ForgeTypeId spec) => spec != null && sm_specs.TryGetValue(spec, out var t) ? t.Item1 : null;
-        internal static string Label(ForgeTypeId spec) => spec != null && sm_specs.TryGetValue(spec, out var t) ? t.Item2 : null;
         internal static IEnumerable<ForgeTypeId> Measurable => sm_specs.Where(x => x.Value.Item1 != null).Select(x => x.Key);
 
         public static ForgeTypeId Length { get; } = Spec("aec:length", "length", "Length");
@@ -43,29 +37,6 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId Volume { get; } = Spec("aec:volume", "volume", "Volume");
         public static ForgeTypeId Angle { get; } = Spec("aec:angle", "angle", "Angle");
         public static ForgeTypeId Number { get; } = Spec("aec:number", "number", "Number");
-        public static ForgeTypeId Mass { get; } = Spec("aec.structural:mass", "mass", "Mass");
-        public static ForgeTypeId Force { get; } = Spec("aec.structural:force", "force", "Force");
-        public static ForgeTypeId Moment { get; } = Spec("aec.structural:moment", "moment", "Moment");
-        public static ForgeTypeId Stress { get; } = Spec("aec.structural:stress", "pressure", "Stress");
-        public static ForgeTypeId HvacPressure { get; } = Spec("aec.hvac:pressure", "pressure", "Pressure");
-        public static ForgeTypeId HvacPower { get; } = Spec("aec.hvac:power", "power", "Power");
-        public static ForgeTypeId ElectricalPower { get; } = Spec("aec.electrical:power", "power", "Electrical Power");
-        public static ForgeTypeId Energy { get; } = Spec("aec.energy:energy", "energy", "Energy");
-        public static ForgeTypeId HvacTemperature { get; } = Spec("aec.hvac:temperature", "temperature", "Temperature");
-        public static ForgeTypeId Current { get; } = Spec("aec.electrical:current", "current", "Current");
-        public static ForgeTypeId ElectricalPotential { get; } = Spec("aec.electrical:electricalPotential", "potential", "Electrical Potential");
-        public static ForgeTypeId Time { get; } = Spec("aec:time", "time", "Time");
-        public static ForgeTypeId ElectricalFrequency { get; } = Spec("aec.electrical:electricalFrequency", "frequency", "Frequency");
-        public static ForgeTypeId AirFlow { get; } = Spec("aec.hvac:airFlow", "flow", "Air Flow");
-        public static ForgeTypeId Flow { get; } = Spec("aec.piping:flow", "flow", "Flow");
-        public static ForgeTypeId HvacVelocity { get; } = Spec("aec.hvac:velocity", "velocity", "Velocity");
-        public static ForgeTypeId MassDensity { get; } = Spec("aec:massDensity", "density", "Density");
-        public static ForgeTypeId LuminousFlux { get; } = Spec("aec.electrical:luminousFlux", "luminousflux", "Luminous Flux");
-        public static ForgeTypeId Illuminance { get; } = Spec("aec.electrical:illuminance", "illuminance", "Illuminance");
-        public static ForgeTypeId ThermalConductivity { get; } = Spec("aec.energy:thermalConductivity", "thermalconductivity", "Thermal Conductivity");
-        public static ForgeTypeId HeatTransferCoefficient { get; } = Spec("aec.energy:heatTransferCoefficient", "heattransfer", "Heat Transfer Coefficient");
-        public static ForgeTypeId HvacPowerDensity { get; } = Spec("aec.hvac:powerDensity", "powerdensity", "Power Density");
-        public static ForgeTypeId ThermalMass { get; } = Spec("aec.energy:thermalMass", "thermalmass", "Thermal Mass");
 
         public static class String
         {
@@ -84,7 +55,6 @@ namespace Autodesk.Revit.DB
         public static class Reference
         {
             public static ForgeTypeId Material { get; } = Spec("reference:material", null, "Material");
-            public static ForgeTypeId Image { get; } = Spec("reference:image", null, "Image");
         }
     }
 
@@ -105,7 +75,6 @@ namespace Autodesk.Revit.DB
             return f;
         }
         public static ForgeTypeId General { get; } = U("general", "number", 1, "General", "");
-        public static ForgeTypeId Fixed { get; } = U("fixed", "number", 1, "Fixed", "");
         public static ForgeTypeId Percentage { get; } = U("percentage", "number", 100, "Percentage", "%");
         public static ForgeTypeId PerMille { get; } = U("perMille", "number", 1000, "Per mille", "\u2030");
         public static ForgeTypeId Feet { get; } = U("feet", "length", 1, "Feet", "'");
@@ -131,7 +100,6 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId CubicMillimeters { get; } = U("cubicMillimeters", "volume", F * F * F * 1e9, "Cubic millimeters", "mm\u00b3");
         public static ForgeTypeId Liters { get; } = U("liters", "volume", F * F * F * 1e3, "Liters", "L");
         public static ForgeTypeId UsGallons { get; } = U("usGallons", "volume", F * F * F / 0.003785411784, "US gallons", "gal");
-        public static ForgeTypeId Radians { get; } = U("radians", "angle", 1, "Radians", "rad");
         public static ForgeTypeId Degrees { get; } = U("degrees", "angle", 180.0 / Math.PI, "Degrees", "\u00b0");
         public static ForgeTypeId Kilograms { get; } = U("kilograms", "mass", 1, "Kilograms", "kg");
         public static ForgeTypeId Tonnes { get; } = U("tonnes", "mass", 0.001, "Tonnes", "t");
@@ -147,7 +115,6 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId KilogramsForcePerSquareMeter { get; } = U("kilogramsForcePerSquareMeter", "pressure", 1 / F / 9.80665, "Kilograms force per square meter", "kgf/m\u00b2");
         public static ForgeTypeId Watts { get; } = U("watts", "power", F * F, "Watts", "W");
         public static ForgeTypeId Kilowatts { get; } = U("kilowatts", "power", F * F / 1e3, "Kilowatts", "kW");
-        public static ForgeTypeId Joules { get; } = U("joules", "energy", F * F, "Joules", "J");
         public static ForgeTypeId KilowattHours { get; } = U("kilowattHours", "energy", F * F / 3.6e6, "Kilowatt hours", "kWh");
         public static ForgeTypeId Kelvin { get; } = U("kelvin", "temperature", 1, "Kelvin", "K");
         public static ForgeTypeId Celsius { get; } = U("celsius", "temperature", 1, "Celsius", "\u00b0C", -273.15);
@@ -181,22 +148,7 @@ namespace Autodesk.Revit.DB
         public static bool IsUnit(ForgeTypeId id) => Info(id) != null;
         public static bool IsMeasurableSpec(ForgeTypeId spec) => SpecTypeId.DimensionOf(spec) != null;
         public static bool IsValidUnit(ForgeTypeId spec, ForgeTypeId unit) => IsMeasurableSpec(spec) && Info(unit)?.Dimension == SpecTypeId.DimensionOf(spec);
-        public static IList<ForgeTypeId> GetValidUnits(ForgeTypeId spec)
-        {
-            var dim = SpecTypeId.DimensionOf(spec) ?? throw new Autodesk.Revit.Exceptions.ArgumentException("Not a measurable spec.");
-            return UnitTypeId.sm_units.Values.Where(u => u.Dimension == dim).Select(u => u.Id).ToList();
-        }
-        public static IList<ForgeTypeId> GetAllUnits() => UnitTypeId.sm_units.Keys.ToList();
-        public static IList<ForgeTypeId> GetAllMeasurableSpecs() => SpecTypeId.Measurable.ToList();
-        public static double ConvertToInternalUnits(double value, ForgeTypeId unitTypeId) { var u = Need(unitTypeId); return (value - u.Offset) / u.Scale; }
         public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) { var u = Need(unitTypeId); return value * u.Scale + u.Offset; }
-        public static double Convert(double value, ForgeTypeId currentUnit, ForgeTypeId desiredUnit)
-        {
-            var a = Need(currentUnit); var b = Need(desiredUnit);
-            if (a.Dimension != b.Dimension) throw new Autodesk.Revit.Exceptions.ArgumentException("The units have different dimensions.");
-            return ConvertFromInternalUnits(ConvertToInternalUnits(value, currentUnit), desiredUnit);
-        }
-        public static string GetTypeCatalogStringForUnit(ForgeTypeId unit) => Need(unit).Label.ToUpperInvariant().Replace(' ', '_');
     }
 
     public enum UnitSystem { Metric = 0, Imperial = 1 }
@@ -208,16 +160,12 @@ namespace Autodesk.Revit.DB
     {
         private ForgeTypeId m_unit;
         private double m_accuracy = 0.01;
-        public FormatOptions() { UseDefault = true; }
         public FormatOptions(ForgeTypeId unitTypeId) { SetUnitTypeId(unitTypeId); }
-        public FormatOptions(ForgeTypeId unitTypeId, ForgeTypeId symbolTypeId) : this(unitTypeId) { SetSymbolTypeId(symbolTypeId); }
         public FormatOptions(FormatOptions other) { m_unit = other.m_unit; m_accuracy = other.m_accuracy; UseDefault = other.UseDefault; UseDigitGrouping = other.UseDigitGrouping; SuppressTrailingZeros = other.SuppressTrailingZeros; m_symbol = other.m_symbol; }
         public bool UseDefault { get; set; }
         public bool UseDigitGrouping { get; set; }
         public bool SuppressTrailingZeros { get; set; }
-        public bool SuppressLeadingZeros { get; set; }
         public bool UsePlusPrefix { get; set; }
-        public bool IsValidObject => true;
         public double Accuracy
         {
             get => m_accuracy;
@@ -235,18 +183,12 @@ namespace Autodesk.Revit.DB
         }
         private ForgeTypeId m_symbol = new ForgeTypeId("");
         public ForgeTypeId GetSymbolTypeId() => m_symbol;
-        public void SetSymbolTypeId(ForgeTypeId symbolTypeId) { m_symbol = symbolTypeId ?? new ForgeTypeId(""); }
-        public bool CanHaveSymbol() => m_unit != null && (UnitUtils.Info(m_unit)?.Symbol ?? "") != "";
-        public bool IsValidAccuracy(double accuracy) => accuracy > 0;
-        public static bool IsValidForSpec(ForgeTypeId spec, ForgeTypeId unit) => UnitUtils.IsValidUnit(spec, unit);
     }
 
     public class FormatValueOptions
     {
         private FormatOptions m_fo;
         public bool AppendUnitSymbol { get; set; }
-        public bool IsValidObject => true;
-        public FormatOptions GetFormatOptions() => m_fo == null ? new FormatOptions() : new FormatOptions(m_fo);
         public void SetFormatOptions(FormatOptions formatOptions) { m_fo = formatOptions == null ? null : new FormatOptions(formatOptions); }
         internal FormatOptions Raw => m_fo;
     }
@@ -280,26 +222,17 @@ namespace Autodesk.Revit.DB
         public DecimalSymbol DecimalSymbol { get; set; } = DecimalSymbol.Dot;
         public DigitGroupingAmount DigitGroupingAmount { get; set; } = DigitGroupingAmount.Three;
         public DigitGroupingSymbol DigitGroupingSymbol { get; set; } = DigitGroupingSymbol.Comma;
-        public bool IsValidObject => true;
         public FormatOptions GetFormatOptions(ForgeTypeId specTypeId)
         {
             if (specTypeId == null || !m_fo.TryGetValue(specTypeId, out var fo))
                 throw new Autodesk.Revit.Exceptions.ArgumentException("specTypeId is not a measurable spec identifier.");
             return new FormatOptions(fo);
         }
-        public void SetFormatOptions(ForgeTypeId specTypeId, FormatOptions options)
-        {
-            if (!UnitUtils.IsMeasurableSpec(specTypeId)) throw new Autodesk.Revit.Exceptions.ArgumentException("specTypeId is not a measurable spec identifier.");
-            if (!options.UseDefault && !UnitUtils.IsValidUnit(specTypeId, options.GetUnitTypeId())) throw new Autodesk.Revit.Exceptions.ArgumentException("The unit is not valid for the spec.");
-            m_fo[specTypeId] = new FormatOptions(options);
-        }
-        public static bool IsModifiableSpec(ForgeTypeId specTypeId) => UnitUtils.IsMeasurableSpec(specTypeId);
         internal Units Copy() => new Units(this);
     }
 
     public static class UnitFormatUtils
     {
-        public static string Format(Units units, ForgeTypeId specTypeId, double value, bool forEditing) => Format(units, specTypeId, value, forEditing, new FormatValueOptions());
         /// <summary>Formats a value given in internal units with the units' (or the given) format options.</summary>
         public static string Format(Units units, ForgeTypeId specTypeId, double value, bool forEditing, FormatValueOptions options)
         {
@@ -351,27 +284,6 @@ namespace Autodesk.Revit.DB
             string frac = "";
             if (fr > 1e-9) { int den = 256, num = (int)Math.Round(fr * den); while (num % 2 == 0) { num /= 2; den /= 2; } frac = " " + num + "/" + den; }
             return (neg ? "-" : "") + ft + "' - " + whole + frac + "\"";
-        }
-
-        public static bool TryParse(Units units, ForgeTypeId specTypeId, string stringToParse, out double value)
-        {
-            value = 0;
-            if (!UnitUtils.IsMeasurableSpec(specTypeId) || string.IsNullOrWhiteSpace(stringToParse)) return false;
-            var unit = units.GetFormatOptions(specTypeId).GetUnitTypeId();
-            var text = stringToParse.Trim();
-            foreach (var u in UnitTypeId.sm_units.Values.Where(x => x.Dimension == SpecTypeId.DimensionOf(specTypeId) && x.Symbol != "").OrderByDescending(x => x.Symbol.Length))
-                if (text.EndsWith(u.Symbol)) { text = text.Substring(0, text.Length - u.Symbol.Length).Trim(); unit = u.Id; break; }
-            if (units.DecimalSymbol == DecimalSymbol.Comma) text = text.Replace(".", "").Replace(',', '.');
-            else text = text.Replace(",", "");
-            if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double v)) return false;
-            value = UnitUtils.ConvertToInternalUnits(v, unit);
-            return true;
-        }
-        public static bool TryParse(Units units, ForgeTypeId specTypeId, string stringToParse, out double value, out string message)
-        {
-            bool ok = TryParse(units, specTypeId, stringToParse, out value);
-            message = ok ? "" : "The text is not a valid value.";
-            return ok;
         }
     }
 }

@@ -11,12 +11,10 @@ namespace Autodesk.Revit.DB.Analysis
     public class AnalysisDisplayColorEntry
     {
         private Color m_color;
-        public AnalysisDisplayColorEntry(Color color) : this(color, 0.0) { }
         public AnalysisDisplayColorEntry(Color color, double value) { m_color = Copy(color); Value = value; }
         /// <summary>A copy: changing the returned colour does not change the entry.</summary>
         public Color Color { get => Copy(m_color); set => m_color = Copy(value); }
         public double Value { get; set; }
-        public bool IsBound => true;
         internal static Color Copy(Color c) => c == null ? null : new Color(c.Red, c.Green, c.Blue);
         internal AnalysisDisplayColorEntry Clone() => new AnalysisDisplayColorEntry(m_color, Value);
     }
@@ -36,7 +34,6 @@ namespace Autodesk.Revit.DB.Analysis
         public AnalysisDisplayStyleColorSettingsType ColorSettingsType { get; set; } = AnalysisDisplayStyleColorSettingsType.GradientColor;
         public Color MinColor { get => AnalysisDisplayColorEntry.Copy(m_min); set => m_min = AnalysisDisplayColorEntry.Copy(value); }
         public Color MaxColor { get => AnalysisDisplayColorEntry.Copy(m_max); set => m_max = AnalysisDisplayColorEntry.Copy(value); }
-        public IList<AnalysisDisplayColorEntry> GetIntermediateColors() => m_intermediate.Select(e => e.Clone()).ToList();
         /// <summary>Colours must differ from each other (and values must too), as the host demands.</summary>
         public void SetIntermediateColors(IList<AnalysisDisplayColorEntry> map)
         {
@@ -100,9 +97,7 @@ namespace Autodesk.Revit.DB.Analysis
             return s;
         }
 
-        public AnalysisDisplayColoredSurfaceSettings GetColoredSurfaceSettings() => m_surface.Clone();
         public AnalysisDisplayColorSettings GetColorSettings() => m_colors.Clone();
-        public AnalysisDisplayLegendSettings GetLegendSettings() => m_legend.Clone();
         public void SetColoredSurfaceSettings(AnalysisDisplayColoredSurfaceSettings settings)
         {
             var old = m_surface; Modify(() => m_surface = old); m_surface = settings.Clone();
@@ -136,7 +131,6 @@ namespace Autodesk.Revit.DB.Analysis
 
     public class FieldDomainPointsByXYZ : FieldDomainPoints
     {
-        public FieldDomainPointsByXYZ(IList<XYZ> points) { Points = points.ToList(); }
         public IList<XYZ> Points { get; }
     }
 
@@ -247,13 +241,6 @@ namespace Autodesk.Revit.DB.Analysis
             var old = new Dictionary<int, Tuple<FieldDomainPoints, FieldValues>>(prim.Results);
             Modify(() => { prim.Results.Clear(); foreach (var kv in old) prim.Results[kv.Key] = kv.Value; });
             prim.Results[resultIndex] = Tuple.Create(fieldDomainPoints, fieldValues);
-        }
-
-        public void RemoveSpatialFieldPrimitive(int idx)
-        {
-            if (!m_primitives.ContainsKey(idx)) throw new Autodesk.Revit.Exceptions.ArgumentException("No primitive with this index.");
-            Change();
-            m_primitives.Remove(idx);
         }
 
         public IList<int> GetSpatialFieldPrimitives() => m_primitives.Keys.OrderBy(k => k).ToList();

@@ -99,10 +99,6 @@ namespace Autodesk.Revit.Creation
     {
         internal Application() { }
         public InstanceBinding NewInstanceBinding(CategorySet categorySet) => new InstanceBinding(categorySet);
-        public InstanceBinding NewInstanceBinding() => new InstanceBinding();
-        public TypeBinding NewTypeBinding(CategorySet categorySet) => new TypeBinding(categorySet);
-        public TypeBinding NewTypeBinding() => new TypeBinding();
-        public CategorySet NewCategorySet() => new CategorySet();
     }
 
     /// <summary>Enclosed regions of straight boundary lines in plan (faces of the planar line graph).</summary>

@@ -17,11 +17,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public string SchemaName { get; internal set; } = "";
         public string VendorId { get; internal set; } = "";
         public Guid ApplicationGUID { get; internal set; }
-        public bool IsValidObject => true;
 
         public static IList<Schema> ListSchemas() { lock (sm_registry) return sm_registry.ToList(); }
-        public static Schema Lookup(Guid guid) { lock (sm_registry) return sm_registry.FirstOrDefault(s => s.GUID == guid); }
-        public IList<Field> ListFields() => m_fields.ToList();
         public Field GetField(string fieldName) => m_fields.FirstOrDefault(f => f.FieldName == fieldName);
 
         internal static Schema Register(Schema s)
@@ -49,8 +46,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal FieldBuilder(string name, Type valueType) { Name = name; ValueType = valueType; }
         internal string Name { get; }
         internal Type ValueType { get; }
-        internal string Documentation = "";
-        public FieldBuilder SetDocumentation(string documentation) { Documentation = documentation ?? ""; return this; }
     }
 
     public class SchemaBuilder
@@ -107,12 +102,9 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         {
             Schema = schema ?? throw new Autodesk.Revit.Exceptions.ArgumentNullException("schema");
         }
-        public Entity(Guid schemaGUID) : this(Schema.Lookup(schemaGUID)) { }
 
         public Schema Schema { get; private set; }
-        public Guid SchemaGUID => Schema?.GUID ?? Guid.Empty;
         public bool IsValid() => Schema != null;
-        public bool IsValidObject => true;
 
         private Field FieldOf(string name)
         {
@@ -129,7 +121,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             if (typeof(FieldType) == typeof(ElementId)) return (FieldType)(object)ElementId.InvalidElementId;
             return default(FieldType);
         }
-        public FieldType Get<FieldType>(Field field) => Get<FieldType>(field.FieldName);
 
         public void Set<FieldType>(string fieldName, FieldType value)
         {
@@ -138,7 +129,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             if (value == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException("value");
             m_values[fieldName] = value;
         }
-        public void Set<FieldType>(Field field, FieldType value) => Set(field.FieldName, value);
 
         internal Entity Copy()
         {
@@ -179,7 +169,5 @@ namespace Autodesk.Revit.DB
             m_entities.Remove(schema.GUID);
             return true;
         }
-
-        public IList<Guid> GetEntitySchemaGuids() => m_entities.Keys.ToList();
     }
 }

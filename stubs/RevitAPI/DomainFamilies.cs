@@ -16,8 +16,6 @@ namespace Autodesk.Revit.DB
             SetName(name);
             SetCategory(category);
         }
-        public Category FamilyCategory => Category;
-        public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(Document.AllElements.OfType<FamilySymbol>().Where(s => s.m_familyId == Id).Select(s => s.Id));
     }
 
     public class FamilySymbol : ElementType
@@ -35,8 +33,6 @@ namespace Autodesk.Revit.DB
         }
         public Family Family => Document?.GetElement(m_familyId) as Family;
         public override string FamilyName { get => Family?.Name ?? base.FamilyName; set => base.FamilyName = value; }
-        public bool IsActive { get; private set; } = true;
-        public void Activate() { IsActive = true; }
     }
 
     public class FamilyInstance : Element
@@ -77,8 +73,6 @@ namespace Autodesk.Revit.DB
                 return m_facingFlipped ? -f : f;
             }
         }
-        public bool FacingFlipped => m_facingFlipped;
-        public bool flipFacing() { var o = m_facingFlipped; Modify(() => m_facingFlipped = o); m_facingFlipped = !o; return true; }
 
         private XYZ Point => (Location as LocationPoint)?.Point;
         private double Reach => (Host as Wall)?.Width / 2 + 0.25 ?? 0.25;
@@ -134,10 +128,7 @@ namespace Autodesk.Revit.DB
             set => get_Parameter(BuiltInParameter.FUNCTION_PARAM).Set((int)value);
         }
         public double Width => get_Parameter(BuiltInParameter.WALL_ATTR_WIDTH_PARAM)?.AsDouble() ?? 0.0;
-        public WallKind Kind => WallKind.Basic;
     }
-
-    public enum WallKind { Unknown = -1, Basic = 0, Curtain = 1, Stacked = 2 }
 
     public class Wall : HostObject
     {
@@ -156,7 +147,6 @@ namespace Autodesk.Revit.DB
         public WallType WallType => Document?.GetElement(GetTypeId()) as WallType;
         public double Width => WallType?.Width ?? 0.0;
         public double Height { get; }
-        public bool Flipped => false;
 
         public override BoundingBoxXYZ get_BoundingBox(View view)
         {
@@ -173,60 +163,22 @@ namespace Autodesk.Revit.DB
 
     public class Floor : HostObject
     {
-        /// <summary>Host/test creation of a floor on a level (no transaction); the outline gives its bounding box.</summary>
-        public Floor(Document document, Level level, IList<XYZ> outline = null, double thickness = 1.0)
-        {
-            document.Add(this);
-            SetCategory(BuiltInCategory.OST_Floors);
-            SetLevelId(level.Id);
-            if (outline != null && outline.Count > 0)
-                HostBoundingBox = new BoundingBoxXYZ
-                {
-                    Min = new XYZ(outline.Min(p => p.X), outline.Min(p => p.Y), level.Elevation - thickness),
-                    Max = new XYZ(outline.Max(p => p.X), outline.Max(p => p.Y), level.Elevation)
-                };
-        }
     }
 
     public class MEPSystem : Element
     {
-        /// <summary>Host/test creation of a system with a name and category (no transaction).</summary>
-        public MEPSystem(Document document, string name, Category category = null)
-        {
-            document.Add(this);
-            SetName(name);
-            if (category != null) SetCategory(category);
-        }
     }
 
     public class RevitLinkType : ElementType
     {
-        /// <summary>Host/test creation of a link type; its name is the linked document's title (no transaction).</summary>
-        public RevitLinkType(Document document, string name)
-        {
-            document.Add(this);
-            SetName(name);
-            SetCategory(BuiltInCategory.OST_RvtLinks);
-        }
     }
 
     public class RevitLinkInstance : Element
     {
         private readonly Document m_linked;
         private readonly Transform m_transform;
-        /// <summary>Host/test creation of a placed link of a loaded document (no transaction).</summary>
-        public RevitLinkInstance(Document document, RevitLinkType linkType, Document linkDocument, Transform transform = null)
-        {
-            m_linked = linkDocument;
-            m_transform = transform ?? Transform.Identity;
-            document.Add(this);
-            SetTypeId(linkType.Id);
-            SetName(linkType.Name);
-            SetCategory(BuiltInCategory.OST_RvtLinks);
-        }
         public Document GetLinkDocument() => m_linked;
         public Transform GetTransform() => new Transform(m_transform);
-        public Transform GetTotalTransform() => new Transform(m_transform);
     }
 
     public class CurveElement : Element
@@ -244,11 +196,7 @@ namespace Autodesk.Revit.DB
     public class ModelCurveArray : IEnumerable<ModelCurve>
     {
         private readonly List<ModelCurve> m_items = new List<ModelCurve>();
-        public int Size => m_items.Count;
-        public bool IsEmpty => m_items.Count == 0;
         public void Append(ModelCurve item) => m_items.Add(item);
-        public ModelCurve this[int index] => m_items[index];
-        public void Clear() => m_items.Clear();
         public IEnumerator<ModelCurve> GetEnumerator() => m_items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -256,7 +204,6 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Structure
 {
-    public enum StructuralType { NonStructural = 0, Beam = 1, Brace = 2, Column = 3, Footing = 4, UnknownFraming = 5 }
     public class AreaReinforcementType : ElementType { internal AreaReinforcementType() { } }
     public class PathReinforcementType : ElementType { internal PathReinforcementType() { } }
     public class TrussType : ElementType { internal TrussType() { } }

@@ -27,8 +27,6 @@ namespace Autodesk.Revit.DB
 
     public class SchedulableField
     {
-        public SchedulableField() : this(ScheduleFieldType.Instance, ElementId.InvalidElementId) { }
-        public SchedulableField(ScheduleFieldType fieldType) : this(fieldType, ElementId.InvalidElementId) { }
         public SchedulableField(ScheduleFieldType fieldType, ElementId parameterId) { FieldType = fieldType; ParameterId = parameterId; }
         internal string m_name;
         public ScheduleFieldType FieldType { get; set; }
@@ -52,7 +50,6 @@ namespace Autodesk.Revit.DB
         public ScheduleFieldId FieldId { get; }
         public ScheduleFieldType FieldType { get; }
         public ElementId ParameterId { get; }
-        public ElementId ScheduleId => m_owner.Id;
         public string GetName() => m_name;
         public string ColumnHeading { get => m_heading; set { var o = m_heading; m_owner.Change(() => m_heading = o); m_heading = value; } }
         public double GridColumnWidth
@@ -86,9 +83,6 @@ namespace Autodesk.Revit.DB
             if (index < 0 || index >= m_fields.Count) throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException("index");
             return m_fields[index];
         }
-        public ScheduleField GetField(ScheduleFieldId fieldId) => m_fields.FirstOrDefault(f => f.FieldId.Equals(fieldId))
-            ?? throw new Autodesk.Revit.Exceptions.ArgumentException("No field with this id.");
-        public IList<ScheduleFieldId> GetFieldOrder() => m_fields.Select(f => f.FieldId).ToList();
 
         public IList<SchedulableField> GetSchedulableFields() => m_owner.SchedulableFields();
 
@@ -161,8 +155,6 @@ namespace Autodesk.Revit.DB
         }
 
         private static string CategoryName(Document doc, ElementId categoryId) => Category.GetCategory(doc, categoryId)?.Name ?? "Multi-Category";
-
-        public static ViewSchedule CreateSchedule(Document document, ElementId categoryId) => CreateSchedule(document, categoryId, ElementId.InvalidElementId);
 
         public static ViewSchedule CreateSchedule(Document document, ElementId categoryId, ElementId areaSchemeId)
         {
@@ -313,7 +305,6 @@ namespace Autodesk.Revit.DB
             if (sectionType != SectionType.Header && sectionType != SectionType.Body) return null;
             return new TableSectionData(m_view, sectionType);
         }
-        public bool IsValidSectionType(SectionType sectionType) => sectionType == SectionType.Header || sectionType == SectionType.Body;
     }
 
     /// <summary>Header: the title row. Body: the column headings row, then one row per scheduled element (key rows for key schedules).</summary>
@@ -325,10 +316,6 @@ namespace Autodesk.Revit.DB
 
         public int NumberOfRows => m_type == SectionType.Header ? 1 : 1 + m_view.Rows().Count;
         public int NumberOfColumns => Math.Max(1, m_view.Definition.GetFieldCount());
-        public int FirstRowNumber => 0;
-        public int LastRowNumber => NumberOfRows - 1;
-        public int FirstColumnNumber => 0;
-        public int LastColumnNumber => NumberOfColumns - 1;
         public bool NeedsRefresh => false;
         public void RefreshData() { }
 
@@ -338,13 +325,6 @@ namespace Autodesk.Revit.DB
         {
             if (!CanInsertRow(nRow)) throw new Autodesk.Revit.Exceptions.InvalidOperationException("A row cannot be inserted here.");
             m_view.InsertKeyRow();
-        }
-
-        public bool CanRemoveRow(int nRow) => m_type == SectionType.Body && m_view.Definition.IsKeySchedule && nRow >= 1 && nRow < NumberOfRows;
-        public void RemoveRow(int nRow)
-        {
-            if (!CanRemoveRow(nRow)) throw new Autodesk.Revit.Exceptions.InvalidOperationException("The row cannot be removed.");
-            m_view.Document.Delete(m_view.Rows()[nRow - 1].Id);
         }
 
         /// <summary>The text shown in a cell (title, heading or the element's parameter value).</summary>

@@ -13,7 +13,6 @@ namespace Autodesk.Revit.DB
     public class SpatialElementBoundaryOptions
     {
         public SpatialElementBoundaryLocation SpatialElementBoundaryLocation { get; set; } = SpatialElementBoundaryLocation.Finish;
-        public bool StoreFreeBoundaryFaces { get; set; }
     }
 
     public class BoundarySegment
@@ -21,7 +20,6 @@ namespace Autodesk.Revit.DB
         private readonly Curve m_curve;
         internal BoundarySegment(Curve curve, ElementId elementId) { m_curve = curve; ElementId = elementId ?? ElementId.InvalidElementId; }
         public ElementId ElementId { get; }
-        public ElementId LinkElementId => ElementId.InvalidElementId;
         public Curve GetCurve() => m_curve;
     }
 
@@ -212,13 +210,6 @@ namespace Autodesk.Revit.DB
             return GeometryCreationUtilities.CreateExtrusionGeometry(loops, XYZ.BasisZ, Height);
         }
 
-        public override GeometryElement get_Geometry(Options options)
-        {
-            var ge = new GeometryElement();
-            if (m_loops.Count > 0) ge.Add(CreateSolid(false));
-            return ge;
-        }
-
         internal static Room RoomAt(Document doc, XYZ point)
         {
             return point == null ? null : doc.AllElements.OfType<Room>().FirstOrDefault(r => r.ContainsPoint(point));
@@ -229,17 +220,8 @@ namespace Autodesk.Revit.DB
     {
         internal Area() { }
 
-        /// <summary>Host/test creation: an area of a scheme on a level with its boundary corners (no transaction).</summary>
-        public Area(Document document, AreaScheme areaScheme, Level level, string name, string number, IList<XYZ> corners = null)
-        {
-            AreaSchemeId = areaScheme.Id;
-            Init(document, BuiltInCategory.OST_Areas, level, name, number, false);
-            if (corners != null) AddBoundaryLoop(corners);
-        }
-
         public ElementId AreaSchemeId { get; internal set; } = ElementId.InvalidElementId;
         public AreaScheme AreaScheme => Document?.GetElement(AreaSchemeId) as AreaScheme;
-        public bool IsGrossInterior => AreaScheme?.IsGrossBuildingArea ?? false;
     }
 
     public class AreaScheme : Element
@@ -261,7 +243,6 @@ namespace Autodesk.Revit.DB
         internal ElementId m_taggedId = ElementId.InvalidElementId;
         internal SpatialElementTag() { }
         public bool HasLeader { get => m_hasLeader; set { var o = m_hasLeader; Modify(() => m_hasLeader = o); m_hasLeader = value; } }
-        public XYZ TagHeadPosition => (Location as LocationPoint)?.Point;
         protected internal override bool DependsOn(Element other) => base.DependsOn(other) || other.Id == m_taggedId;
     }
 
@@ -301,7 +282,6 @@ namespace Autodesk.Revit.DB
         private readonly List<Phase> m_items;
         internal PhaseArray(IEnumerable<Phase> items) { m_items = items.ToList(); }
         public int Size => m_items.Count;
-        public bool IsEmpty => m_items.Count == 0;
         public Phase this[int index]
         {
             get
@@ -327,7 +307,6 @@ namespace Autodesk.Revit.DB
         private readonly SpatialElementBoundaryOptions m_options;
         public SpatialElementGeometryCalculator(Document aDoc) : this(aDoc, new SpatialElementBoundaryOptions()) { }
         public SpatialElementGeometryCalculator(Document aDoc, SpatialElementBoundaryOptions options) { m_doc = aDoc; m_options = options; }
-        public SpatialElementBoundaryOptions GetOptions() => m_options;
 
         public static bool IsRoomOrSpace(SpatialElement spatialElement) => spatialElement is Room || spatialElement is Mechanical.Space;
         public static bool CanCalculateGeometry(SpatialElement spatialElement) => IsRoomOrSpace(spatialElement) && spatialElement.m_loops.Count > 0 && spatialElement.Area > 0;
@@ -388,7 +367,6 @@ namespace Autodesk.Revit.DB.Architecture
     public class RoomTag : SpatialElementTag
     {
         internal RoomTag() { }
-        public Room Room => Document?.GetElement(m_taggedId) as Room;
     }
 
     public class RoomTagType : FamilySymbol
@@ -401,8 +379,6 @@ namespace Autodesk.Revit.DB.Mechanical
 {
     public class Space : SpatialElement
     {
-        internal Space() { }
-
         /// <summary>Host/test creation of a placed space (no transaction).</summary>
         public Space(Document document, Level level, string name, string number, IList<XYZ> corners,
             IList<ElementId> boundingElementIds = null, double height = 10.0)
@@ -418,7 +394,6 @@ namespace Autodesk.Revit.DB.Mechanical
     public class SpaceTag : SpatialElementTag
     {
         internal SpaceTag() { }
-        public Space Space => Document?.GetElement(m_taggedId) as Space;
     }
 
     public class SpaceTagType : FamilySymbol

@@ -72,12 +72,9 @@ namespace Autodesk.Revit.DB
         }
 
         public ViewType ViewType { get; }
-        public bool IsTemplate => false;
         public Level GenLevel => Document?.GetElement(m_genLevelId) as Level;
         public override ElementId LevelId => m_genLevelId;
         public XYZ ViewDirection { get; internal set; } = new XYZ(0, 0, 1);
-        public XYZ UpDirection { get; internal set; } = new XYZ(0, 1, 0);
-        public XYZ RightDirection { get; internal set; } = new XYZ(1, 0, 0);
         public XYZ Origin { get; internal set; } = new XYZ(0, 0, 0);
         public bool CropBoxActive { get; set; }
 
@@ -125,15 +122,10 @@ namespace Autodesk.Revit.DB
             var ids = new HashSet<ElementId>(m_hiddenIds); var cats = new HashSet<ElementId>(m_hiddenCats);
             Modify(() => { m_hiddenIds = ids; m_hiddenCats = cats; });
         }
-        public void HideElements(ICollection<ElementId> elementIdSet) { ChangeHidden(); foreach (var id in elementIdSet) m_hiddenIds.Add(id); }
-        public void UnhideElements(ICollection<ElementId> elementIdSet) { ChangeHidden(); foreach (var id in elementIdSet) m_hiddenIds.Remove(id); }
-        public bool GetCategoryHidden(ElementId categoryId) => m_hiddenCats.Contains(categoryId);
-        public void SetCategoryHidden(ElementId categoryId, bool hide) { ChangeHidden(); if (hide) m_hiddenCats.Add(categoryId); else m_hiddenCats.Remove(categoryId); }
         internal bool IsElementHidden(Element e) => m_hiddenIds.Contains(e.Id) || (e.Category != null && m_hiddenCats.Contains(e.Category.Id));
 
         // ---- temporary hide/isolate (view state, no transaction needed) ----
         public void HideCategoriesTemporary(ICollection<ElementId> elementIds) { foreach (var id in elementIds) m_tempHiddenCats.Add(id); }
-        public void HideElementsTemporary(ICollection<ElementId> elementIds) { foreach (var id in elementIds) m_tempHiddenIds.Add(id); }
         public void IsolateElementsTemporary(ICollection<ElementId> elementIds) { m_tempIsolated = new HashSet<ElementId>(elementIds); }
         public bool IsInTemporaryViewMode(TemporaryViewMode mode) => mode == TemporaryViewMode.TemporaryHideIsolate && (m_tempIsolated != null || m_tempHiddenIds.Count > 0 || m_tempHiddenCats.Count > 0);
         public void DisableTemporaryViewMode(TemporaryViewMode mode) { m_tempHiddenCats.Clear(); m_tempHiddenIds.Clear(); m_tempIsolated = null; }
@@ -174,8 +166,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly View m_view;
         internal ViewCropRegionShapeManager(View view) { m_view = view; }
-        public bool CanHaveShape => true;
-        public bool ShapeSet => m_view.m_crop != null;
         public void SetCropShape(CurveLoop boundary)
         {
             if (boundary == null || boundary.Count() < 3)
@@ -185,19 +175,12 @@ namespace Autodesk.Revit.DB
             m_view.m_crop = boundary;
             m_view.CropBoxActive = true;
         }
-        public void RemoveCropRegionShape() { var old = m_view.m_crop; m_view.Document.Modify(() => m_view.m_crop = old); m_view.m_crop = null; }
-        public IList<CurveLoop> GetCropShape() => m_view.m_crop == null ? new List<CurveLoop>() : new List<CurveLoop> { m_view.m_crop };
     }
 
     public class ViewSet : IEnumerable<View>
     {
         private readonly List<View> m_views = new List<View>();
-        public int Size => m_views.Count;
-        public bool IsEmpty => m_views.Count == 0;
         public bool Insert(View view) { if (m_views.Contains(view)) return false; m_views.Add(view); return true; }
-        public bool Contains(View view) => m_views.Contains(view);
-        public bool Erase(View view) => m_views.Remove(view);
-        public void Clear() => m_views.Clear();
         public IEnumerator<View> GetEnumerator() => m_views.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

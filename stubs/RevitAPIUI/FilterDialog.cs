@@ -6,12 +6,11 @@ using Autodesk.Revit.DB;
 namespace Autodesk.Revit.UI
 {
     /// <summary>
-    /// The host's Filters dialog, opened on one filter. This host has no user: Show records the filter
-    /// (Shown) and the dialog closes without changes.
+    /// The host's Filters dialog, opened on one filter. This host has no user: Show checks the filter
+    /// and the dialog closes without changes.
     /// </summary>
     public class FilterDialog
     {
-        private static readonly List<ElementId> sm_shown = new List<ElementId>();
         private readonly Document m_doc;
         private readonly ElementId m_filterId;
 
@@ -22,19 +21,12 @@ namespace Autodesk.Revit.UI
             m_filterId = filterIdToSelect;
         }
 
-        /// <summary>Host record: the filter ids the dialog was shown on, oldest first.</summary>
-        public static IList<ElementId> Shown
-        {
-            get { return sm_shown; }
-        }
-
         public void Show()
         {
             if (m_filterId != null && m_filterId != ElementId.InvalidElementId && !(m_doc.GetElement(m_filterId) is ParameterFilterElement))
             {
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The id is not the id of a filter of this document.");
             }
-            sm_shown.Add(m_filterId);
         }
     }
 }

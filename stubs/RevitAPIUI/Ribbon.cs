@@ -98,12 +98,6 @@ namespace Autodesk.Revit.UI
 
         public string Name { get; }
 
-        public string Title
-        {
-            get { return m_adPanel.Source.Title; }
-            set { m_adPanel.Source.Title = value; }
-        }
-
         /// <summary>Adds a push button or a split button; names are unique in a panel.</summary>
         public RibbonItem AddItem(RibbonItemData itemData)
         {
@@ -218,18 +212,6 @@ namespace Autodesk.Revit.UI
         {
             get { return m_adItem.IsEnabled; }
             set { m_adItem.IsEnabled = value; }
-        }
-
-        public bool Visible
-        {
-            get { return m_adItem.IsVisible; }
-            set { m_adItem.IsVisible = value; }
-        }
-
-        public string ItemText
-        {
-            get { return m_adItem.Text; }
-            set { m_adItem.Text = value; }
         }
 
         public string ToolTip

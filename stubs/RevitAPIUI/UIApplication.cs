@@ -14,8 +14,7 @@ namespace Autodesk.Revit.UI
     public enum Result
     {
         Failed = -1,
-        Succeeded = 0,
-        Cancelled = 1
+        Succeeded = 0
     }
 
     public interface IExternalApplication
@@ -48,10 +47,6 @@ namespace Autodesk.Revit.UI
     {
         private readonly Guid m_guid;
         private readonly string m_name;
-
-        public AddInId(Guid val) : this(val, "")
-        {
-        }
 
         /// <summary>Host: an add-in id with the name of the add-in's manifest.</summary>
         public AddInId(Guid val, string name)
@@ -125,11 +120,6 @@ namespace Autodesk.Revit.UI
             get { return m_session.m_activeAddIn; }
         }
 
-        public IntPtr MainWindowHandle
-        {
-            get { return Process.GetCurrentProcess().MainWindowHandle; }
-        }
-
         /// <summary>Raised by the host's idle loop (DoIdle), with this UIApplication as sender.</summary>
         public event EventHandler<IdlingEventArgs> Idling
         {
@@ -178,12 +168,6 @@ namespace Autodesk.Revit.UI
             return m_session.m_activeUIDocument;
         }
 
-        /// <summary>Host: closes the active document's UI (no document is active afterwards).</summary>
-        public void CloseActiveDocument()
-        {
-            m_session.m_activeUIDocument = null;
-        }
-
         /// <summary>
         /// Host: loads an add-in as Revit does at its start: makes it the active add-in and calls its
         /// OnStartup with a UIControlledApplication of this session. Returns what OnStartup returns.
@@ -209,12 +193,6 @@ namespace Autodesk.Revit.UI
             }
         }
 
-        /// <summary>Host record: the commands posted through PostCommand, oldest first.</summary>
-        public IList<RevitCommandId> PostedCommands
-        {
-            get { return m_session.m_postedCommands; }
-        }
-
         /// <summary>
         /// Host: one pass of the idle loop: raises Idling (sender: this UIApplication), then runs the
         /// handler of every external event raised until now once (events raised meanwhile wait for the
@@ -230,24 +208,6 @@ namespace Autodesk.Revit.UI
                 ++nRun;
             }
             return nRun;
-        }
-
-        /// <summary>
-        /// Host: a user clicks the push button: when it is enabled and visible, the host creates its
-        /// command class (from its assembly) and runs Execute with this application. A disabled or
-        /// hidden button does nothing and gives Cancelled. The message the command sets is returned too.
-        /// </summary>
-        public Result PressButton(PushButton button, out string message)
-        {
-            message = "";
-            if (button == null) throw new ArgumentNullException(nameof(button));
-            if (!button.Enabled || !button.Visible) return Result.Cancelled;
-
-            Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault((a) => !a.IsDynamic && a.GetType(button.ClassName) != null
-                && string.Equals(a.Location, button.AssemblyName, StringComparison.OrdinalIgnoreCase));
-            if (assembly == null) assembly = Assembly.LoadFrom(button.AssemblyName);
-            IExternalCommand command = (IExternalCommand)Activator.CreateInstance(assembly.GetType(button.ClassName, true));
-            return command.Execute(new ExternalCommandData(this), ref message, new ElementSet());
         }
     }
 
@@ -279,8 +239,7 @@ namespace Autodesk.Revit.UI
     {
         Accepted = 0,
         Pending = 1,
-        Denied = 2,
-        TimedOut = 3
+        Denied = 2
     }
 
     /// <summary>
@@ -304,11 +263,6 @@ namespace Autodesk.Revit.UI
         {
             if (handler == null) throw new ArgumentNullException(nameof(handler));
             return new ExternalEvent(handler);
-        }
-
-        public bool IsPending
-        {
-            get { lock (sm_lock) { return sm_pending.Contains(this); } }
         }
 
         public ExternalEventRequest Raise()
@@ -370,9 +324,5 @@ namespace Autodesk.Revit.UI.Events
 {
     public class IdlingEventArgs : EventArgs
     {
-        /// <summary>Asks to be raised again soon; this host raises Idling on every pass anyway.</summary>
-        public void SetRaiseWithoutDelay()
-        {
-        }
     }
 }

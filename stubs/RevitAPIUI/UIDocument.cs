@@ -74,17 +74,6 @@ namespace Autodesk.Revit.UI
             m_state.m_shown.AddRange(elementIds);
         }
 
-        public void ShowElements(ElementId elementId)
-        {
-            ShowElements(new List<ElementId> { elementId });
-        }
-
-        public void ShowElements(Element element)
-        {
-            if (element == null) throw new ArgumentNullException(nameof(element));
-            ShowElements(new List<ElementId> { element.Id });
-        }
-
         public void RefreshActiveView()
         {
             m_state.m_refreshCount++;
@@ -94,12 +83,6 @@ namespace Autodesk.Revit.UI
         public IList<ElementId> ShownElementIds
         {
             get { return m_state.m_shown.ToList(); }
-        }
-
-        /// <summary>Host record: how often the active view was refreshed.</summary>
-        public int RefreshCount
-        {
-            get { return m_state.m_refreshCount; }
         }
     }
 }

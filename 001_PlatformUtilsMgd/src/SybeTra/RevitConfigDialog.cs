@@ -124,7 +124,7 @@ namespace SybeTra
                 );
             }
 
-            // Sorting by id keeps the list order stable. Items stay KeyValuePair<int, string>,
+            // Sorting by id keeps the list order stable. Items stay KeyValuePair<long, string>,
             // which the casts below rely on.
             var sortedListPhases = listPhases.OrderBy(entry => entry.Key).ToList();
 
