@@ -22,21 +22,26 @@ namespace PitISRevitInterface.Tests
         }
 
         /// <summary>As RevitUtilsMgd.ExecuteCmdId case 13: a transaction around the import, committed on true.</summary>
+        bool Import(Action<ImportExportDialog> user)
+        {
+            Transaction t = new Transaction(m_host.Doc, "ExecuteCmdId_13");
+            t.Start();
+            bool ok = Dialogs.Drive(() => ScheduleCreationUtility.ExecuteScheduleCreation(m_host.UiDoc), user);
+            if (ok) t.Commit(); else t.RollBack();
+            return ok;
+        }
+
         bool Import(string fileName, string csv, ScheduleCreationUtility.ViewScheduleType type)
         {
             string path = Path.Combine(m_host.Dir, fileName);
             File.WriteAllText(path, csv);
-            Transaction t = new Transaction(m_host.Doc, "ExecuteCmdId_13");
-            t.Start();
-            bool ok = Dialogs.Drive<ImportExportDialog, bool>(() => ScheduleCreationUtility.ExecuteScheduleCreation(m_host.UiDoc), form =>
+            return Import(form =>
             {
                 form.Find<TextBox>("txtPath").Text = path;
                 form.Find<ComboBox>("cobScheduleTypes").Pick(type.ToString());
                 form.Find<ComboBox>("cobCategories").Pick(m_rooms);
                 Dialogs.Click(form, "butOK");
             });
-            if (ok) t.Commit(); else t.RollBack();
-            return ok;
         }
 
         ViewSchedule Schedule(string name)
@@ -73,6 +78,29 @@ namespace PitISRevitInterface.Tests
             DefinitionGroup pit = m_host.App.OpenSharedParameterFile().Groups.get_Item("pit");
             Assert.NotNull(pit.Definitions.get_Item("pit_Nutzung"));
             Assert.NotNull(pit.Definitions.get_Item("pit_Flaeche"));
+        }
+
+        [Fact]
+        public void ColumnsNamingABuiltInOrAKeyParameterOfRoomsAreWrittenToIt()
+        {
+            m_host.InTransaction(() => m_host.Doc.Create.NewRoom(m_host.Doc.Phases[0]));
+            AddProjectParameter("Reinigung");
+            Assert.True(Import("Raumarten.csv", "Raumart;Reinigung\r\nBUE;taeglich\r\nLAG;monatlich\r\n", ScheduleCreationUtility.ViewScheduleType.VST_CreateKeySchedule));
+
+            Assert.True(Import("Raeume.csv", "Raumart;Name;Bezeichnung\r\nLAG;Lager;L1\r\nBUE;Buero;B1\r\n", ScheduleCreationUtility.ViewScheduleType.VST_Schedule));
+
+            Assert.Equal(new[] { "pit_Bezeichnung;Name;Raumart", ";Room;", "L1;Lager;LAG", "B1;Buero;BUE" }, Body(Schedule("Raeume")));
+            DefinitionGroup pit = m_host.App.OpenSharedParameterFile().Groups.get_Item("pit");
+            Assert.Null(pit.Definitions.get_Item("pit_Name"));
+            Assert.Null(pit.Definitions.get_Item("pit_Raumart"));
+        }
+
+        [Fact]
+        public void CancelledImportBuildsNothing()
+        {
+            Assert.False(Import(form => Dialogs.Click(form, "butCancel")));
+
+            Assert.Empty(m_host.Doc.AllElements.OfType<ViewSchedule>());
         }
 
         [Fact]

@@ -3449,10 +3449,10 @@ namespace PlatformUtilsMgd
         }
         
         /// <summary>
-        /// Reads a numeric parameter converted to pi_eForDUT. It temporarily switches the document
-        /// format options to the target unit and maximum precision, then parses AsValueString. It
-        /// returns null when the format options cannot be fetched, the unit cannot be set, or the
-        /// text does not parse.
+        /// Reads a numeric parameter converted to pi_eForDUT. It sets a copy of the document's
+        /// format options to the target unit and maximum precision, formats the value with them
+        /// (AsValueString(FormatOptions)) and parses the text. It returns null when the format
+        /// options cannot be fetched, the unit cannot be set, or the text does not parse.
         /// </summary>
         private Nullable<double> getElemParamValueAsReal(Parameter pi_rParam, ForgeTypeId pi_eForDUT)
         {
@@ -3495,7 +3495,7 @@ namespace PlatformUtilsMgd
             {
             }
 
-            string cVal = pi_rParam.AsValueString();
+            string cVal = pi_rParam.AsValueString(fo);
 
             Nullable<double> dVal = null;
             switch (pi_rParam.StorageType)
@@ -3531,8 +3531,8 @@ namespace PlatformUtilsMgd
                     }
                     break;
             }
-            // Restores the unit and accuracy so later formatting sees the original settings. The
-            // early null returns above skip this restore.
+            // The options are a copy (GetUnits hands out one), so the document's formatting never
+            // changes; this returns the copy to the unit and accuracy it came with.
             fo.SetUnitTypeId(fidPUTOrig);
             fo.Accuracy = origAccur.Value;
 
@@ -3583,7 +3583,7 @@ namespace PlatformUtilsMgd
             {
             }
 
-            string cVal = pi_rParam.AsValueString();
+            string cVal = pi_rParam.AsValueString(fo);
 
             Nullable<int> iVal = null;
             switch (pi_rParam.StorageType)

@@ -41,7 +41,7 @@ namespace PlatformUtilsMgd
 
         /// <summary>
         /// Shows the import dialog, makes sure the header parameters exist, then builds the
-        /// schedule; any exception is swallowed and reported as false.
+        /// schedule; a file that was not read, and any exception, is reported as false.
         /// </summary>
         public static bool ExecuteScheduleCreation(Autodesk.Revit.UI.UIDocument uiDocument)
         {
@@ -53,8 +53,7 @@ namespace PlatformUtilsMgd
                 string filename = dialog.Path;
                 string[] header = null;
                 string[] lines = null;
-                // If no file exists, header and lines stay null and the schedule is still built
-                // from the earlier static state.
+                // A cancelled dialog hands back no file name; with no file read nothing is built.
                 if (File.Exists(filename))
                 {
                     // Encoding.Default is UTF-8 on .NET 8, so files saved in an ANSI code page
@@ -92,24 +91,18 @@ namespace PlatformUtilsMgd
                     }
                     else if (dialog.ViewScheduleType.Equals(ScheduleCreationUtility.ViewScheduleType.VST_Schedule))
                     {
+                        // The columns are checked against the fields of the category when the
+                        // schedule is built (CreateSchedules).
                         start = 0;
-                        for (int i = start; i < header.Length; i++)
-                        {
-                            if (!TelroFen.CheckIfProjectParameterIsDefined(uiDocument.Application, header[i]))
-                            {
-                                var category = Autodesk.Revit.DB.Category.GetCategory(doc, new ElementId(dialog.CategoryId));
-                                // Missing parameters are created as text shared parameters in the
-                                // group "pit" for the chosen category.
-                                TelroFen.SetSharedParameter(uiDocument.Application, category, "pit", header[i], SpecTypeId.String.Text, true, true);
-                                // SetSharedParameter names the parameter with the prefix; rows and fields are found by it.
-                                if (!header[i].StartsWith(TelroFen.prefix + "_")) header[i] = TelroFen.prefix + "_" + header[i];
-                            }
-                        }
                     }
                     else
                     {
                         return false;
                     }
+                }
+                else
+                {
+                    return false;
                 }
                 doc.Regenerate();
                 new ScheduleCreationUtility().CreateAndAddSchedules(uiDocument, new ElementId(dialog.CategoryId), System.IO.Path.GetFileNameWithoutExtension(filename), header, lines, dialog.ViewScheduleType, dialog.PhaseId);
@@ -373,6 +366,21 @@ namespace PlatformUtilsMgd
 
             else if (s_scheduleType.Equals(ViewScheduleType.VST_Schedule))
             {
+                // A column that names a parameter of the category's elements (built-in, project or
+                // key parameter: an instance field of the schedule) is written to it. Any other
+                // column is created as a text shared parameter in the group "pit" for the category;
+                // SetSharedParameter names it with the prefix, so rows and fields are found by it.
+                List<string> fieldNames = viewSchedule.Definition.GetSchedulableFields().Where(f => f.FieldType == ScheduleFieldType.Instance).Select(f => f.GetName(doc)).ToList();
+                for (int i = 0; i < s_header.Length; i++)
+                {
+                    if (!fieldNames.Contains(s_header[i]))
+                    {
+                        var category = Autodesk.Revit.DB.Category.GetCategory(doc, categoryId);
+                        TelroFen.SetSharedParameter(uiDocument.Application, category, "pit", s_header[i], SpecTypeId.String.Text, true, true);
+                        if (!s_header[i].StartsWith(TelroFen.prefix + "_")) s_header[i] = TelroFen.prefix + "_" + s_header[i];
+                    }
+                }
+
                 long cId = categoryId.Value;
                 if (cId == (long)BuiltInCategory.OST_Rooms)
                 {

@@ -54,7 +54,7 @@ namespace Autodesk.Revit.DB
         OST_Topography = -3000113,
         OST_Walls = -3000114,
         OST_Windows = -3000115,
-        OST_Levels = -3000116,
+        OST_Levels = -2000240,
         OST_ProjectInformation = -3000117,
         OST_Views = -3000118,
         OST_Phases = -3000120,

@@ -235,17 +235,17 @@ namespace Autodesk.Revit.DB
 
         /// <summary>
         /// The fields of a category: parameters that its elements carry (when withElementParameters) and the project
-        /// and shared parameters bound to it; type parameters as ElementType fields. Key parameters are left out.
+        /// and shared parameters bound to it; type parameters as ElementType fields. Key parameters are fields of the
+        /// elements that carry them.
         /// </summary>
         internal static List<SchedulableField> FieldsOfCategory(Document doc, ElementId categoryId, bool withElementParameters)
         {
             var result = new List<SchedulableField>();
             var cat = Category.GetCategory(doc, categoryId);
             if (cat == null) return result;
-            var keyDefs = new HashSet<Definition>(doc.AllElements.OfType<ViewSchedule>().Where(s => s.m_keyDefinition != null).Select(s => (Definition)s.m_keyDefinition));
             void Add(ScheduleFieldType t, Parameter p)
             {
-                if (p.Id == ElementId.InvalidElementId || keyDefs.Contains(p.Definition)) return;
+                if (p.Id == ElementId.InvalidElementId) return;
                 if (result.Any(f => f.FieldType == t && f.ParameterId == p.Id)) return;
                 result.Add(Named(t, p.Id, p.Definition.Name));
             }
