@@ -33,6 +33,7 @@ namespace PitISRevitInterface.Tests
 
         public void Dispose()
         {
+            m_host.UiApp.ShutdownAddIns();
             PIT_AppContainer.sm_RvtUtils = m_oldUtils;
             PIT_AppContainer.sm_BridgeMgdEnd = m_oldBridge;
         }
@@ -76,7 +77,6 @@ namespace PitISRevitInterface.Tests
         public void DetachedCommandReachesTheBridgeWithItsUiElementActivated()
         {
             UtilsDouble utils = UseDoubles(out BridgeMgdEnd bridge);
-            GC.KeepAlive(typeof(PitISRevitInterfaceAddinDynamic.PIT_AppDetachedCommandHandler));
 
             m_handler.NewDetachedCommand("Pit.Raumbuch");
             Assert.Empty(bridge.Commands);
@@ -87,16 +87,21 @@ namespace PitISRevitInterface.Tests
         }
 
         [Fact]
-        public void RibbonCommandHandsItsCommandNameToTheBridge()
+        public void PressedRibbonButtonHandsItsCommandCodeToTheBridge()
         {
-            UtilsDouble utils = UseDoubles(out BridgeMgdEnd bridge);
-            string message = "";
+            m_host.UiApp.StartAddIn(new PIT_AppContainer(), new AddInId(Guid.NewGuid(), "PitISRevitInterfaceAddin"));
+            UseDoubles(out BridgeMgdEnd bridge);
+            // The host's part of RevitUtilsMgd.createPushButton: a button that runs PIT_AppCommand, its command code on its AdWindows button.
+            string tab = "pitFM " + Guid.NewGuid().ToString("N");
+            m_host.UiApp.CreateRibbonTab(tab);
+            RibbonPanel panel = m_host.UiApp.CreateRibbonPanel(tab, "Raumbuch");
+            PushButton button = (PushButton)panel.AddItem(new PushButtonData("Raumbuch", "Raumbuch", typeof(PIT_AppCommand).Assembly.Location, typeof(PIT_AppCommand).FullName));
+            Autodesk.Windows.RibbonButton adButton = (Autodesk.Windows.RibbonButton)Autodesk.Windows.ComponentManager.Ribbon.FindTab(tab).Panels.Single().Source.Items.Single(i => i.AutomationName == "Raumbuch");
+            adButton.CommandParameter = "Raumbuch.Pit.ISRevitInterface";
 
-            Result result = new PIT_AppCommand().Execute(new ExternalCommandData(m_host.UiApp), ref message, new ElementSet());
+            Assert.Equal(Result.Succeeded, m_host.UiApp.PressButton(button));
 
-            Assert.Equal(Result.Succeeded, result);
-            Assert.Equal(new[] { "Pit.ISRevitInterface" }, bridge.Commands);
-            Assert.Equal(new[] { "Pit.ISRevitInterface" }, utils.Activated);
+            Assert.Equal(new[] { "Raumbuch.Pit.ISRevitInterface" }, bridge.Commands);
         }
 
         static UtilsDouble UseDoubles(out BridgeMgdEnd bridge)
@@ -107,7 +112,7 @@ namespace PitISRevitInterface.Tests
             return utils;
         }
 
-        /// <summary>Stands in for the platform utilities (RevitUtilsMgd cannot load under Mono): records SetActivatedUiElement.</summary>
+        /// <summary>Stands in for the platform utilities (RevitUtilsMgd cannot load under Mono): records SetActivatedUiElement, GetActivatedUiElement answers the last one.</summary>
         class UtilsDouble : RealProxy
         {
             public readonly List<string> Activated = new List<string>();
@@ -118,7 +123,8 @@ namespace PitISRevitInterface.Tests
             {
                 IMethodCallMessage call = (IMethodCallMessage)msg;
                 if (call.MethodName == nameof(IPitPlatformUtilsMgd.SetActivatedUiElement)) Activated.Add((string)call.Args[0]);
-                return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);
+                object result = call.MethodName == nameof(IPitPlatformUtilsMgd.GetActivatedUiElement) ? Activated.LastOrDefault() : null;
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
             }
         }
     }

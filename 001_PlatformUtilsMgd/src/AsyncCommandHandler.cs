@@ -262,12 +262,19 @@ namespace PlatformUtilsMgd
 
         /// <summary>
         /// 001 cannot reference the dynamic add-in assembly, so its handler is looked up among the
-        /// loaded assemblies by name, as RevitUtilsMgd finds the add-in assembly.
+        /// loaded assemblies by name, as RevitUtilsMgd finds the add-in assembly. When it is not
+        /// loaded yet, it is loaded by name from the folder of the add-in's own assemblies, where the
+        /// build puts it.
         /// </summary>
         private static bool ExecuteDetachedCommand(Command pi_cmd)
         {
             Assembly[] ass = System.AppDomain.CurrentDomain.GetAssemblies();
             Assembly dynAss = ass.FirstOrDefault((o) => o.GetName().Name == DETACHED_ASSEMBLY);
+            if (dynAss == null)
+            {
+                string cDir = System.IO.Path.GetDirectoryName(typeof(AsyncCommandHandler).Assembly.Location);
+                dynAss = Assembly.LoadFrom(System.IO.Path.Combine(cDir, DETACHED_ASSEMBLY + ".dll"));
+            }
             Type handlerType = dynAss?.GetType(DETACHED_HANDLER, false);
             if (handlerType == null)
             {

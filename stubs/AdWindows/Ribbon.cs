@@ -16,6 +16,26 @@ namespace Autodesk.Windows
         {
             get { return sm_ribbon; }
         }
+
+        /// <summary>Raised when the user activates a ribbon item, such as pressing a button, before its command runs.</summary>
+        public static event EventHandler<UIElementActivatedEventArgs> UIElementActivated;
+
+        /// <summary>Host: the user activates the item (see UIApplication.PressButton).</summary>
+        public static void ActivateUIElement(RibbonItem item)
+        {
+            UIElementActivated?.Invoke(sm_ribbon, new UIElementActivatedEventArgs(item));
+        }
+    }
+
+    public class UIElementActivatedEventArgs : EventArgs
+    {
+        public UIElementActivatedEventArgs(RibbonItem item)
+        {
+            Item = item;
+        }
+
+        /// <summary>The activated item.</summary>
+        public RibbonItem Item { get; }
     }
 
     public class RibbonTabCollection : Collection<RibbonTab> { }

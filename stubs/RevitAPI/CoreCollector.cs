@@ -234,7 +234,7 @@ namespace Autodesk.Revit.DB
         internal override bool Test(Parameter p) => p.StorageType == StorageType.ElementId && p.HasValue && m_eval.Evaluate(p.AsElementId().Value, RuleValue.Value, 0);
     }
 
-    public abstract class FieldValueProvider { public bool IsValidObject => true; }
+    public abstract class FieldValueProvider { }
     /// <summary>Reads the parameter with that id (a BuiltInParameter value or a bound parameter's id) from an element.</summary>
     public class ParameterValueProvider : FieldValueProvider
     {

@@ -52,8 +52,6 @@ namespace Autodesk.Revit.DB
         public IList<FailureMessage> LastCommitWarnings { get; internal set; } = new List<FailureMessage>();
         /// <summary>How often Save/SaveAs succeeded (host/test inspection).</summary>
         public int SaveCount { get; private set; }
-        /// <summary>How often Regenerate was called (host/test inspection).</summary>
-        public int RegenerateCount { get; private set; }
 
         // ---- element store ----
         internal long NextId() => m_nextId++;
@@ -161,7 +159,6 @@ namespace Autodesk.Revit.DB
         {
             if (m_openTransaction == null)
                 throw new Autodesk.Revit.Exceptions.ModificationOutsideTransactionException("Regenerate needs an open transaction.");
-            RegenerateCount++;
         }
 
         /// <summary>Storage type of a built-in parameter.</summary>

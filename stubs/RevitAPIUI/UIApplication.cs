@@ -78,7 +78,6 @@ namespace Autodesk.Revit.UI
         internal EventHandler<IdlingEventArgs> m_idling;
         internal AddInId m_activeAddIn;
         internal readonly List<KeyValuePair<IExternalApplication, UIControlledApplication>> m_addIns = new List<KeyValuePair<IExternalApplication, UIControlledApplication>>();
-        internal readonly List<RevitCommandId> m_postedCommands = new List<RevitCommandId>();
 
         internal static UISession Of(RevitApplication application)
         {
@@ -89,7 +88,7 @@ namespace Autodesk.Revit.UI
     /// <summary>
     /// The UI of a running host over its Application. Every UIApplication over the same Application
     /// shares one state. Host members for a test or example: ActivateDocument, StartAddIn,
-    /// ShutdownAddIns, DoIdle, PressButton, PostedCommands.
+    /// ShutdownAddIns, DoIdle, PressButton.
     /// </summary>
     public class UIApplication
     {
@@ -147,11 +146,10 @@ namespace Autodesk.Revit.UI
             return commandId != null;
         }
 
-        /// <summary>Posts a host command to run after the add-in returns; this host records it (PostedCommands).</summary>
+        /// <summary>Posts a host command to run after the add-in returns; this host has no commands of its own to run.</summary>
         public void PostCommand(RevitCommandId commandId)
         {
             if (commandId == null) throw new ArgumentNullException(nameof(commandId));
-            m_session.m_postedCommands.Add(commandId);
         }
 
         // ---- host members (test/example: the host's part) ----
@@ -191,6 +189,21 @@ namespace Autodesk.Revit.UI
             {
                 addIn.Key.OnShutdown(addIn.Value);
             }
+        }
+
+        /// <summary>
+        /// Host: the user presses the button: the ribbon raises ComponentManager.UIElementActivated for its
+        /// item, then the host runs the command class that its PushButtonData names (assembly path, full class
+        /// name) with this UIApplication. Returns what the command returns.
+        /// </summary>
+        public Result PressButton(PushButton button)
+        {
+            if (button == null) throw new ArgumentNullException(nameof(button));
+            Autodesk.Windows.ComponentManager.ActivateUIElement(button.m_adItem);
+            IExternalCommand command = Assembly.LoadFrom(button.AssemblyName).CreateInstance(button.ClassName) as IExternalCommand;
+            if (command == null) throw new Autodesk.Revit.Exceptions.InvalidOperationException(button.ClassName + " is no external command of " + button.AssemblyName + ".");
+            string message = "";
+            return command.Execute(new ExternalCommandData(this), ref message, new ElementSet());
         }
 
         /// <summary>
