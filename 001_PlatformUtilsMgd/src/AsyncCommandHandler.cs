@@ -275,10 +275,10 @@ namespace PlatformUtilsMgd
                 string cDir = System.IO.Path.GetDirectoryName(typeof(AsyncCommandHandler).Assembly.Location);
                 dynAss = Assembly.LoadFrom(System.IO.Path.Combine(cDir, DETACHED_ASSEMBLY + ".dll"));
             }
-            Type handlerType = dynAss?.GetType(DETACHED_HANDLER, false);
+            Type handlerType = dynAss.GetType(DETACHED_HANDLER, false);
             if (handlerType == null)
             {
-                System.Console.WriteLine("AsyncCommandHandler: " + DETACHED_HANDLER + " is not loaded.");
+                System.Console.WriteLine("AsyncCommandHandler: " + DETACHED_HANDLER + " is not in " + dynAss.Location + ".");
                 return false;
             }
 

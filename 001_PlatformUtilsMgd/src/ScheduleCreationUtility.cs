@@ -371,11 +371,11 @@ namespace PlatformUtilsMgd
                 // column is created as a text shared parameter in the group "pit" for the category;
                 // SetSharedParameter names it with the prefix, so rows and fields are found by it.
                 List<string> fieldNames = viewSchedule.Definition.GetSchedulableFields().Where(f => f.FieldType == ScheduleFieldType.Instance).Select(f => f.GetName(doc)).ToList();
+                var category = Autodesk.Revit.DB.Category.GetCategory(doc, categoryId);
                 for (int i = 0; i < s_header.Length; i++)
                 {
                     if (!fieldNames.Contains(s_header[i]))
                     {
-                        var category = Autodesk.Revit.DB.Category.GetCategory(doc, categoryId);
                         TelroFen.SetSharedParameter(uiDocument.Application, category, "pit", s_header[i], SpecTypeId.String.Text, true, true);
                         if (!s_header[i].StartsWith(TelroFen.prefix + "_")) s_header[i] = TelroFen.prefix + "_" + s_header[i];
                     }
