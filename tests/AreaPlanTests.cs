@@ -118,6 +118,26 @@ namespace PitISRevitInterface.Tests
         }
 
         [Fact]
+        public void ALevelWithoutRoomsListsNoRoomParameters()
+        {
+            TestHost empty = new TestHost();
+            empty.AddLevel("EG", 0);
+            new AreaScheme(empty.Doc, "Gross");
+            int parameters = -1;
+
+            // The user picks the level, then widens the list to all room parameters.
+            Dialogs.Drive<CreateAreaPlan, bool>(() => BIMVisualization.CreateAreaPlan(empty.UiApp, out _, out _, out _), form =>
+            {
+                form.Find<ComboBox>("cobAreaSchema").Pick("Gross");
+                form.Find<ComboBox>("cobLevels").Pick("EG");
+                form.Find<CheckBox>("chkPitOnly").Checked = false;
+                parameters = form.Find<ComboBox>("cobParameter").Items.Count;
+                form.Close();
+            });
+            Assert.Equal(1, parameters);
+        }
+
+        [Fact]
         public void AnExistingScheduleOfTheSchemeIsReused()
         {
             ViewSchedule existing = m_host.InTransaction(() => ViewSchedule.CreateSchedule(m_host.Doc, new ElementId(BuiltInCategory.OST_Areas), m_scheme.Id));

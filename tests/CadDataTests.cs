@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
@@ -45,6 +46,23 @@ namespace PitISRevitInterface.Tests
             AssertMetres(new[] { 1.5, 2.25, 0 }, point);
             AssertMetres(new[] { 1, 2, 0, 1.5, 2.25, 0.4, 2, 2.5, 0.8 }, box);
             AssertMetres(new double[] { 0, 0, 0, 2, 1, 0, 4, 2, 0 }, curve);
+        }
+
+        [Fact]
+        public void CadTextKeepsDotDecimalsUnderACommaCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("1.5;-2.25;0", BIMCollectors.CAD_DataPoint(new XYZ(1.5, -2.25, 0), false));
+                PitStaticClassFunctions.getLOCATIONPOINT("LOCATIONPOINT(1.5;2.25;0)", out double[] point);
+                Assert.Equal(new[] { 1.5, 2.25, 0 }, point);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

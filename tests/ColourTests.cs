@@ -23,10 +23,11 @@ namespace PitISRevitInterface.Tests
         [Fact]
         public void InkCurrentModelColoursTheElementsOfThePlanByTheirValues()
         {
-            Element a1 = Furniture(0), b = Furniture(5), a2 = Furniture(10);
+            Element a1 = Furniture(0), b = Furniture(5), a2 = Furniture(10), noColour = Furniture(20);
             Element upstairs = m_host.AddBoxElement(BuiltInCategory.OST_Furniture, m_host.AddLevel("OG", 3), 15);
-            Element[] all = { a1, b, a2, upstairs };
-            string[] values = { "A", "B", "A", "C" };
+            Element[] all = { a1, b, a2, upstairs, noColour };
+            // 300 is no colour index: that element stays uncoloured, the others are still coloured.
+            string[] values = { "A", "B", "A", "C", "300" };
             m_host.InTransaction(() => all.Select((e, i) => TelroFen.SetSharedParameter(m_host.UiApp, e, "pit", "pit_Zustand", values[i])).ToList());
 
             bool done = Ink(form =>
@@ -41,12 +42,8 @@ namespace PitISRevitInterface.Tests
             Assert.Equal(UnitConversions.AcadColorIndexDict[80].rvtColor, colours.MinColor);
             Assert.Equal(UnitConversions.AcadColorIndexDict[50].rvtColor, colours.MaxColor);
             SpatialFieldManager fields = SpatialFieldManager.GetSpatialFieldManager(m_plan);
-            int result = fields.GetRegisteredResults().Single();
-            Assert.Equal(m_plan.AnalysisDisplayStyleId, fields.GetResultSchema(result).AnalysisDisplayStyleId);
-            Dictionary<Element, double> valueOf = fields.GetSpatialFieldPrimitives().Select(fields.GetSpatialFieldPrimitive)
-                .GroupBy(p => all.Single(e => Contains(e.HostBoundingBox, ((PlanarFace)p.Face).Origin)), p => p.Results[result].Item2.Values.Single().Values.Single())
-                .ToDictionary(g => g.Key, g => g.Distinct().Single());
-            Assert.Equal(new Dictionary<Element, double> { { a1, 1 }, { b, 2 }, { a2, 1 } }, valueOf);
+            Assert.Equal(m_plan.AnalysisDisplayStyleId, fields.GetResultSchema(fields.GetRegisteredResults().Single()).AnalysisDisplayStyleId);
+            Assert.Equal(new Dictionary<Element, double> { { a1, 1 }, { b, 2 }, { a2, 1 } }, Painted(all));
         }
 
         [Fact]
@@ -76,6 +73,34 @@ namespace PitISRevitInterface.Tests
             Assert.Equal("belegt", taken.LookupParameter("pit_Belegung_label").AsString());
             Assert.False(unknown.LookupParameter("pit_Belegung_color").HasValue);
             Assert.IsType<AnalysisDisplayStyle>(m_host.Doc.GetElement(m_plan.AnalysisDisplayStyleId));
+        }
+
+        [Fact]
+        public void ColorCommandWithoutLegendColoursEachCodeAndARunReplacesTheLastOne()
+        {
+            Element free = Furniture(0), taken = Furniture(5);
+            AsyncCommandHandler handler = new AsyncCommandHandler(m_host.UiApp, null);
+
+            handler.NewColorCommand(m_host.Doc.PathName, "Belegung", new Dictionary<ElementId, long> { { free.Id, 1 }, { taken.Id, 3 } }, null);
+            m_host.UiApp.DoIdle();
+            Dictionary<Element, double> first = Painted(free, taken);
+            handler.NewColorCommand(m_host.Doc.PathName, "Belegung", new Dictionary<ElementId, long> { { taken.Id, 1 } }, null);
+            m_host.UiApp.DoIdle();
+
+            Assert.Equal(new[] { free, taken }, first.Keys);
+            Assert.NotEqual(first[free], first[taken]);
+            Assert.Equal(new[] { taken }, Painted(free, taken).Keys);
+        }
+
+        /// <summary>The value painted on each of the elements, read from the plan's spatial field primitives.</summary>
+        Dictionary<Element, double> Painted(params Element[] elements)
+        {
+            SpatialFieldManager fields = SpatialFieldManager.GetSpatialFieldManager(m_plan);
+            int result = fields.GetRegisteredResults().Single();
+            return fields.GetSpatialFieldPrimitives().Select(fields.GetSpatialFieldPrimitive)
+                .GroupBy(p => elements.Single(e => Contains(e.HostBoundingBox, ((PlanarFace)p.Face).Origin)), p => p.Results[result].Item2.Values.Single().Values.Single())
+                .OrderBy(g => g.Key.Id.Value)
+                .ToDictionary(g => g.Key, g => g.Distinct().Single());
         }
 
         Element Furniture(double x)

@@ -36,6 +36,12 @@ namespace PitISRevitInterface.Tests
         }
 
         [Fact]
+        public void AConfigThatCannotBeWrittenIsReportedAsFailure()
+        {
+            Assert.False(m_host.InTransaction(() => ConfigCreationUitility.GetOrCreateRevitConfig(Path.Combine(m_host.Dir, "fehlt"), m_host.UiDoc, out _)));
+        }
+
+        [Fact]
         public void SettingsChangedInTheDialogAreSavedAndReadBack()
         {
             new Phase(m_host.Doc, "Bestand");

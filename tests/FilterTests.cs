@@ -62,6 +62,12 @@ namespace PitISRevitInterface.Tests
             Assert.False(m_plan.IsInTemporaryViewMode(TemporaryViewMode.TemporaryHideIsolate));
         }
 
+        [Fact]
+        public void AParameterThatNeitherTheElementNorItsTypeCarriesFiltersNothing()
+        {
+            Assert.Null(BIMCollectors.FilterElements(m_elements[0], "Zustand", "T1", BIMCollectors.ParameterFilterRuleType.EQUALS, false));
+        }
+
         /// <summary>RevitUtilsMgd.FilterElements: the helper in one transaction, the dialog filled by the user.</summary>
         bool Filter(string parameter, string rule, string value, bool isolate)
         {

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
@@ -68,6 +70,44 @@ namespace PitISRevitInterface.Tests
             // The exchange stamp that RevitUtilsMgd.AttachMetaDataToFile writes.
             m_host.InTransaction(() => TelroFen.SetSharedParameter(m_host.UiApp, info, "pit", "pit_LastPitExchange", DateTime.Now.ToString(), SpecTypeId.String.Text, false, true));
             Assert.False(TelroFen.isFirstFMExchange(m_host.UiApp));
+        }
+
+        [Fact]
+        public void DoorsAndWindowsWithOneOpenSideAndUnhostedInstancesAreSkippedNotFatal()
+        {
+            WallType type = new WallType(m_host.Doc, "W");
+            Wall between = new Wall(m_host.Doc, type, m_level, new XYZ(10, 0, 0), new XYZ(10, 10, 0));
+            Wall north = new Wall(m_host.Doc, type, m_level, new XYZ(0, 10, 0), new XYZ(10, 10, 0));
+            Wall south = new Wall(m_host.Doc, type, m_level, new XYZ(0, 0, 0), new XYZ(10, 0, 0));
+            FamilySymbol door = new FamilySymbol(new Family(m_host.Doc, "Tuer", BuiltInCategory.OST_Doors), "T1");
+            FamilySymbol window = new FamilySymbol(new Family(m_host.Doc, "Fenster", BuiltInCategory.OST_Windows), "F1");
+            // Facing the office from the hall, from the office to the outside, from the outside into the office.
+            FamilyInstance inner = new FamilyInstance(m_host.Doc, door, new XYZ(10, 5, 0), null, between);
+            FamilyInstance exit = new FamilyInstance(m_host.Doc, door, new XYZ(5, 10, 0), null, north);
+            FamilyInstance entrance = new FamilyInstance(m_host.Doc, door, new XYZ(5, 0, 0), null, south);
+            new FamilyInstance(m_host.Doc, door, new XYZ(15, 5, 0), m_level);
+            FamilyInstance pane = new FamilyInstance(m_host.Doc, window, new XYZ(3, 10, 0), null, north);
+            List<FamilyInstance> doors = BIMCollectors.getDoors(m_host.Doc);
+
+            Assert.Equal(new[] { inner }, BIMCollectors.getDoorFromRoom(doors, m_hall.Id));
+            Assert.Equal(new[] { inner, entrance }, BIMCollectors.getDoorToRoom(doors, m_office.Id));
+            Assert.Equal(new[] { pane }, BIMCollectors.getWindowsOfRoom(BIMCollectors.getWindows(m_host.Doc), m_office.Id));
+            Assert.Equal(new[] { inner }, BIMCollectors.getFamilyInstanceFromHostByCategory(m_host.Doc, between.Id, BuiltInCategory.OST_Doors));
+        }
+
+        [Fact]
+        public void OutlineEdgesRunningEitherWayAreSortedIntoOneLoop()
+        {
+            List<Curve> square = new List<Curve>
+            {
+                Line.CreateBound(new XYZ(0, 0, 0), new XYZ(10, 0, 0)), Line.CreateBound(new XYZ(10, 10, 0), new XYZ(10, 0, 0)),
+                Line.CreateBound(new XYZ(10, 10, 0), new XYZ(0, 10, 0)), Line.CreateBound(new XYZ(0, 10, 0), new XYZ(0, 0, 0))
+            };
+
+            CurveLoop loop = BIMCollectors.sortCurves(square);
+
+            Assert.False(loop.IsOpen());
+            Assert.Equal(new double[] { 0, 0, 10, 0, 10, 10, 0, 10 }, loop.SelectMany(c => new[] { c.GetEndPoint(0).X, c.GetEndPoint(0).Y }));
         }
 
         [Fact]

@@ -109,11 +109,12 @@ namespace PitISRevitInterface.Tests
             AddProjectParameter("Nutzung");
             AddProjectParameter("Reinigung");
 
-            Assert.True(Import("Raumtypen.csv", "Raumtyp;Nutzung;Reinigung\r\nB;Buero;taeglich\r\nL;Lager;monatlich\r\n", ScheduleCreationUtility.ViewScheduleType.VST_CreateKeySchedule));
+            // The last line is short: its missing cell stays empty.
+            Assert.True(Import("Raumtypen.csv", "Raumtyp;Nutzung;Reinigung\r\nB;Buero;taeglich\r\nL;Lager;monatlich\r\nK;Keller\r\n", ScheduleCreationUtility.ViewScheduleType.VST_CreateKeySchedule));
 
             ViewSchedule schedule = Schedule("Raumtypen");
             Assert.Equal("Raumtyp", schedule.KeyScheduleParameterName);
-            Assert.Equal(new[] { "B;Buero;taeglich", "L;Lager;monatlich" }, Body(schedule).Skip(1));
+            Assert.Equal(new[] { "B;Buero;taeglich", "L;Lager;monatlich", "K;Keller;" }, Body(schedule).Skip(1));
         }
 
         [Fact]

@@ -29,5 +29,20 @@ namespace PitISRevitInterface.Tests
             Assert.Equal(1, UnitConversions.CmToFoot(30.48), 9);
             Assert.Equal(1, UnitConversions.MmToFoot(304.8), 9);
         }
+
+        [Fact]
+        public void ParameterLengthsConvertToTheProjectsLengthUnit()
+        {
+            Document doc = new Document();
+            Parameter elevation = doc.Add(new Element()).AddParameter(BuiltInParameter.INSTANCE_ELEVATION_PARAM, 10.0);
+
+            Assert.Equal(3048, elevation.AsProjectUnitTypeDouble(), 9);
+
+            Transaction t = new Transaction(doc, "Units");
+            t.Start();
+            doc.SetUnits(new Units(UnitSystem.Imperial));
+            t.Commit();
+            Assert.Equal(10, elevation.AsProjectUnitTypeDouble(), 9);
+        }
     }
 }

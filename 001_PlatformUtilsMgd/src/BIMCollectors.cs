@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -903,10 +904,10 @@ public class BIMCollectors
 
         ret += dxfNewline + "AcDbPoint";
         // Group codes 10, 20 and 30 carry X, Y and Z, and 39 carries a thickness of 1. Numbers
-        // follow the current culture's formatting.
-        ret += dxfNewline + " 10" + dxfNewline + point.X.ToString();
-        ret += dxfNewline + " 20" + dxfNewline + point.Y.ToString();
-        ret += dxfNewline + " 30" + dxfNewline + point.Z.ToString();
+        // are written with a '.' decimal separator, whatever the machine's culture.
+        ret += dxfNewline + " 10" + dxfNewline + point.X.ToString(CultureInfo.InvariantCulture);
+        ret += dxfNewline + " 20" + dxfNewline + point.Y.ToString(CultureInfo.InvariantCulture);
+        ret += dxfNewline + " 30" + dxfNewline + point.Z.ToString(CultureInfo.InvariantCulture);
         ret += dxfNewline + " 39" + dxfNewline + "1";
 
         return ret;
@@ -921,9 +922,9 @@ public class BIMCollectors
             point = UnitConversions.FootToMPoint(point);
         }
 
-        // Coordinates are separated by ';', so a culture that uses ';' inside numbers would break
-        // the format.
-        ret += point.X.ToString() + ";" + point.Y.ToString() + ";" + point.Z.ToString();
+        // Coordinates are separated by ';' and written with a '.' decimal separator, whatever the
+        // machine's culture.
+        ret += point.X.ToString(CultureInfo.InvariantCulture) + ";" + point.Y.ToString(CultureInfo.InvariantCulture) + ";" + point.Z.ToString(CultureInfo.InvariantCulture);
 
         return ret;
     }
@@ -1083,9 +1084,9 @@ public class BIMCollectors
         dxf += dxfNewline + " 43" + dxfNewline + "0.0";
         foreach (XYZ p in roomBoundaryPolyline)
         {
-            dxf += dxfNewline + " 10" + dxfNewline + p.X.ToString();
-            dxf += dxfNewline + " 20" + dxfNewline + p.Y.ToString();
-            dxf += dxfNewline + " 30" + dxfNewline + p.Z.ToString();
+            dxf += dxfNewline + " 10" + dxfNewline + p.X.ToString(CultureInfo.InvariantCulture);
+            dxf += dxfNewline + " 20" + dxfNewline + p.Y.ToString(CultureInfo.InvariantCulture);
+            dxf += dxfNewline + " 30" + dxfNewline + p.Z.ToString(CultureInfo.InvariantCulture);
         }
 
         dxf += dxfNewline + " 0" + dxfNewline + "ENDSEC";
@@ -1744,6 +1745,8 @@ public class BIMCollectors
                                 Transform transform = instance.GetTransform();
                                 foreach (Room room in rooms)
                                 {
+                                    // An unplaced or unenclosed room has no solid and is skipped.
+                                    if (!SpatialElementGeometryCalculator.CanCalculateGeometry(room)) continue;
                                     SpatialElementGeometryCalculator calculator =
                                         new SpatialElementGeometryCalculator(room.Document,
                                             spatialElementBoundaryOptions);
@@ -1890,10 +1893,11 @@ public class BIMCollectors
     {
         Parameter ret = null;
 
-        if (!parameterName.Equals(""))
+        if (!parameterName.Equals("") && rvtEle != null)
         {
             // The lookup order is: the element itself, then for a FamilyInstance its symbol,
-            // otherwise its type element. An empty name returns null without any lookup.
+            // otherwise its type element. An empty name returns null without any lookup, and so
+            // does a name that neither the element nor its type carries.
             if (!rvtEle.ParametersMap.Contains(parameterName)
                 && rvtEle.GetType().Equals(typeof(FamilyInstance)))
             {
@@ -2210,7 +2214,7 @@ public class BIMCollectors
         {
             IEnumerable<FamilyInstance> query =
                 from door in doors
-                where door.FromRoom.Id.Value == roomId.Value
+                where door.FromRoom?.Id.Value == roomId.Value
                 select door;
 
             retDoors = query.ToList();
@@ -2232,7 +2236,7 @@ public class BIMCollectors
         {
             IEnumerable<FamilyInstance> query =
                 from door in doors
-                where door.ToRoom.Id.Value == roomId.Value
+                where door.ToRoom?.Id.Value == roomId.Value
                 select door;
 
             retDoors = query.ToList();
@@ -2262,9 +2266,9 @@ public class BIMCollectors
         {
             IEnumerable<FamilyInstance> query =
                 from window in windows
-                where window.ToRoom.Id.Value == roomId.Value
-                      || window.FromRoom.Id.Value == roomId.Value
-                      || window.Room.Id.Value == roomId.Value
+                where window.ToRoom?.Id.Value == roomId.Value
+                      || window.FromRoom?.Id.Value == roomId.Value
+                      || window.Room?.Id.Value == roomId.Value
                 select window;
 
             retwindows = query.ToList();
@@ -2289,7 +2293,7 @@ public class BIMCollectors
             ElementCategoryFilter categoryFilter = new ElementCategoryFilter(category);
             List<FamilyInstance> tmp = collector.WherePasses(categoryFilter).OfType<FamilyInstance>().ToList();
             IEnumerable<FamilyInstance> query = from instance in tmp
-                where instance.Host.Id == hostId
+                where instance.Host != null && instance.Host.Id == hostId
                 select instance;
             familyInstances = query.ToList();
         }
@@ -2436,12 +2440,10 @@ public class BIMCollectors
 
                         if (null != locc)
                         {
-                            XYZ direction = locc.Direction;
-                            // The normal is Z crossed with the edge direction, so the sign of
-                            // offset decides whether the outline grows or shrinks. That depends on
-                            // which way the solid's edges run.
-                            XYZ normal = XYZ.BasisZ.CrossProduct(direction).Normalize();
-                            Curve offsetCurve = locc.CreateOffset(offset, normal);
+                            // The offset runs in the plane of the floor, along the edge direction
+                            // crossed with Z, so the sign of offset decides whether the outline
+                            // grows or shrinks. That depends on which way the solid's edges run.
+                            Curve offsetCurve = locc.CreateOffset(offset, XYZ.BasisZ);
                             borders.Add(offsetCurve);
                         }
                     }
@@ -2526,7 +2528,7 @@ public class BIMCollectors
     /// <summary>
     /// The method returns the first curve whose endpoint number point coincides with the end of c0.
     /// Pass 0 for a curve that continues forward, or 1 for one that runs backwards and must be
-    /// reversed.
+    /// reversed. c0 itself, or its reversed copy, is never returned.
     /// </summary>
     public static Curve findNextCurve(Curve c0, List<Curve> profileCurves, int point)
     {
@@ -2535,7 +2537,7 @@ public class BIMCollectors
         foreach (Curve b in profileCurves)
         {
             XYZ p1 = b.GetEndPoint(point);
-            if (p1.IsAlmostEqualTo(p0))
+            if (p1.IsAlmostEqualTo(p0) && !b.GetEndPoint(1 - point).IsAlmostEqualTo(c0.GetEndPoint(0)))
             {
                 return b;
             }

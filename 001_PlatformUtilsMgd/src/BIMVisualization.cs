@@ -484,15 +484,14 @@ namespace PlatformUtilsMgd
                     string valueString = BIMCollectors.getParameterValueString(e, parameterName);
                     string valueLabel = BIMCollectors.getParameterValueString(e, parameterLabel);
 
-                    if (valueString != null && valueLabel != null && !valueString.Equals("") && !parameterValueDict.ContainsKey(valueLabel))
+                    if (valueString != null && valueLabel != null && !valueString.Equals("") && !parameterValueDict.ContainsKey(valueString))
                     {
                         parameterValueList.Add(valueString);
-                        parameterValueDict.Add(valueLabel, valueString);
+                        parameterValueDict.Add(valueString, valueLabel);
 
 
-                        // Collection stops at 100 distinct labels; the elements still loop later,
-                        // so any element whose label was cut off makes colorEntries[valueLabel]
-                        // throw and the whole method returns false.
+                        // Collection stops at 100 distinct values; the elements still loop later,
+                        // and an element whose value was cut off gets no solid.
                         if (parameterValueDict.Count() == 100)
                         {
                            System.Windows.Forms.MessageBox.Show("Es können maximal 100 verschiedene Eigenschaftswerte per AVF visualisiert werden.");
@@ -509,7 +508,7 @@ namespace PlatformUtilsMgd
                 foreach (string key in parameterValueDict.Keys)
                 {
                     int rvtColorIndex = 0;
-                    string parameterValueString = parameterValueDict[key];
+                    string parameterValueString = key;
                     // An integer value is used directly as the colour index, so a value of 7 looks
                     // up colour 7 in AcadColorIndexDict; a non-integer falls back to its position
                     // in the loop, minus one.
@@ -724,14 +723,13 @@ namespace PlatformUtilsMgd
                             }
 
 
-                            if (null != solid)
+                            // A value whose colour index was unknown, or that fell past the 100
+                            // limit, has no colour entry and is left uncoloured.
+                            if (null != solid && colorEntries.ContainsKey(valueString))
                             {
                                 SolidAndColoredValue scv = new SolidAndColoredValue();
-                                // This lookup needs a colour entry for the label; a label whose
-                                // colour index was unknown, or that fell past the 100 limit,
-                                // throws here.
-                                scv.ColoredValue = colorEntries[valueLabel].Value;
-                                scv.Color = colorEntries[valueLabel].Color;
+                                scv.ColoredValue = colorEntries[valueString].Value;
+                                scv.Color = colorEntries[valueString].Color;
                                 scv.ColoredValueLabel = valueLabel;
                                 scv.Solid = solid;
                                 scv.Transparency = 50;
@@ -888,10 +886,13 @@ namespace PlatformUtilsMgd
 
                 Autodesk.Revit.ApplicationServices.Application app = doc.Application;
                 SpatialFieldManager sfm = SpatialFieldManager.GetSpatialFieldManager(view);
-                // If present, spatial field manager will contain all the previously stored data. 
+                // If present, spatial field manager will contain all the previously stored data;
+                // its primitives are cleared so that only this run's solids are shown.
                 // Otherwise, a new manager will be created and initialized. 
                 if (sfm == null)
                     sfm = SpatialFieldManager.CreateSpatialFieldManager(view, 1);
+                else
+                    sfm.Clear();
 
                 //
                 //  http://help.autodesk.com/view/RVT/2017/ENU/?guid=GUID-BC670A40-BFB9-442F-9224-3F2C04506EC0

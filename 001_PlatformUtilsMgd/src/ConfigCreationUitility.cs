@@ -59,7 +59,8 @@ namespace PlatformUtilsMgd
 
         /// <summary>
         /// A missing file is first written with defaults (invalid phase, building levels only,
-        /// unplaced rooms ignored) and then read back, so later loads go the same way.
+        /// unplaced rooms ignored) and then read back, so later loads go the same way. When it
+        /// cannot be written, false is returned with the defaults in conf.
         /// </summary>
         static public bool LoadXml(out RevitConfig conf, string path, string rvtFilename = "")
         {
@@ -69,16 +70,16 @@ namespace PlatformUtilsMgd
                 if (File.Exists(path))
                 {
                     System.Xml.Serialization.XmlSerializer sr = new System.Xml.Serialization.XmlSerializer(typeof(RevitConfig));
-                    TextReader filestream = new StreamReader(path);
-                    conf = (RevitConfig)sr.Deserialize(filestream);
-                    filestream.Close();
+                    using (TextReader filestream = new StreamReader(path))
+                    {
+                        conf = (RevitConfig)sr.Deserialize(filestream);
+                    }
                     return true;
                 }
                 else
                 {
                     conf = new RevitConfig((long)ElementId.InvalidElementId.Value, true, false, rvtFilename, false, true);
-                    conf.SaveXml(path);
-                    return LoadXml(out conf, path, rvtFilename);
+                    return conf.SaveXml(path) && LoadXml(out conf, path, rvtFilename);
                 }
             }
             catch (System.Exception)

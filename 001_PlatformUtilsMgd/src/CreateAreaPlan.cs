@@ -316,8 +316,9 @@ namespace PlatformUtilsMgd
 
                         var existingParameterBindingMap = rvtDoc.ParameterBindings;
                         
-                        //  Take every parameter that is bound to the rooms category
-                        foreach (ExternalDefinition extDef in definitionFile.Groups.get_Item("pit").Definitions)
+                        //  Take every parameter that is bound to the rooms category; a file without the
+                        //  "pit" group (a model never prepared) gives none
+                        foreach (ExternalDefinition extDef in definitionFile.Groups.get_Item("pit")?.Definitions ?? Enumerable.Empty<Definition>())
                         {
                             // Only instance bindings count. A definition bound as a type binding,
                             // or not bound at all, gives null here and is skipped.
@@ -342,14 +343,16 @@ namespace PlatformUtilsMgd
                 {
                     // Attribute des ersten Elementes:
                     Category materialstand = rvtDoc.Settings.Categories.get_Item((BuiltInCategory.OST_Rooms));
-                    // First() throws InvalidOperationException when the project has no rooms.
-                    // Parameters are read from this one room only, so parameters that other rooms
-                    // carry are not listed.
-                    Element _dummy = BIMCollectors.getElementsByCategoryId(rvtDoc, materialstand.Id).First();
+                    // A project without rooms lists no room parameters. Parameters are read from
+                    // the first room only, so parameters that other rooms carry are not listed.
+                    Element _dummy = BIMCollectors.getElementsByCategoryId(rvtDoc, materialstand.Id).FirstOrDefault();
 
-                    foreach (Parameter param in _dummy.ParametersMap)
+                    if (_dummy != null)
                     {
-                        dictparameters.Add(param.Id.ToString(), param.Definition.Name);
+                        foreach (Parameter param in _dummy.ParametersMap)
+                        {
+                            dictparameters.Add(param.Id.ToString(), param.Definition.Name);
+                        }
                     }
 
                     // Attribute des ersten ElementTypes:

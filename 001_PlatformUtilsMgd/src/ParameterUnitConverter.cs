@@ -31,12 +31,12 @@ namespace PlatformUtilsMgd
             // The display unit is read from the owning document's settings, so the same parameter
             // can convert differently in two projects.
             Document doc = param.Element.Document;
-            ForgeTypeId parameterUnitTypeId = param.GetUnitTypeId();
+            ForgeTypeId parameterSpecTypeId = param.Definition.GetDataType();
             Units docUnit = doc.GetUnits();
 
-            // The format options are looked up by the parameter's unit type, so a length parameter
+            // The format options are looked up by the parameter's spec, so a length parameter
             // picks up the project's length display unit.
-            var formatOptions = docUnit.GetFormatOptions(parameterUnitTypeId);
+            var formatOptions = docUnit.GetFormatOptions(parameterSpecTypeId);
             ForgeTypeId unitProjUnitTypeId = formatOptions.GetUnitTypeId();
 
             // Each branch scales the feet-based value by a fixed factor. For example, 10 ft
@@ -50,7 +50,8 @@ namespace PlatformUtilsMgd
                 return (dbl_param);
             else if (unitProjUnitTypeId == UnitTypeId.Inches)
                 return (dbl_param * 12.0);
-            else if (unitProjUnitTypeId == UnitTypeId.FeetFractionalInches);
+            else if (unitProjUnitTypeId == UnitTypeId.FeetFractionalInches)
+                return (dbl_param);
             else if (unitProjUnitTypeId == UnitTypeId.FractionalInches)
                 throw new NotSupportedException();
             else if (unitProjUnitTypeId == UnitTypeId.MetersCentimeters)

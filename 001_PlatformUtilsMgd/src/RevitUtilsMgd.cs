@@ -581,12 +581,9 @@ namespace PlatformUtilsMgd
                             Autodesk.Revit.DB.SpecTypeId.String.Text,
                             false,
                             true);
-
-                    CommitTransaction();
                 }
+                CommitTransaction();
              
-                // When the shared parameter file is not set, the transaction started above stays
-                // open, and the attach joins it instead of opening its own.
                 return AttachMetaDataToElement_Elem(sm_uiApp.ActiveUIDocument.Document.ProjectInformation, pi_cValue);
             }
             catch (Exception e)
@@ -678,6 +675,9 @@ namespace PlatformUtilsMgd
             if (fid == UnitTypeId.Centimeters) return 0.01;
             if (fid == UnitTypeId.Meters) return 1.0;
             if (fid == UnitTypeId.Feet) return 0.3048;
+            if (fid == UnitTypeId.FeetFractionalInches) return 0.3048;
+            if (fid == UnitTypeId.Decimeters) return 0.1;
+            if (fid == UnitTypeId.MetersCentimeters) return 1.0;
             if (fid == UnitTypeId.Inches) return 0.0254;
 
             return 0.0254;
@@ -773,9 +773,10 @@ namespace PlatformUtilsMgd
                         sm_uiApp.PostCommand(RevitCommandId.LookupPostableCommandId(PostableCommand.Cancel));
                     }
 
-                    // This transaction stays open when no view is switched. StartTransaction below
-                    // then reuses it.
+                    // Committed at once: the active view can only be switched with no transaction
+                    // open.
                     StartTransaction("CreateAreaPlan2");
+                    CommitTransaction();
                 }
 
                 // SET CURRENT VIEW TO NEW PLAN
@@ -1925,8 +1926,8 @@ namespace PlatformUtilsMgd
                                 alSymbols.Add(cSymbName);
                             }
 
-                            // Excludes an instance only when both its family and its symbol name
-                            // are absent from the lists.
+                            // Keeps an instance only when neither its family nor its symbol name
+                            // is listed.
                             list = col.Cast<Autodesk.Revit.DB.FamilyInstance>().Where((e) => ((-1 == alFamilies.IndexOf(e.Symbol.Family.Name)) && (-1 == alSymbols.IndexOf(e.Symbol.Name)))).Select((e) => (Autodesk.Revit.DB.Element)e).ToList();
                         }
                     }
@@ -2147,7 +2148,16 @@ namespace PlatformUtilsMgd
                         alSymbols.Add(cSymbName);
                     }
 
-                    list = col.Cast<Autodesk.Revit.DB.FamilyInstance>().Where((e) => alFamilies.Contains(e.Symbol.Family.Name)).Where((e) => alSymbols.Contains(e.Symbol.Name)).Select((e) => (Autodesk.Revit.DB.Element)e).ToList();
+                    if (pi_bInclude)
+                    {
+                        list = col.Cast<Autodesk.Revit.DB.FamilyInstance>().Where((e) => alFamilies.Contains(e.Symbol.Family.Name)).Where((e) => alSymbols.Contains(e.Symbol.Name)).Select((e) => (Autodesk.Revit.DB.Element)e).ToList();
+                    }
+                    else
+                    {
+                        // As in SelectElements: keeps an instance only when neither its family nor
+                        // its symbol name is listed.
+                        list = col.Cast<Autodesk.Revit.DB.FamilyInstance>().Where((e) => ((-1 == alFamilies.IndexOf(e.Symbol.Family.Name)) && (-1 == alSymbols.IndexOf(e.Symbol.Name)))).Select((e) => (Autodesk.Revit.DB.Element)e).ToList();
+                    }
                 }
             }
             else
@@ -2266,7 +2276,7 @@ namespace PlatformUtilsMgd
                     {
                         return null;
                     }
-                    rVal *= 3600;
+                    rVal *= 1000;
                     return rVal.ToString();
                 case 57: // UM_ReinforcementLinearDensityUnits
                     cVal = GetElementPropertyValue(pi_iSel, pi_cName, pi_cApiName, pi_cId, pi_cGuid, pi_cStorageType, pi_cPropertyType, pi_cBuiltInParameter, pi_cEval, UnitTypeId.Bars);
@@ -2321,8 +2331,7 @@ namespace PlatformUtilsMgd
         }
 
         /// <summary>
-        /// The same code-to-unit scaling as the overload above. Code 53 scales by 1000 here, while
-        /// the other overload uses 3600.
+        /// The same code-to-unit scaling as the overload above.
         /// </summary>
         public string GetElementPropertyValue_FromUnMgd(int pi_iSel, string pi_cName, string pi_cApiName, string pi_cEval, int pi_eForDut)
         {
@@ -2484,7 +2493,8 @@ namespace PlatformUtilsMgd
                             {
                                 if (double.TryParse(pi_cValue, out double dVal))
                                 {
-                                    return parameter.Set(dVal);
+                                    // The value is given in pi_eForDut and stored in internal units.
+                                    return parameter.Set(pi_eForDut == null ? dVal : UnitUtils.ConvertToInternalUnits(dVal, pi_eForDut));
                                 }
                             }
                             else if (parameter.StorageType.Equals(StorageType.ElementId))
@@ -3677,7 +3687,7 @@ namespace PlatformUtilsMgd
 
         /// <summary>
         /// Formats a numeric value in pi_eForDUT with a '.' decimal symbol, no digit grouping, a
-        /// precision of 1e-12 and an appended unit symbol. Any failure returns the literal
+        /// precision of 1e-12 and no unit symbol, so callers can parse it. Any failure returns the literal
         /// "Datatype Error." rather than null.
         /// </summary>
         private string getElemParamValueAsString(Parameter pi_rParam, ForgeTypeId pi_eForDUT)
@@ -3707,14 +3717,14 @@ namespace PlatformUtilsMgd
                     fo.SetUnitTypeId(pi_eForDUT);
                     fo.Accuracy = MAX_ROUNDING_PRECISION;
                     fo.UseDigitGrouping = false;
+                    fo.SetSymbolTypeId(new ForgeTypeId());
                     
                     Autodesk.Revit.DB.FormatValueOptions fvo = new Autodesk.Revit.DB.FormatValueOptions();
-                    fvo.AppendUnitSymbol = true;
+                    fvo.AppendUnitSymbol = false;
                     fvo.SetFormatOptions(fo);
 
-                    // AsDouble is used for Integer storage as well. This relies on the Revit API
-                    // returning a numeric value for integer parameters.
-                    double dbVal = pi_rParam.AsDouble();
+                    // Integer storage gives its value through AsInteger, AsDouble only for Double.
+                    double dbVal = StorageType.Integer == pi_rParam.StorageType ? pi_rParam.AsInteger() : pi_rParam.AsDouble();
                     string cVal4 = Autodesk.Revit.DB.UnitFormatUtils.Format(dpu, fidGiven, dbVal, false, fvo);
                     string cVal = cVal4;
                     return cVal;
@@ -3834,7 +3844,7 @@ namespace PlatformUtilsMgd
         /// </summary>
         private int evalSel(int pi_iSel, string pi_cScript)
         {
-            List<string>? sFilterSymbols = null;
+            List<string> sFilterSymbols = new List<string>();
             string cCategoryId = "";
             string cType = "";
             string cFilterFamily = "";

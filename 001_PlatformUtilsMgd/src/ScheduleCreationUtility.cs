@@ -56,8 +56,8 @@ namespace PlatformUtilsMgd
                 // A cancelled dialog hands back no file name; with no file read nothing is built.
                 if (File.Exists(filename))
                 {
-                    // Encoding.Default is UTF-8 on .NET 8, so files saved in an ANSI code page
-                    // read non-ASCII text incorrectly.
+                    // Encoding.Default is the system's ANSI code page on .NET Framework; a file
+                    // with a byte order mark is read in the encoding that the mark names.
                     lines = File.ReadAllLines(filename, Encoding.Default);
                     // Quotes are stripped before splitting, so a quoted value that contains a
                     // semicolon is split into two columns.
@@ -324,7 +324,8 @@ namespace PlatformUtilsMgd
                                     // This split keeps quotes in the values, so they are removed
                                     // per cell below.
                                     string[] _keyRow = s_rows[_keyValue].Split(';');
-                                    for (iTry = 1; iTry < s_header.Length; iTry++)
+                                    // Cells past the end of a short line are left unset.
+                                    for (iTry = 1; iTry < s_header.Length && iTry < _keyRow.Length; iTry++)
                                     {
                                         string _paramName = s_header[iTry];
                                         string _paramValue = _keyRow[iTry].Replace("\"", "");

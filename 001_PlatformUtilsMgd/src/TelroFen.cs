@@ -1096,9 +1096,6 @@ namespace PlatformUtilsMgd
                     SetSharedParameter(uiApp, projectInfo, TelroFen.prefix, "pit_SharedParameterSetOn", DateTime.Now.ToString(), SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
 
                     t.Commit();
-                    // The shared application object is disposed after the commit, and later use of
-                    // uiApp.Application in the same session can fail.
-                    rvtApp.Dispose();
                 }
                 return true;
             }

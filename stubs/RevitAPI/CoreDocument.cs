@@ -169,6 +169,7 @@ namespace Autodesk.Revit.DB
         }
 
         public Units GetUnits() => m_units.Copy();
+        public void SetUnits(Units units) { var old = m_units; Modify(() => m_units = old); m_units = units.Copy(); }
 
         /// <summary>Saves to PathName: writes a small text file there so its write time is the save time.</summary>
         public void Save()

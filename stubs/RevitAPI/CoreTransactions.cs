@@ -22,7 +22,7 @@ namespace Autodesk.Revit.DB
         }
         public string Name { get; private set; }
         public TransactionStatus GetStatus() => m_status;
-        public bool HasStarted() => m_status == TransactionStatus.Started || HasEnded();
+        public bool HasStarted() => m_status == TransactionStatus.Started;
         public bool HasEnded() => m_status == TransactionStatus.Committed || m_status == TransactionStatus.RolledBack;
 
         public TransactionStatus Start(string name) { Name = name ?? ""; return Start(); }

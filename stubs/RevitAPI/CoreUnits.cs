@@ -9,6 +9,7 @@ namespace Autodesk.Revit.DB
 {
     public class ForgeTypeId : IEquatable<ForgeTypeId>
     {
+        public ForgeTypeId() : this("") { }
         public ForgeTypeId(string typeId) { TypeId = typeId ?? ""; }
         public string TypeId { get; }
         public bool Equals(ForgeTypeId o) => !(o is null) && o.TypeId == TypeId;
@@ -82,6 +83,7 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId FeetFractionalInches { get; } = U("feetFractionalInches", "length", 1, "Feet and fractional inches", "");
         public static ForgeTypeId FractionalInches { get; } = U("fractionalInches", "length", 12, "Fractional inches", "\"");
         public static ForgeTypeId Meters { get; } = U("meters", "length", F, "Meters", "m");
+        public static ForgeTypeId Decimeters { get; } = U("decimeters", "length", F * 10, "Decimeters", "dm");
         public static ForgeTypeId MetersCentimeters { get; } = U("metersCentimeters", "length", F, "Meters and centimeters", "");
         public static ForgeTypeId Centimeters { get; } = U("centimeters", "length", F * 100, "Centimeters", "cm");
         public static ForgeTypeId Millimeters { get; } = U("millimeters", "length", F * 1000, "Millimeters", "mm");
@@ -149,6 +151,7 @@ namespace Autodesk.Revit.DB
         public static bool IsMeasurableSpec(ForgeTypeId spec) => SpecTypeId.DimensionOf(spec) != null;
         public static bool IsValidUnit(ForgeTypeId spec, ForgeTypeId unit) => IsMeasurableSpec(spec) && Info(unit)?.Dimension == SpecTypeId.DimensionOf(spec);
         public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) { var u = Need(unitTypeId); return value * u.Scale + u.Offset; }
+        public static double ConvertToInternalUnits(double value, ForgeTypeId unitTypeId) { var u = Need(unitTypeId); return (value - u.Offset) / u.Scale; }
     }
 
     public enum UnitSystem { Metric = 0, Imperial = 1 }
@@ -183,6 +186,7 @@ namespace Autodesk.Revit.DB
         }
         private ForgeTypeId m_symbol = new ForgeTypeId("");
         public ForgeTypeId GetSymbolTypeId() => m_symbol;
+        public void SetSymbolTypeId(ForgeTypeId symbolTypeId) { m_symbol = symbolTypeId ?? new ForgeTypeId(); }
     }
 
     public class FormatValueOptions

@@ -243,6 +243,13 @@ namespace Autodesk.Revit.DB.Analysis
             prim.Results[resultIndex] = Tuple.Create(fieldDomainPoints, fieldValues);
         }
 
+        /// <summary>Removes every primitive with its values; registered results stay.</summary>
+        public void Clear()
+        {
+            Change();
+            m_primitives.Clear();
+        }
+
         public IList<int> GetSpatialFieldPrimitives() => m_primitives.Keys.OrderBy(k => k).ToList();
         /// <summary>Host/test read-back of a primitive and its values.</summary>
         public SpatialFieldPrimitive GetSpatialFieldPrimitive(int idx) => m_primitives.TryGetValue(idx, out var p) ? p : null;

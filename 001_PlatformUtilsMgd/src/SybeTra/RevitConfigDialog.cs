@@ -149,9 +149,10 @@ namespace SybeTra
             }
             else
             {
-                // The stored PhaseId is not in the list, so the first entry is shown. Because
-                // initialization is still true, PhaseId itself is not changed here.
+                // The stored PhaseId is not in the list, so the first entry ("<all>") is shown,
+                // and PhaseId follows it.
                 this.cobPhases.SelectedIndex = 0;
+                this.PhaseId = ElementId.InvalidElementId.Value;
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using PitClassFunctions;
 
 namespace PitClassFunctions
@@ -30,9 +31,9 @@ namespace PitClassFunctions
                     locationpoint = new double[sub_buffer.Length];
                     for (int jj = 0; jj < locationpoint.Length; jj++)
                     {
-                        // Parses with the current culture, so a decimal separator other than the
-                        // culture's throws or misreads.
-                        locationpoint[jj] = double.Parse(sub_buffer[jj]);
+                        // Parses with the invariant culture: the decimal separator is always '.',
+                        // whatever the machine's culture.
+                        locationpoint[jj] = double.Parse(sub_buffer[jj], CultureInfo.InvariantCulture);
                     }
                     break; // END 'for' loop (ii)
                 }
@@ -51,7 +52,7 @@ namespace PitClassFunctions
                     locationcurve = new double[sub_buffer.Length];
                     for (int jj = 0; jj < locationcurve.Length; jj++)
                     {
-                        locationcurve[jj] = double.Parse(sub_buffer[jj]);
+                        locationcurve[jj] = double.Parse(sub_buffer[jj], CultureInfo.InvariantCulture);
                     }
                     break; // END 'for' loop (ii)
                 }
@@ -70,7 +71,7 @@ namespace PitClassFunctions
                     boundingbox = new double[sub_buffer.Length];
                     for (int jj = 0; jj < boundingbox.Length; jj++)
                     {
-                        boundingbox[jj] = double.Parse(sub_buffer[jj]);
+                        boundingbox[jj] = double.Parse(sub_buffer[jj], CultureInfo.InvariantCulture);
                     }
                     break; // END 'for' loop (ii)
                 }
@@ -113,7 +114,7 @@ namespace PitClassFunctions
                     polyline = new double[sub_buffer.Length-1];
                     for (int jj = 1; jj <= polyline.Length; jj++)
                     {
-                        polyline[jj-1] = double.Parse(sub_buffer[jj]);
+                        polyline[jj-1] = double.Parse(sub_buffer[jj], CultureInfo.InvariantCulture);
                     }
                     break; // END 'for' loop (ii)
                 }
@@ -149,7 +150,7 @@ namespace PitClassFunctions
                     polyline = new double[sub_buffer.Length - 1];
                     for (int jj = 1; jj <= polyline.Length; jj++)
                     {
-                        polyline[jj - 1] = double.Parse(sub_buffer[jj]);
+                        polyline[jj - 1] = double.Parse(sub_buffer[jj], CultureInfo.InvariantCulture);
                     }
                     break; // END 'for' loop (ii)
                 }
@@ -194,7 +195,8 @@ namespace PitClassFunctions
                     // "ENDPOINT_0" both contain "POINT" and must be tested before it. For the same
                     // reason, ENDPOINT_0 and ENDPOINT_1 are never reached, since "POINT" matches
                     // first. "ACDBPOINT" also contains "POINT", so it sets pm and never reaches
-                    // the ACDBPOINT branch.
+                    // the ACDBPOINT branch. "ACDBPOLYLINE", in any case, is tested before
+                    // "POLYLINE", which it contains.
                     if (str.Contains("LOCATIONPOINT"))
                     {
                         rvm = RevitElementMode.LOCATIONPOINT;
@@ -245,6 +247,11 @@ namespace PitClassFunctions
                         pm = PointMode.CENTRE;
                         ii++;
                     }
+                    else if (str.ToUpper().Contains("ACDBPOLYLINE".ToUpper()))
+                    {
+                        dem = DxfEntityMode.ACDBPOLYLINE;
+                        ii++;
+                    }
                     else if (str.Contains("POLYLINE"))
                     {
                         pm = PointMode.POLYLINE;
@@ -253,11 +260,6 @@ namespace PitClassFunctions
                     else if (str.ToUpper().Contains("ACDBPOINT".ToUpper()))
                     {
                         dem = DxfEntityMode.ACDBPOINT;
-                        ii++;
-                    }
-                    else if (str.ToUpper().Contains("ACDBPOLYLINE".ToUpper()))
-                    {
-                        dem = DxfEntityMode.ACDBPOLYLINE;
                         ii++;
                     }
                     else if (str.Contains("ENDSEC"))
@@ -280,19 +282,19 @@ namespace PitClassFunctions
                                     if (buffer[ii].Trim().Equals("10"))
                                     {
                                         ii++;
-                                        x = double.Parse(buffer[ii].Trim());
+                                        x = double.Parse(buffer[ii].Trim(), CultureInfo.InvariantCulture);
                                     }
                                     ii++;
                                     if (buffer[ii].Trim().Equals("20"))
                                     {
                                         ii++;
-                                        y = double.Parse(buffer[ii].Trim());
+                                        y = double.Parse(buffer[ii].Trim(), CultureInfo.InvariantCulture);
                                     }
                                     ii++;
                                     if (buffer[ii].Trim().Equals("30"))
                                     {
                                         ii++;
-                                        z = double.Parse(buffer[ii].Trim());
+                                        z = double.Parse(buffer[ii].Trim(), CultureInfo.InvariantCulture);
                                     }
                                     ii++;
                                     if (buffer[ii].Trim().Equals("39"))
@@ -301,7 +303,7 @@ namespace PitClassFunctions
                                         // Code 39 is read only to validate it as a number, and the
                                         // value is discarded. A point's x, y and z are never
                                         // stored.
-                                        double.Parse(buffer[ii].Trim());
+                                        double.Parse(buffer[ii].Trim(), CultureInfo.InvariantCulture);
                                     }
                                     ii++;
 
@@ -330,7 +332,7 @@ namespace PitClassFunctions
                                     if (buffer[ii].Trim().Equals("43"))
                                     {
                                         ii++;
-                                        double.Parse(buffer[ii].Trim());
+                                        double.Parse(buffer[ii].Trim(), CultureInfo.InvariantCulture);
                                     }
                                     ii++;
 
@@ -350,19 +352,19 @@ namespace PitClassFunctions
                                         if (buffer[ii].Trim().Equals("10"))
                                         {
                                             ii++;
-                                            x = double.Parse(buffer[ii].Trim());
+                                            x = double.Parse(buffer[ii].Trim(), CultureInfo.InvariantCulture);
                                         }
                                         ii++;
                                         if (buffer[ii].Trim().Equals("20"))
                                         {
                                             ii++;
-                                            y = double.Parse(buffer[ii].Trim());
+                                            y = double.Parse(buffer[ii].Trim(), CultureInfo.InvariantCulture);
                                         }
                                         ii++;
                                         if (buffer[ii].Trim().Equals("30"))
                                         {
                                             ii++;
-                                            z = double.Parse(buffer[ii].Trim());
+                                            z = double.Parse(buffer[ii].Trim(), CultureInfo.InvariantCulture);
                                         }
                                         ii++;
 
