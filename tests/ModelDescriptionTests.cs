@@ -99,5 +99,16 @@ namespace PitISRevitInterface.Tests
             Assert.Equal("T1", family.Elements("Element").Single().Attribute("name").Value);
             Assert.Contains("Category:FAMILYINSTANCE_PARAMETER:ELEM_CATEGORY_PARAM_MT", Params(doors[0]));
         }
+
+        [Fact]
+        public void ElementIdParametersReferringToCategoriesWithElementsGiveAnElementOfThem()
+        {
+            m_wall.AddParameter("Bauteil", StorageType.ElementId, m_host.Doc.Settings.Categories.get_Item(BuiltInCategory.OST_Doors).Id);
+
+            List<ElementConstraint> constraints = BIMModel.getElementConstraints(m_wall);
+
+            Assert.Equal((long)BuiltInCategory.OST_Doors, ((Element)constraints.Single(c => c.Name == "Bauteil").Object).Category.Id.Value);
+            Assert.Equal((long)BuiltInCategory.OST_Walls, ((Element)constraints.Single(c => c.Name == "Category").Object).Category.Id.Value);
+        }
     }
 }

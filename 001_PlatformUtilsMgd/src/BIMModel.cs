@@ -447,10 +447,8 @@ namespace PlatformUtilsMgd
                         ElementParameterFilter filter = new ElementParameterFilter(rule);
                         var elements = collector.WherePasses(filter).ToList();
 
-                        // With the list still empty, the first reference always becomes a Category
-                        // constraint; later ones take the first matching element, and when no
-                        // element matches, First throws and the catch skips that reference.
-                        if (constraints.Count() > 0)
+                        // A category with elements gives its first element; one without gives the Category.
+                        if (elements.Count() > 0)
                         {
                             Element ele = elements.First();
                             ElementConstraint ec = new ElementConstraint(subj, ele, p.Id.ToString(), p.Definition.Name, ElementConstraintType.PARAMETER);
