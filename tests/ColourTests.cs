@@ -28,7 +28,7 @@ namespace PitISRevitInterface.Tests
             Element[] all = { a1, b, a2, upstairs, noColour };
             // 300 is no colour index: that element stays uncoloured, the others are still coloured.
             string[] values = { "A", "B", "A", "C", "300" };
-            m_host.InTransaction(() => all.Select((e, i) => TelroFen.SetSharedParameter(m_host.UiApp, e, "pit", "pit_Zustand", values[i])).ToList());
+            m_host.InTransaction(() => all.Select((e, i) => SharedParameter.SetSharedParameter(m_host.UiApp, e, "pit", "pit_Zustand", values[i])).ToList());
 
             bool done = Ink(form =>
             {
@@ -50,7 +50,7 @@ namespace PitISRevitInterface.Tests
         public void InkCurrentModelClosedWithoutAChoiceColoursNothing()
         {
             Element element = Furniture(0);
-            m_host.InTransaction(() => TelroFen.SetSharedParameter(m_host.UiApp, element, "pit", "pit_Zustand", "A"));
+            m_host.InTransaction(() => SharedParameter.SetSharedParameter(m_host.UiApp, element, "pit", "pit_Zustand", "A"));
 
             Assert.False(Ink(form => form.Close()));
             Assert.Null(SpatialFieldManager.GetSpatialFieldManager(m_plan));

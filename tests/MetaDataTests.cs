@@ -29,7 +29,7 @@ namespace PitISRevitInterface.Tests
         /// <summary>Attaches as RevitUtilsMgd.AttachMetaDataToElement_Elem does: inside a transaction.</summary>
         bool Attach(string metaData)
         {
-            return m_host.InTransaction(() => TelroFen.UpdateOrCreateMetaDataParameter(m_host.UiApp, m_room, metaData));
+            return m_host.InTransaction(() => SharedParameter.UpdateOrCreateMetaDataParameter(m_host.UiApp, m_room, metaData));
         }
 
         string Value(string name)
@@ -80,7 +80,7 @@ namespace PitISRevitInterface.Tests
         public void AnElementWithoutMetaDataGivesNoDataSetAndNoDialog()
         {
             // GetMetaDataFromElement answers "" for an element without the PIT entity.
-            Assert.Null(TelroFen.GetMetaDataDataSet(""));
+            Assert.Null(SharedParameter.GetMetaDataDataSet(""));
             Assert.ThrowsAny<Exception>(() => new MetaDataDialog(""));
         }
     }

@@ -39,8 +39,8 @@ namespace PitISRevitInterface.Tests
         {
             Assert.True(ConfigCreationUitility.GetOrCreateRevitConfig(m_host.Dir, m_host.UiDoc, out RevitConfig config));
             string path = m_host.Dir + @"\RevitProjectDigitalModel_" + Path.GetFileName(m_host.Doc.PathName) + ".xml";
-            Assert.True(TelroFen.TelroFenFileIsSet(m_host.UiApp));
-            TelroFen.PrepareModellForFMExchange(m_host.UiApp);
+            Assert.True(SharedParameter.SharedParameterFileIsSet(m_host.UiApp));
+            SharedParameter.PrepareModellForFMExchange(m_host.UiApp);
             Assert.True(BIMModel.CreateModelDescription(m_host.Doc, path, config));
             return XDocument.Load(path).Root;
         }

@@ -38,9 +38,9 @@ namespace PitISRevitInterface.Tests
         {
             File.Delete(m_host.Doc.PathName);
 
-            Assert.True(TelroFen.PrepareModellForFMExchange(m_host.UiApp));
+            Assert.True(SharedParameter.PrepareModellForFMExchange(m_host.UiApp));
 
-            string file = Path.Combine(GlobalStrings.UserPath, "apps", "PitAppISRevitInterface", "config", TelroFen.sharedParametersFileName);
+            string file = Path.Combine(GlobalStrings.UserPath, "apps", "PitAppISRevitInterface", "config", SharedParameter.sharedParametersFileName);
             Assert.Contains("pit_LevelGUID", File.ReadAllText(file));
             ProjectInfo info = m_host.Doc.ProjectInformation;
             Assert.True(Guid.TryParse(Value(info, "pit_BuildingGUID"), out _));
@@ -56,20 +56,20 @@ namespace PitISRevitInterface.Tests
         [Fact]
         public void ASecondRunKeepsTheGuidsAndOnlyAnExchangeEndsTheFirstExchange()
         {
-            Assert.True(TelroFen.isFirstFMExchange(m_host.UiApp));
-            Assert.True(TelroFen.PrepareModellForFMExchange(m_host.UiApp));
+            Assert.True(SharedParameter.isFirstFMExchange(m_host.UiApp));
+            Assert.True(SharedParameter.PrepareModellForFMExchange(m_host.UiApp));
             ProjectInfo info = m_host.Doc.ProjectInformation;
             string realEstate = Value(info, "pit_RealEstateGUID");
             string level = Value(m_level, "pit_LevelGUID");
 
-            Assert.True(TelroFen.PrepareModellForFMExchange(m_host.UiApp));
+            Assert.True(SharedParameter.PrepareModellForFMExchange(m_host.UiApp));
             Assert.Equal(realEstate, Value(info, "pit_RealEstateGUID"));
             Assert.Equal(level, Value(m_level, "pit_LevelGUID"));
-            Assert.True(TelroFen.isFirstFMExchange(m_host.UiApp));
+            Assert.True(SharedParameter.isFirstFMExchange(m_host.UiApp));
 
             // The exchange stamp that RevitUtilsMgd.AttachMetaDataToFile writes.
-            m_host.InTransaction(() => TelroFen.SetSharedParameter(m_host.UiApp, info, "pit", "pit_LastPitExchange", DateTime.Now.ToString(), SpecTypeId.String.Text, false, true));
-            Assert.False(TelroFen.isFirstFMExchange(m_host.UiApp));
+            m_host.InTransaction(() => SharedParameter.SetSharedParameter(m_host.UiApp, info, "pit", "pit_LastPitExchange", DateTime.Now.ToString(), SpecTypeId.String.Text, false, true));
+            Assert.False(SharedParameter.isFirstFMExchange(m_host.UiApp));
         }
 
         [Fact]
@@ -115,7 +115,7 @@ namespace PitISRevitInterface.Tests
         {
             int saves = m_host.Doc.SaveCount;
 
-            Assert.False(m_host.InTransaction(() => TelroFen.PrepareModellForFMExchange(m_host.UiApp)));
+            Assert.False(m_host.InTransaction(() => SharedParameter.PrepareModellForFMExchange(m_host.UiApp)));
 
             Assert.Null(m_host.Doc.ProjectInformation.LookupParameter("pit_BuildingGUID"));
             Assert.Equal(saves, m_host.Doc.SaveCount);

@@ -210,7 +210,7 @@ namespace PlatformUtilsMgd
                 //  1. Prüfen, ob die Gemeinsamen Parameter von Platform zur Verfügung stehen
                 //  
 
-                if (TelroFen.TelroFenFileIsSet(uiApp))
+                if (SharedParameter.SharedParameterFileIsSet(uiApp))
                 {
                     Autodesk.Revit.ApplicationServices.Application app = uiApp.Application;
                     DefinitionFile sharedParameterFile = app.OpenSharedParameterFile();
@@ -358,7 +358,7 @@ namespace PlatformUtilsMgd
                 //  1. Prüfen, ob die Gemeinsamen Parameter von Platform zur Verfügung stehen
                 //  
 
-                if (TelroFen.TelroFenFileIsSet(uiApp))
+                if (SharedParameter.SharedParameterFileIsSet(uiApp))
                 {
                     Autodesk.Revit.ApplicationServices.Application app = uiApp.Application;
                     DefinitionFile sharedParameterFile = app.OpenSharedParameterFile();
@@ -394,7 +394,7 @@ namespace PlatformUtilsMgd
                     foreach (Element e in elementsSafe)
                     {
                         int color = colorData[e.Id];
-                        TelroFen.SetSharedParameter(uiApp,e, "pit", langParam, color, SpecTypeId.Int.Integer, false, true);
+                        SharedParameter.SetSharedParameter(uiApp,e, "pit", langParam, color, SpecTypeId.Int.Integer, false, true);
                         string legendTextForTooltip = string.Empty;
                         if (legendData != null)
                         {
@@ -412,7 +412,7 @@ namespace PlatformUtilsMgd
                         }
                         // An empty label makes PrepareElementsForAvfVisualization skip the
                         // element, because the label would collide in its label dictionary.
-                        TelroFen.SetSharedParameter(uiApp,e, "pit", kurzParam, legendTextForTooltip, SpecTypeId.String.Text, false, true);
+                        SharedParameter.SetSharedParameter(uiApp,e, "pit", kurzParam, legendTextForTooltip, SpecTypeId.String.Text, false, true);
                     }
 
                     if (elementsSafe.Count > 0)

@@ -304,7 +304,7 @@ namespace PlatformUtilsMgd
             {
                 // Without a shared parameter file, the list holds only the blank entry and stays
                 // disabled.
-                if (TelroFen.TelroFenFileIsSet(uiApp))
+                if (SharedParameter.SharedParameterFileIsSet(uiApp))
                 {
                     // Open shared parameters
                     Autodesk.Revit.ApplicationServices.Application app = uiApp.Application;

@@ -10,7 +10,7 @@ namespace PlatformUtilsMgd
     /// HKEY_CURRENT_USER\Software\&lt;CompanyNameDirectory&gt;\&lt;ProductNameDirectory&gt; (values ProgramPath,
     /// DataPath, UserPath), which the installer writes. Where a value is missing, the path falls back to
     /// &lt;LocalApplicationData&gt;\&lt;CompanyNameDirectory&gt;\&lt;ProductNameDirectory&gt;, created with the
-    /// config folder that TelroFen expects below the user path.
+    /// config folder that SharedParameter expects below the user path.
     /// </summary>
     public static class GlobalStrings
     {

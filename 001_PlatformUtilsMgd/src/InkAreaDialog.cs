@@ -102,7 +102,7 @@ namespace PlatformUtilsMgd
                 {
                     if (ct.AllowsBoundParameters)
                     {
-                        if ( TelroFen.CategoryBindsTelroFen(uiApp, ct) )
+                        if ( SharedParameter.CategoryBindsSharedParameter(uiApp, ct) )
                             categories.Add(ct.Id.Value, ct.Name);
                     }
                 }
@@ -133,7 +133,7 @@ namespace PlatformUtilsMgd
             cobParameterLabel.Enabled = false;
             if (chkPitOnly.Checked)
             {
-                if (TelroFen.TelroFenFileIsSet(uiApp) == true)
+                if (SharedParameter.SharedParameterFileIsSet(uiApp) == true)
                 {
                     Autodesk.Revit.ApplicationServices.Application rvtApp = uiApp.Application;
                     DefinitionFile df = rvtApp.OpenSharedParameterFile();

@@ -15,7 +15,7 @@ namespace PlatformUtilsMgd
             this.Text = UILanguageStrings.GetUiString("UIMD_MetaData");
             this.Icon = Icon.ExtractAssociatedIcon(Assembly.GetExecutingAssembly().Location);
 
-            MetaDataGridView.DataSource = TelroFen.GetMetaDataDataSet(metaData);
+            MetaDataGridView.DataSource = SharedParameter.GetMetaDataDataSet(metaData);
             // Binds the grid to the first table, so the data set needs at least one table.
             MetaDataGridView.DataMember = ((System.Data.DataSet)MetaDataGridView.DataSource).Tables[0].TableName;
             // The metadata is only shown; edits in the grid are blocked.

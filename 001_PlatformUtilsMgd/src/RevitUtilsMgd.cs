@@ -571,9 +571,9 @@ namespace PlatformUtilsMgd
 
             try
             {
-                if (TelroFen.TelroFenFileIsSet(sm_uiApp))
+                if (SharedParameter.SharedParameterFileIsSet(sm_uiApp))
                 {
-                    TelroFen.SetSharedParameter(sm_uiApp,
+                    SharedParameter.SetSharedParameter(sm_uiApp,
                             sm_uiApp.ActiveUIDocument.Document.ProjectInformation,
                             "pit",
                             "pit_LastPitExchange",
@@ -689,12 +689,12 @@ namespace PlatformUtilsMgd
             Autodesk.Revit.DB.Document doc = uiDoc.Document;
 
             // PrepareModellForFMExchange runs its own transactions and saves the document.
-            return TelroFen.PrepareModellForFMExchange(sm_uiApp);
+            return SharedParameter.PrepareModellForFMExchange(sm_uiApp);
         }
 
         public bool ReprepareCurrentModel(string cmdCode)
         {
-            return TelroFen.PrepareModellForFMExchange(sm_uiApp);
+            return SharedParameter.PrepareModellForFMExchange(sm_uiApp);
         }
 
         public bool InkCurrentModel(string cmdCode)
@@ -1046,11 +1046,11 @@ namespace PlatformUtilsMgd
             }
 
             // IF FILE CHANGED - REGET DIGITAL MODEL
-            if (TelroFen.TelroFenFileIsSet(sm_uiApp))
+            if (SharedParameter.SharedParameterFileIsSet(sm_uiApp))
             {
                 if (dModelSourceModificationDate.CompareTo(dModelDestModifiationDate) > 0)
                 {
-                    TelroFen.PrepareModellForFMExchange(sm_uiApp);
+                    SharedParameter.PrepareModellForFMExchange(sm_uiApp);
                     BIMModel.CreateModelDescription(doc, po_cModelOutputPath, _conf);
                 }
             }
@@ -1457,7 +1457,7 @@ namespace PlatformUtilsMgd
 
         public bool IsFirstFMExchange()
         {
-            return TelroFen.isFirstFMExchange(sm_uiApp);                
+            return SharedParameter.isFirstFMExchange(sm_uiApp);                
         }
 
         public bool IgnoreDeleted()
@@ -1581,7 +1581,7 @@ namespace PlatformUtilsMgd
                 entity.Set<string>("PIT", pi_cVal);
                 pi_E.SetEntity(entity);
 
-                TelroFen.UpdateOrCreateMetaDataParameter(sm_uiApp, pi_E, pi_cVal);
+                SharedParameter.UpdateOrCreateMetaDataParameter(sm_uiApp, pi_E, pi_cVal);
 
                 // COMMIT TRANSACTION IF LOCALLY CREATED
                 if (bLocalTransCreated)
@@ -2480,7 +2480,7 @@ namespace PlatformUtilsMgd
 
                         if (parameter == null)
                         {
-                            return TelroFen.SetSharedParameter(sm_uiApp,
+                            return SharedParameter.SetSharedParameter(sm_uiApp,
                                 element,
                                 "pit",
                                 pi_cName,

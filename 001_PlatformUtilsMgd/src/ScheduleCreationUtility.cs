@@ -74,7 +74,7 @@ namespace PlatformUtilsMgd
                         dialogText += "damit die Schlüsselliste importiert werden kann: " + System.Environment.NewLine;
                         for (int i = start; i < header.Length; i++)
                         {
-                            if (!TelroFen.CheckIfProjectParameterIsDefined(uiDocument.Application, header[i]))
+                            if (!SharedParameter.CheckIfProjectParameterIsDefined(uiDocument.Application, header[i]))
                             {
                                 showFailure = true;
                                 dialogText += "- " + header[i] + System.Environment.NewLine;
@@ -377,8 +377,8 @@ namespace PlatformUtilsMgd
                 {
                     if (!fieldNames.Contains(s_header[i]))
                     {
-                        TelroFen.SetSharedParameter(uiDocument.Application, category, "pit", s_header[i], SpecTypeId.String.Text, true, true);
-                        if (!s_header[i].StartsWith(TelroFen.prefix + "_")) s_header[i] = TelroFen.prefix + "_" + s_header[i];
+                        SharedParameter.SetSharedParameter(uiDocument.Application, category, "pit", s_header[i], SpecTypeId.String.Text, true, true);
+                        if (!s_header[i].StartsWith(SharedParameter.prefix + "_")) s_header[i] = SharedParameter.prefix + "_" + s_header[i];
                     }
                 }
 

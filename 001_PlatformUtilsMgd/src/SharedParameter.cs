@@ -13,13 +13,13 @@ using System.Security.Cryptography;
 
 namespace PlatformUtilsMgd
 {
-    public class TelroFen
+    public class SharedParameter
     {
         public const string prefix = "pit"; 
         public const string sharedParametersFileName = "pit_SharedParameter.txt";
         private const string ProjectInformation_HasPitParameter = "ProjectInformation.HasPitParameter";
 
-        public static bool SetTelroFenFile(UIApplication uiApp)
+        public static bool SetSharedParameterFile(UIApplication uiApp)
         {
             try
             {
@@ -53,7 +53,7 @@ namespace PlatformUtilsMgd
 
                 // A shared-parameter file that cannot be set returns true, so the caller goes
                 // ahead rather than asking.
-                if (!SetTelroFenFile(uiApp)) return true;
+                if (!SetSharedParameterFile(uiApp)) return true;
                 ProjectInfo projectInfo = BIMCollectors.getProjectInfo(doc);
 
                 // Both the marker and the stamp must be bound on the project info. A model missing
@@ -65,7 +65,7 @@ namespace PlatformUtilsMgd
                     // culture's date format can fail to parse, and the catch then falls through to
                     // true.
                     string str = projectInfo.GetParameters("pit_SharedParameterSetOn")[0].AsString();
-                    DateTime TelroFenSetOn = DateTime.Parse(str);
+                    DateTime SharedParameterSetOn = DateTime.Parse(str);
                     DateTime modelModificationDate = System.IO.File.GetLastWriteTime(doc.PathName);
                     // Milliseconds are dropped because the stamp is stored through
                     // DateTime.Now.ToString(), which holds whole seconds at most. Without this, a
@@ -74,14 +74,14 @@ namespace PlatformUtilsMgd
 
                     // A stamp equal to or later than the file time means nothing was saved since
                     // the last preparation, and false is returned so the preparation is skipped.
-                    if (DateTime.Compare(TelroFenSetOn, modelModificationDate) >= 0)
+                    if (DateTime.Compare(SharedParameterSetOn, modelModificationDate) >= 0)
                     {
                         return false;
                     }
                     else
                     {
                         string strNewLine = Environment.NewLine;
-                        string strMsg = $"Das Projekt wurde am {TelroFenSetOn.ToString()} für pitFM konfiguriert, {strNewLine}bevor es am {modelModificationDate.ToString()} gespeichert wurde.";
+                        string strMsg = $"Das Projekt wurde am {SharedParameterSetOn.ToString()} für pitFM konfiguriert, {strNewLine}bevor es am {modelModificationDate.ToString()} gespeichert wurde.";
                         strMsg += strNewLine + strNewLine;
                         strMsg += $"Soll das Projekt erneut konfiguriert werden?";
                         strMsg += strNewLine;
@@ -119,7 +119,7 @@ namespace PlatformUtilsMgd
                 Autodesk.Revit.ApplicationServices.Application rvtApp = uiApp.Application;
                 Autodesk.Revit.DB.Document doc = uiApp.ActiveUIDocument.Document;
 
-                if (!SetTelroFenFile(uiApp)) return true;
+                if (!SetSharedParameterFile(uiApp)) return true;
                 ProjectInfo projectInfo = BIMCollectors.getProjectInfo(doc);
 
                 if (projectInfo.ParametersMap.Contains("pit_HasSharedParameter")
@@ -182,7 +182,7 @@ namespace PlatformUtilsMgd
                 Autodesk.Revit.ApplicationServices.Application rvtApp = uiApp.Application;
                 Autodesk.Revit.DB.Document doc = uiApp.ActiveUIDocument.Document;
 
-                if (!SetTelroFenFile(uiApp)) return true;
+                if (!SetSharedParameterFile(uiApp)) return true;
                 ProjectInfo projectInfo = BIMCollectors.getProjectInfo(doc);
 
                 if (projectInfo.ParametersMap.Contains("pit_HasSharedParameter")
@@ -197,7 +197,7 @@ namespace PlatformUtilsMgd
             return true;
         }
 
-        public static bool TelroFenFileIsSet(UIApplication uiApp)
+        public static bool SharedParameterFileIsSet(UIApplication uiApp)
         {
             try
             {
@@ -205,18 +205,18 @@ namespace PlatformUtilsMgd
                 string sharedParameterFileName = rvtApp.SharedParametersFilename;
                 if (sharedParameterFileName == null)
                 {
-                    return SetTelroFenFile(uiApp);
+                    return SetSharedParameterFile(uiApp);
                 }
                 // Only the file name is checked, by substring, against the pit file name. A
                 // differently named file is replaced by the pit file, and the application-wide
                 // shared-parameter setting changes with it.
-                if (!sharedParameterFileName.Contains(TelroFen.sharedParametersFileName) || sharedParameterFileName.Equals(""))
+                if (!sharedParameterFileName.Contains(SharedParameter.sharedParametersFileName) || sharedParameterFileName.Equals(""))
                 {
-                    return SetTelroFenFile(uiApp);
+                    return SetSharedParameterFile(uiApp);
                 }
                 if (!File.Exists(sharedParameterFileName))
                 {
-                    return SetTelroFenFile(uiApp);
+                    return SetSharedParameterFile(uiApp);
                 }
                 return true;
             }
@@ -226,7 +226,7 @@ namespace PlatformUtilsMgd
             }
         }
 
-        public static bool CategoryBindsTelroFen(UIApplication uiApp, Category checkCategory)
+        public static bool CategoryBindsSharedParameter(UIApplication uiApp, Category checkCategory)
         {
             try
             {
@@ -236,8 +236,8 @@ namespace PlatformUtilsMgd
                     return false;
                 }
                 // Here any path containing "pit" passes, which is looser than the file-name check
-                // in TelroFenFileIsSet.
-                if (!sharedParameterFileName.Contains(TelroFen.prefix) || sharedParameterFileName.Equals(""))
+                // in SharedParameterFileIsSet.
+                if (!sharedParameterFileName.Contains(SharedParameter.prefix) || sharedParameterFileName.Equals(""))
                 {
                     return false;
                 }
@@ -277,9 +277,9 @@ namespace PlatformUtilsMgd
             {
                 // Names are compared with the "pit_" prefix added, so "Foo" and "pit_Foo" find the
                 // same binding.
-                if (!parameterName.StartsWith(TelroFen.prefix + "_"))
+                if (!parameterName.StartsWith(SharedParameter.prefix + "_"))
                 {
-                    parameterName = TelroFen.prefix + "_" + parameterName;
+                    parameterName = SharedParameter.prefix + "_" + parameterName;
                 }
                 Autodesk.Revit.DB.Document doc = uiApp.ActiveUIDocument.Document;
                 BindingMap bm = doc.ParameterBindings;
@@ -309,15 +309,15 @@ namespace PlatformUtilsMgd
         /// <param name="bUserModifiable">Indicates whether the value of the parameter can be changed by the user in the Properties palette and thus indirectly by the Edit Type dialog or not.</param>
         /// <param name="bVisible">Indicates whether the parameter (when it is an instance parameter) should be listed within the Element Properties tooltip or not.</param>
         /// <returns>True at success, false at failure</returns>
-        public static bool UpdateOrCreateTelroFen(UIApplication uiApp, string group, string name, ForgeTypeId type, bool bUserModifiable, bool bVisible)
+        public static bool UpdateOrCreateSharedParameter(UIApplication uiApp, string group, string name, ForgeTypeId type, bool bUserModifiable, bool bVisible)
         {
             try
             {
-                if (!TelroFenFileIsSet(uiApp)) return false;
+                if (!SharedParameterFileIsSet(uiApp)) return false;
 
-                if (!name.StartsWith(TelroFen.prefix + "_"))
+                if (!name.StartsWith(SharedParameter.prefix + "_"))
                 {
-                    name = TelroFen.prefix + "_" + name;
+                    name = SharedParameter.prefix + "_" + name;
                 }
                 Autodesk.Revit.ApplicationServices.Application rvtApp = uiApp.Application;
                 DefinitionFile pitDefinitionFile = rvtApp.OpenSharedParameterFile();
@@ -346,9 +346,9 @@ namespace PlatformUtilsMgd
                 #endregion
 
                 #region ExternalDefinition
-                if (!name.StartsWith(TelroFen.prefix + "_"))
+                if (!name.StartsWith(SharedParameter.prefix + "_"))
                 {
-                    name = TelroFen.prefix + "_" + name;
+                    name = SharedParameter.prefix + "_" + name;
                 }
                 ExternalDefinitionCreationOptions parameterOptions = new ExternalDefinitionCreationOptions(name, type);
                 parameterOptions.UserModifiable = bUserModifiable;
@@ -396,13 +396,13 @@ namespace PlatformUtilsMgd
             }
         }
 
-        public static bool TelroFenIsDefined(UIApplication uiApp, string group, string name)
+        public static bool SharedParameterIsDefined(UIApplication uiApp, string group, string name)
         {
             try
             {
-                if (!name.StartsWith(TelroFen.prefix + "_"))
+                if (!name.StartsWith(SharedParameter.prefix + "_"))
                 {
-                    name = TelroFen.prefix + "_" + name;
+                    name = SharedParameter.prefix + "_" + name;
                 }
                 Autodesk.Revit.ApplicationServices.Application rvtApp = uiApp.Application;
                 DefinitionFile pitDefinitionFile = rvtApp.OpenSharedParameterFile();
@@ -460,7 +460,7 @@ namespace PlatformUtilsMgd
         {
             try
             {
-                if (TelroFenFileIsSet(uiApp) == false)
+                if (SharedParameterFileIsSet(uiApp) == false)
                 {
                     return false;
                 }
@@ -471,15 +471,15 @@ namespace PlatformUtilsMgd
                 {
                     return false;
                 }
-                if (!name.StartsWith(TelroFen.prefix + "_"))
+                if (!name.StartsWith(SharedParameter.prefix + "_"))
                 {
-                    name = TelroFen.prefix + "_" + name;
+                    name = SharedParameter.prefix + "_" + name;
                 }
                 // The definition is created on demand. The file is then reopened so the group
                 // lookup below sees the new definition.
-                if (!TelroFenIsDefined(uiApp, group, name))
+                if (!SharedParameterIsDefined(uiApp, group, name))
                 {
-                    if (!UpdateOrCreateTelroFen(uiApp, group, name, type, bUserModifiable, bVisible))
+                    if (!UpdateOrCreateSharedParameter(uiApp, group, name, type, bUserModifiable, bVisible))
                     {
                         return false;
                     }
@@ -583,7 +583,7 @@ namespace PlatformUtilsMgd
         {
             try
             {
-                if (!TelroFenFileIsSet(uiApp)) return false;
+                if (!SharedParameterFileIsSet(uiApp)) return false;
 
                 Autodesk.Revit.ApplicationServices.Application rvtApp = uiApp.Application;
                 DefinitionFile pitDefinitionFile = rvtApp.OpenSharedParameterFile();
@@ -591,13 +591,13 @@ namespace PlatformUtilsMgd
                 {
                     return false;
                 }
-                if (!name.StartsWith(TelroFen.prefix + "_"))
+                if (!name.StartsWith(SharedParameter.prefix + "_"))
                 {
-                    name = TelroFen.prefix + "_" + name;
+                    name = SharedParameter.prefix + "_" + name;
                 }
-                if (!TelroFenIsDefined(uiApp, group, name))
+                if (!SharedParameterIsDefined(uiApp, group, name))
                 {
-                    if (!UpdateOrCreateTelroFen(uiApp, group, name, type, bUserModifiable, bVisible))
+                    if (!UpdateOrCreateSharedParameter(uiApp, group, name, type, bUserModifiable, bVisible))
                     {
                         return false;
                     }
@@ -764,7 +764,7 @@ namespace PlatformUtilsMgd
                                 // never overwrites an existing pitID.
                                 if (!value.Equals("") && !value.Equals("00000000:00000000"))
                                 {
-                                    SetSharedParameter(uiApp, element, TelroFen.prefix, "pitID", value, SpecTypeId.String.Text, false, true);
+                                    SetSharedParameter(uiApp, element, SharedParameter.prefix, "pitID", value, SpecTypeId.String.Text, false, true);
                                 }
                                 // continue inside do/while jumps to the MoveToNextAttribute
                                 // condition, so the loop still advances to the next attribute.
@@ -774,7 +774,7 @@ namespace PlatformUtilsMgd
                             {
                                 if (!value.Equals(""))
                                 {
-                                    SetSharedParameter(uiApp, element, TelroFen.prefix, "pitClass", value, SpecTypeId.String.Text, false, true);
+                                    SetSharedParameter(uiApp, element, SharedParameter.prefix, "pitClass", value, SpecTypeId.String.Text, false, true);
                                 }
                                 continue;
                             }
@@ -842,16 +842,16 @@ namespace PlatformUtilsMgd
                     DataRow newestDataRow = metaDictTable.AsEnumerable().Where(dr => dr["name"].ToString().Equals(name)).OrderByDescending(dr => (DateTime)dr["timestamp"]).First();
                     string paramName = (string)newestDataRow["name"];
                     bool hasPitPrefixParameter = !element.ParametersMap.Contains(paramName);
-                    if (!paramName.StartsWith(TelroFen.prefix + "_"))
+                    if (!paramName.StartsWith(SharedParameter.prefix + "_"))
                     {
-                        paramName = TelroFen.prefix + "_" + paramName;
+                        paramName = SharedParameter.prefix + "_" + paramName;
                     }
                     // True when the bare name or the prefixed name is missing on the element. It
                     // is false only when both already exist, and then the value is not written.
                     hasPitPrefixParameter |= !element.ParametersMap.Contains(paramName);
                     if (hasPitPrefixParameter)
                     {
-                        SetSharedParameter(uiApp, element, TelroFen.prefix, paramName, newestDataRow["value"]);
+                        SetSharedParameter(uiApp, element, SharedParameter.prefix, paramName, newestDataRow["value"]);
                     }
                 }
 
@@ -859,7 +859,7 @@ namespace PlatformUtilsMgd
                 foreach (DataRow r in metaDictTable.Rows)
                 {
                     string name = r["name"].ToString();
-                    if (!name.StartsWith(TelroFen.prefix + "_")) name = TelroFen.prefix + "_" + name;
+                    if (!name.StartsWith(SharedParameter.prefix + "_")) name = SharedParameter.prefix + "_" + name;
                     string val = r["value"].ToString();
                     // An entry written to pit_Mängelliste triggers this. Every such row is
                     // processed, not only the newest one.
@@ -882,14 +882,14 @@ namespace PlatformUtilsMgd
                                     string[] item = faultItem.Split(':');
                                     // A count item without ':' throws on item[1], and the outer
                                     // catch then returns false for the whole metadata update.
-                                    SetSharedParameter(uiApp, element, TelroFen.prefix, "Mängel_Anzahl", item[1]);
+                                    SetSharedParameter(uiApp, element, SharedParameter.prefix, "Mängel_Anzahl", item[1]);
                                 }
                                 else
                                 {
                                     newFaultList += faultItem + " " + Environment.NewLine;
                                 }
                             }
-                            SetSharedParameter(uiApp, element, TelroFen.prefix, "Mängel_Liste", newFaultList);
+                            SetSharedParameter(uiApp, element, SharedParameter.prefix, "Mängel_Liste", newFaultList);
                         }
                     }
                 }
@@ -912,7 +912,7 @@ namespace PlatformUtilsMgd
                 Autodesk.Revit.ApplicationServices.Application rvtApp = uiApp.Application;
                 Autodesk.Revit.DB.Document doc = uiApp.ActiveUIDocument.Document;
 
-                if (!SetTelroFenFile(uiApp)) return true;
+                if (!SetSharedParameterFile(uiApp)) return true;
                 // A decline or an unchanged model returns true, the same as a completed run.
                 if (!PreparationBeforeSaveDate(uiApp)) return true;
 
@@ -948,7 +948,7 @@ namespace PlatformUtilsMgd
                     {
                         strBuildingGUID = System.Guid.NewGuid().ToString();
                     }
-                    SetSharedParameter(uiApp, projectInfo, TelroFen.prefix, "pit_BuildingGUID", strBuildingGUID, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                    SetSharedParameter(uiApp, projectInfo, SharedParameter.prefix, "pit_BuildingGUID", strBuildingGUID, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                     progress.Update();
 
                     foreach (Level level in levels)
@@ -956,7 +956,7 @@ namespace PlatformUtilsMgd
                         BIMCollectors.levelPolygon(level, true);
 
                         string uuidLevel = level.UniqueId;
-                        SetSharedParameter(uiApp, level, TelroFen.prefix, "pit_BuildingGUID", strBuildingGUID, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                        SetSharedParameter(uiApp, level, SharedParameter.prefix, "pit_BuildingGUID", strBuildingGUID, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                         progress.Update();
 
                         List<Autodesk.Revit.DB.Architecture.Room> rms = BIMCollectors.getRoomsInLevel(doc, level.Id);
@@ -964,7 +964,7 @@ namespace PlatformUtilsMgd
                         foreach (Autodesk.Revit.DB.Architecture.Room room in rms)
                         {
                             string uuidRoom = room.UniqueId;
-                            SetSharedParameter(uiApp, room, TelroFen.prefix, "pit_LevelGUID", uuidLevel, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                            SetSharedParameter(uiApp, room, SharedParameter.prefix, "pit_LevelGUID", uuidLevel, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                             progress.Update();
                             rooms.Add(room);
 
@@ -976,7 +976,7 @@ namespace PlatformUtilsMgd
                             foreach (FamilyInstance furniture in furnitures)
                             {
                                 string uuidElement = furniture.UniqueId;
-                                SetSharedParameter(uiApp, furniture, TelroFen.prefix, "pit_RoomGUID", uuidRoom, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                                SetSharedParameter(uiApp, furniture, SharedParameter.prefix, "pit_RoomGUID", uuidRoom, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                                 progress.Update();
                             }
 
@@ -988,9 +988,9 @@ namespace PlatformUtilsMgd
                                 for (int i = 0; i < stairsInRoom.Count; i++)
                                 {
                                     Element stair = stairsInRoom[i];
-                                    SetSharedParameter(uiApp, stair, TelroFen.prefix, "pit_ElementGUID", stair.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                                    SetSharedParameter(uiApp, stair, SharedParameter.prefix, "pit_ElementGUID", stair.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                                     progress.Update();
-                                    SetSharedParameter(uiApp, stair, TelroFen.prefix, "pit_BuildingGUID", strBuildingGUID, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                                    SetSharedParameter(uiApp, stair, SharedParameter.prefix, "pit_BuildingGUID", strBuildingGUID, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                                     // The de-duplication is a substring test on the joined string.
                                     // The separator is added by position, so a skipped duplicate
                                     // can leave a trailing ';'.
@@ -1019,12 +1019,12 @@ namespace PlatformUtilsMgd
                                     }
                                     else
                                     {
-                                        SetSharedParameter(uiApp, stair, TelroFen.prefix, "pit_RoomGUID", room.UniqueId, SpecTypeId.String.Text, PITEveryChange, true);
+                                        SetSharedParameter(uiApp, stair, SharedParameter.prefix, "pit_RoomGUID", room.UniqueId, SpecTypeId.String.Text, PITEveryChange, true);
                                     }
                                 }
-                                SetSharedParameter(uiApp, room, TelroFen.prefix, "pit_pit_ElementGUIDs", nbStairs, SpecTypeId.String.Text, PITEveryChange, true);
+                                SetSharedParameter(uiApp, room, SharedParameter.prefix, "pit_pit_ElementGUIDs", nbStairs, SpecTypeId.String.Text, PITEveryChange, true);
                             }
-                            SetSharedParameter(uiApp, room, TelroFen.prefix, "pit_CAD_Data", BIMCollectors.roomCAD_Data(room, SpatialElementBoundaryLocation.Center, nbStairs), SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                            SetSharedParameter(uiApp, room, SharedParameter.prefix, "pit_CAD_Data", BIMCollectors.roomCAD_Data(room, SpatialElementBoundaryLocation.Center, nbStairs), SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                         }
                     }
                     progress.Update();
@@ -1032,17 +1032,17 @@ namespace PlatformUtilsMgd
                     foreach (FamilyInstance window in windows)
                     {
                         string uuidElement = window.UniqueId;
-                        SetSharedParameter(uiApp, window, TelroFen.prefix, "pit_ElementGUID", uuidElement, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                        SetSharedParameter(uiApp, window, SharedParameter.prefix, "pit_ElementGUID", uuidElement, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                         progress.Update();
 
                         if (window.Room is not null && !window.Room.UniqueId.Equals(""))
-                            SetSharedParameter(uiApp, window, TelroFen.prefix, "pit_RoomGUID", window.Room.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                            SetSharedParameter(uiApp, window, SharedParameter.prefix, "pit_RoomGUID", window.Room.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                         if (window.ToRoom is not null && !window.ToRoom.UniqueId.Equals(""))
-                            SetSharedParameter(uiApp, window, TelroFen.prefix, "pit_ToRoomGUID", window.ToRoom.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                            SetSharedParameter(uiApp, window, SharedParameter.prefix, "pit_ToRoomGUID", window.ToRoom.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                         if (window.FromRoom is not null && !window.FromRoom.UniqueId.Equals(""))
-                            SetSharedParameter(uiApp, window, TelroFen.prefix, "pit_FromRoomGUID", window.FromRoom.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                            SetSharedParameter(uiApp, window, SharedParameter.prefix, "pit_FromRoomGUID", window.FromRoom.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                         if (window.Host is not null && !window.Host.UniqueId.Equals(""))
-                            SetSharedParameter(uiApp, window, TelroFen.prefix, "pit_HostGUID", window.Host.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                            SetSharedParameter(uiApp, window, SharedParameter.prefix, "pit_HostGUID", window.Host.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
 
                         if (window.Category.Id.Value.Equals((long)BuiltInCategory.OST_Windows))
                         {
@@ -1059,24 +1059,24 @@ namespace PlatformUtilsMgd
                     foreach (FamilyInstance door in doors)
                     {
                         string uuidElement = door.UniqueId;
-                        SetSharedParameter(uiApp, door, TelroFen.prefix, "pit_ElementGUID", uuidElement, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                        SetSharedParameter(uiApp, door, SharedParameter.prefix, "pit_ElementGUID", uuidElement, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                         progress.Update();
 
                         if (door.Room is not null && !door.Room.UniqueId.Equals(""))
-                            SetSharedParameter(uiApp, door, TelroFen.prefix, "pit_RoomGUID", door.Room.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                            SetSharedParameter(uiApp, door, SharedParameter.prefix, "pit_RoomGUID", door.Room.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                         if (door.ToRoom is not null && !door.ToRoom.UniqueId.Equals(""))
-                            SetSharedParameter(uiApp, door, TelroFen.prefix, "pit_ToRoomGUID", door.ToRoom.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                            SetSharedParameter(uiApp, door, SharedParameter.prefix, "pit_ToRoomGUID", door.ToRoom.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                         if (door.FromRoom is not null && !door.FromRoom.UniqueId.Equals(""))
-                            SetSharedParameter(uiApp, door, TelroFen.prefix, "pit_FromRoomGUID", door.FromRoom.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                            SetSharedParameter(uiApp, door, SharedParameter.prefix, "pit_FromRoomGUID", door.FromRoom.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                         if (door.Host is not null && !door.Host.UniqueId.Equals(""))
-                            SetSharedParameter(uiApp, door, TelroFen.prefix, "pit_HostGUID", door.Host.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                            SetSharedParameter(uiApp, door, SharedParameter.prefix, "pit_HostGUID", door.Host.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                     }
 
                     foreach (Wall wall in walls)
                     {
-                        SetSharedParameter(uiApp, wall, TelroFen.prefix, "pit_ElementGUID", wall.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                        SetSharedParameter(uiApp, wall, SharedParameter.prefix, "pit_ElementGUID", wall.UniqueId, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                         progress.Update();
-                        SetSharedParameter(uiApp, wall, TelroFen.prefix, "pit_BuildingGUID", strBuildingGUID, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                        SetSharedParameter(uiApp, wall, SharedParameter.prefix, "pit_BuildingGUID", strBuildingGUID, SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
                         progress.Update();
                     }
 
@@ -1089,11 +1089,11 @@ namespace PlatformUtilsMgd
                             Parameter param = stair.ParametersMap["pit_RoomGUID"];
                             roomAndAreas = "ROOMKEYS(" + param.AsString() + ")";
                         }
-                        SetSharedParameter(uiApp, stair, TelroFen.prefix, "pit_CAD_Data", BIMCollectors.elementCAD_Data(stair, roomAndAreas), SpecTypeId.String.Text, true, true);
+                        SetSharedParameter(uiApp, stair, SharedParameter.prefix, "pit_CAD_Data", BIMCollectors.elementCAD_Data(stair, roomAndAreas), SpecTypeId.String.Text, true, true);
                     }
 
-                    SetSharedParameter(uiApp, projectInfo, TelroFen.prefix, "pit_HasSharedParameter", true, SpecTypeId.Boolean.YesNo, PITEveryChange, PITEveryChange);
-                    SetSharedParameter(uiApp, projectInfo, TelroFen.prefix, "pit_SharedParameterSetOn", DateTime.Now.ToString(), SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
+                    SetSharedParameter(uiApp, projectInfo, SharedParameter.prefix, "pit_HasSharedParameter", true, SpecTypeId.Boolean.YesNo, PITEveryChange, PITEveryChange);
+                    SetSharedParameter(uiApp, projectInfo, SharedParameter.prefix, "pit_SharedParameterSetOn", DateTime.Now.ToString(), SpecTypeId.String.Text, PITEveryChange, PITEveryChange);
 
                     t.Commit();
                 }
@@ -1129,7 +1129,7 @@ namespace PlatformUtilsMgd
                 // A failure to set the shared-parameter file still commits the empty transaction
                 // and saves the model, and reports true. Callers cannot tell this from a completed
                 // preparation.
-                if (!SetTelroFenFile(uiApp))
+                if (!SetSharedParameterFile(uiApp))
                 {
                     t.Commit();
                     doc.Save();
@@ -1161,7 +1161,7 @@ namespace PlatformUtilsMgd
                     }
                     Array.Resize(ref hash, 16);
                     strBuildingGUID = new Guid(hash).ToString();
-                    SetSharedParameter(uiApp, projectInfo, TelroFen.prefix, "pit_BuildingGUID", strBuildingGUID, SpecTypeId.String.Text, false, PITEveryChange);
+                    SetSharedParameter(uiApp, projectInfo, SharedParameter.prefix, "pit_BuildingGUID", strBuildingGUID, SpecTypeId.String.Text, false, PITEveryChange);
                     doc.Regenerate();
                     // Each newly stamped identifier is committed at once and a fresh transaction
                     // is started. A later failure rolls back only the open transaction, so
@@ -1175,7 +1175,7 @@ namespace PlatformUtilsMgd
                     // The real-estate GUID is random rather than derived, so it is stable only
                     // once it has been stored on the project info.
                     strRealEstateGUID = System.Guid.NewGuid().ToString();
-                    SetSharedParameter(uiApp, projectInfo, TelroFen.prefix, "pit_RealEstateGUID", strRealEstateGUID, SpecTypeId.String.Text, false, PITEveryChange);
+                    SetSharedParameter(uiApp, projectInfo, SharedParameter.prefix, "pit_RealEstateGUID", strRealEstateGUID, SpecTypeId.String.Text, false, PITEveryChange);
                     doc.Regenerate();
                     t.Commit();
                     t = new Transaction(doc);
@@ -1206,7 +1206,7 @@ namespace PlatformUtilsMgd
                         }
                         Array.Resize(ref hash, 16);
                         uuidLevel = new Guid(hash).ToString();
-                        SetSharedParameter(uiApp, level, TelroFen.prefix, "pit_LevelGUID", uuidLevel, SpecTypeId.String.Text, false, PITEveryChange);
+                        SetSharedParameter(uiApp, level, SharedParameter.prefix, "pit_LevelGUID", uuidLevel, SpecTypeId.String.Text, false, PITEveryChange);
                         doc.Regenerate();
                         t.Commit();
                         t = new Transaction(doc);
@@ -1254,14 +1254,14 @@ namespace PlatformUtilsMgd
                                 }
                                 else
                                 {
-                                    SetSharedParameter(uiApp, stair, TelroFen.prefix, "pit_ConnectedRooms", room.UniqueId, SpecTypeId.String.Text, false, true);
+                                    SetSharedParameter(uiApp, stair, SharedParameter.prefix, "pit_ConnectedRooms", room.UniqueId, SpecTypeId.String.Text, false, true);
                                 }
                             }
                         }
                         // Room outlines are written for every room on every run. Rooms are reached
                         // only through their levels, so a room not returned by getRoomsInLevel
                         // gets no outline.
-                        SetSharedParameter(uiApp, room, TelroFen.prefix, "pit_CAD_Data", BIMCollectors.roomCAD_Data(room, SpatialElementBoundaryLocation.Center, strStairGUIDs), SpecTypeId.String.Text, false, false);
+                        SetSharedParameter(uiApp, room, SharedParameter.prefix, "pit_CAD_Data", BIMCollectors.roomCAD_Data(room, SpatialElementBoundaryLocation.Center, strStairGUIDs), SpecTypeId.String.Text, false, false);
                     }
                 }
 
@@ -1275,13 +1275,13 @@ namespace PlatformUtilsMgd
                         Parameter param = stair.ParametersMap["pit_ConnectedRooms"];
                         roomAndAreas = "ROOMKEYS(" + param.AsString() + ")";
                     }
-                    SetSharedParameter(uiApp, stair, TelroFen.prefix, "pit_CAD_Data", BIMCollectors.elementCAD_Data(stair, roomAndAreas), SpecTypeId.String.Text, false, false);
+                    SetSharedParameter(uiApp, stair, SharedParameter.prefix, "pit_CAD_Data", BIMCollectors.elementCAD_Data(stair, roomAndAreas), SpecTypeId.String.Text, false, false);
                 }
 
                 // These two stamps are written last, so a run that fails earlier leaves the model
                 // looking unprepared, and the next check prepares it without asking.
-                SetSharedParameter(uiApp, projectInfo, TelroFen.prefix, "pit_HasSharedParameter", true, SpecTypeId.Boolean.YesNo, false, PITEveryChange);
-                SetSharedParameter(uiApp, projectInfo, TelroFen.prefix, "pit_SharedParameterSetOn", DateTime.Now.ToString(), SpecTypeId.String.Text, false, PITEveryChange);
+                SetSharedParameter(uiApp, projectInfo, SharedParameter.prefix, "pit_HasSharedParameter", true, SpecTypeId.Boolean.YesNo, false, PITEveryChange);
+                SetSharedParameter(uiApp, projectInfo, SharedParameter.prefix, "pit_SharedParameterSetOn", DateTime.Now.ToString(), SpecTypeId.String.Text, false, PITEveryChange);
 
                 doc.Regenerate();
                 t.Commit();
