@@ -3075,7 +3075,7 @@ public class BIMCollectors
                     collector = new FilteredElementCollector(rvtDoc);
                     collector = collector.OfCategoryId(categories[0]);
                     ElementParameterFilter rulefilter =
-                        new ElementParameterFilter((IList<FilterRule>)rules);
+                        new ElementParameterFilter(rules);
                     collector = collector.WherePasses(rulefilter).WhereElementIsNotElementType();
                     retVal = collector.ToElements().ToList();
                 }

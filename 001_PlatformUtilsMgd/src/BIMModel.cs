@@ -242,13 +242,13 @@ namespace PlatformUtilsMgd
                 try
                 {
                     var newNode2 = root.OwnerDocument.CreateElement("Parameter");
-                    XmlElement parameterConnot = element.AppendChild(newNode2) as XmlElement;
-                    parameterConnot.SetAttribute("id", parameterElement.Id.ToString());
-                    parameterConnot.SetAttribute("guid", parameterElement.GUID);
-                    parameterConnot.SetAttribute("name", parameterElement.Name);
-                    parameterConnot.SetAttribute("storagetype", parameterElement.StorageType.ToString());
-                    parameterConnot.SetAttribute("propertytype", parameterElement.PropertyType.ToString());
-                    parameterConnot.SetAttribute("builtinparameter", parameterElement.BuiltInParameter);
+                    XmlElement parameterNode = element.AppendChild(newNode2) as XmlElement;
+                    parameterNode.SetAttribute("id", parameterElement.Id.ToString());
+                    parameterNode.SetAttribute("guid", parameterElement.GUID);
+                    parameterNode.SetAttribute("name", parameterElement.Name);
+                    parameterNode.SetAttribute("storagetype", parameterElement.StorageType.ToString());
+                    parameterNode.SetAttribute("propertytype", parameterElement.PropertyType.ToString());
+                    parameterNode.SetAttribute("builtinparameter", parameterElement.BuiltInParameter);
                 }
                 catch (Exception)
                 {

@@ -78,7 +78,7 @@ namespace PlatformUtilsMgd
                 }
                 else
                 {
-                    conf = new RevitConfig((long)ElementId.InvalidElementId.Value, true, false, rvtFilename, false, true);
+                    conf = new RevitConfig(ElementId.InvalidElementId.Value, true, false, rvtFilename, false, true);
                     return conf.SaveXml(path) && LoadXml(out conf, path, rvtFilename);
                 }
             }

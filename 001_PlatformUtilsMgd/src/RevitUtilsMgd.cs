@@ -1503,8 +1503,7 @@ namespace PlatformUtilsMgd
                 ExtensibleStorage.Entity entity = pi_E.GetEntity(sm_pitSchema);
                 if (entity.IsValid())
                 {
-                    string cVal = entity.Get<string>("PIT");
-                    return cVal;
+                    return entity.Get<string>("PIT");
                 }
             }
             catch (Autodesk.Revit.Exceptions.ArgumentException e)
@@ -2319,13 +2318,10 @@ namespace PlatformUtilsMgd
                         string filter = "54 38 39 41 42 84 86 88 89 61 107";
                         if (filter.Contains(pi_eForDut.ToString()) && pi_eForDut != 0)
                         {
-                            string cValPre = GetElementPropertyValue(pi_iSel, pi_cName, pi_cApiName, pi_cId, pi_cGuid, pi_cStorageType, pi_cPropertyType, pi_cBuiltInParameter, pi_cEval, fid);
-                            return cValPre;
+                            return GetElementPropertyValue(pi_iSel, pi_cName, pi_cApiName, pi_cId, pi_cGuid, pi_cStorageType, pi_cPropertyType, pi_cBuiltInParameter, pi_cEval, fid);
                         }
 
-                        string cVal2 = GetElementPropertyValue(pi_iSel, pi_cName, pi_cApiName, pi_cId, pi_cGuid, pi_cStorageType, pi_cPropertyType, pi_cBuiltInParameter, pi_cEval, fid);
-
-                        return cVal2;
+                        return GetElementPropertyValue(pi_iSel, pi_cName, pi_cApiName, pi_cId, pi_cGuid, pi_cStorageType, pi_cPropertyType, pi_cBuiltInParameter, pi_cEval, fid);
                     }
             }
         }
@@ -2423,8 +2419,7 @@ namespace PlatformUtilsMgd
                 default:
                     {
                         ForgeTypeId fid = sm_unitsUm2Mgd[pi_eForDut];
-                        string cVal2 = GetElementPropertyValue(pi_iSel, pi_cName, pi_cApiName, pi_cEval, fid);
-                        return cVal2;
+                        return GetElementPropertyValue(pi_iSel, pi_cName, pi_cApiName, pi_cEval, fid);
                     }
             }
         }
@@ -3725,9 +3720,7 @@ namespace PlatformUtilsMgd
 
                     // Integer storage gives its value through AsInteger, AsDouble only for Double.
                     double dbVal = StorageType.Integer == pi_rParam.StorageType ? pi_rParam.AsInteger() : pi_rParam.AsDouble();
-                    string cVal4 = Autodesk.Revit.DB.UnitFormatUtils.Format(dpu, fidGiven, dbVal, false, fvo);
-                    string cVal = cVal4;
-                    return cVal;
+                    return Autodesk.Revit.DB.UnitFormatUtils.Format(dpu, fidGiven, dbVal, false, fvo);
                 }
                 catch (Exception e)
                 {

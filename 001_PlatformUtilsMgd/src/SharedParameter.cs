@@ -70,7 +70,7 @@ namespace PlatformUtilsMgd
                     // Milliseconds are dropped because the stamp is stored through
                     // DateTime.Now.ToString(), which holds whole seconds at most. Without this, a
                     // file written in the same second as the stamp would always count as newer.
-                    modelModificationDate = new DateTime(modelModificationDate.Year, modelModificationDate.Month, modelModificationDate.Day, modelModificationDate.Hour, modelModificationDate.Minute, modelModificationDate.Second, (int)0);
+                    modelModificationDate = new DateTime(modelModificationDate.Year, modelModificationDate.Month, modelModificationDate.Day, modelModificationDate.Hour, modelModificationDate.Minute, modelModificationDate.Second, 0);
 
                     // A stamp equal to or later than the file time means nothing was saved since
                     // the last preparation, and false is returned so the preparation is skipped.
@@ -128,7 +128,7 @@ namespace PlatformUtilsMgd
                     string str = projectInfo.GetParameters("pit_LastPitExchange")[0].AsString();
                     DateTime LastPitExchange = DateTime.Parse(str);
                     DateTime modelModificationDate = System.IO.File.GetLastWriteTime(doc.PathName);
-                    modelModificationDate = new DateTime(modelModificationDate.Year, modelModificationDate.Month, modelModificationDate.Day, modelModificationDate.Hour, modelModificationDate.Minute, modelModificationDate.Second, (int)0);
+                    modelModificationDate = new DateTime(modelModificationDate.Year, modelModificationDate.Month, modelModificationDate.Day, modelModificationDate.Hour, modelModificationDate.Minute, modelModificationDate.Second, 0);
 
                     // A stored exchange time equal to or later than the file's write time means
                     // the model is unchanged since the last exchange, so false skips it.
@@ -676,8 +676,7 @@ namespace PlatformUtilsMgd
             // settings keep their defaults.
             XmlParserContext context = new XmlParserContext(null, null, "de", XmlSpace.Default, Encoding.UTF8);
             XmlReaderSettings xrs = new XmlReaderSettings();
-            XmlReader xml = XmlReader.Create(tr, xrs, context);
-            return xml;
+            return XmlReader.Create(tr, xrs, context);
         }
 
         public static DataSet GetMetaDataDataSet(string metaData)
