@@ -261,7 +261,7 @@ namespace PlatformUtilsMgd
         }
 
         /// <summary>
-        /// 001 cannot reference the dynamic add-in assembly, so its handler is looked up among the
+        /// PlatformUtilsMgd cannot reference the dynamic add-in assembly, so its handler is looked up among the
         /// loaded assemblies by name, as RevitUtilsMgd finds the add-in assembly. When it is not
         /// loaded yet, it is loaded by name from the folder of the add-in's own assemblies, where the
         /// build puts it.
