@@ -43,7 +43,7 @@ namespace PitISRevitInterface.Tests
             return level;
         }
 
-        /// <summary>Runs a job's call inside one transaction, as the platform utilities do.</summary>
+        /// <summary>Runs a call inside one transaction, as the platform utilities do.</summary>
         public T InTransaction<T>(Func<T> call)
         {
             Transaction t = new Transaction(Doc, "Test");

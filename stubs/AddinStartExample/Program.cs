@@ -1,6 +1,6 @@
 // Example of the add-in's start, doing Revit's part only: it makes the stand-in host with a small
 // model, starts the add-in (PIT_AppContainer) as Revit does, runs the host's idle loop so that the
-// start obtains the UIApplication, and runs one job through the utilities the start created.
+// start obtains the UIApplication, and runs one call through the utilities the start created.
 // RevitUtilsMgd holds a WPF Brush field, so it cannot load under Mono: run this on a machine with
 // .NET Framework (AddinStartExample.exe); under Mono it compiles only.
 using System;
@@ -38,7 +38,7 @@ namespace AddinStartExample
                 return 1;
             }
 
-            // One job: the model description XML, written beside the model.
+            // The model description XML, written beside the model.
             string cModelPath = dir;
             bool bOk = PIT_AppContainer.sm_RvtUtils.GetCurrentDigitalModel(ref cModelPath);
             Console.WriteLine("Revit " + PIT_AppContainer.sm_RvtUtils.GetRevitVersion() + ", GetCurrentDigitalModel: " + bOk + ", " + cModelPath + (File.Exists(cModelPath) ? " (written)" : " (not written)"));
